@@ -495,7 +495,7 @@ public class GameDeck : MonoBehaviour
         m_ednHadnAlphaImageTweenDesc = null;
     }
 
-	public void HideEndComboImage(bool needOnclickAnim)
+	public void HideEndComboImage(bool needOnclickAnim = false)
 	{
         if(needOnclickAnim)
         {

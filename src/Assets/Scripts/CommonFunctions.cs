@@ -13,7 +13,7 @@ public class CommonFunctions
         }
     }
 
-    public static string AddSpacesForJapanesLangStr(string inStr, int needSpaces, int minMaxSymbolsCount = -1)
+    public static string AddSpacesForJapanesLangStr(string inStr, int needSpaces = 2, int minMaxSymbolsCount = -1)
     {
         if (Globals.gLangPostfix != "_jp")
         {

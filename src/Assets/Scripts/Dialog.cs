@@ -60,7 +60,7 @@ public class Dialog : MonoBehaviour
 	public bool m_ignoreClicksOnAlphaHidedButtons = true;
 	public bool m_needShowDialogSound = true;
 
-	public void MakeShowMovement(float time, float delay, string specialMarker)
+	public void MakeShowMovement(float time, float delay, string specialMarker = "")
 	{
 		m_dialogShowMovementSpecialMarker = specialMarker;
 		
@@ -507,7 +507,7 @@ public class Dialog : MonoBehaviour
 		return 0;
 	}
 
-	public void MakeCloseMovement(float time, float delay)
+	public void MakeCloseMovement(float time, float delay = 0.0f)
 	{
 		if (m_closeAnimTriggerName != String.Empty)
 		{

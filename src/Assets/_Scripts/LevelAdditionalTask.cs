@@ -25,7 +25,7 @@ public class LevelAdditionalTask
 	{
 	}
 
-	public void Init(int length, int taskId)
+	public void Init(int length, int taskId = -1)
 	{
 		m_values.Clear();
 

@@ -134,7 +134,7 @@ public partial class GameBoard : BaseBoard
         return false;
     }
 
-    void HideAllCardsAndCardsLockerWhenKillDragonOrRemoveAllKeys(CardsLocker lastKeyLocker)
+    void HideAllCardsAndCardsLockerWhenKillDragonOrRemoveAllKeys(CardsLocker lastKeyLocker = null)
     {
         for (int iCard = 0; iCard < m_cards.Count; iCard++)
         {

@@ -91,7 +91,7 @@ public class Card : MonoBehaviour
 	{
 	}
 
-	public void SetCardImageColor(float color, bool smooth)
+	public void SetCardImageColor(float color, bool smooth = true)
 	{
 		if (m_cardImageColor == color)
 			return;
@@ -436,7 +436,7 @@ public class Card : MonoBehaviour
 	}
 
 	//-------------- load from xml common card action ------------------
-	public void SetSuitAndNameFromXml(string cardNameAndSuit, List<string> commands)
+	public void SetSuitAndNameFromXml(string cardNameAndSuit, List<string> commands = null)
 	{
 		if (cardNameAndSuit == "random_card")
 		{

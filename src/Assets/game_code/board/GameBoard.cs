@@ -125,7 +125,7 @@ public partial class GameBoard : BaseBoard
 		m_mapBackObj.name = gameObject.name;
 		CommonFunctions.SetAllChildsSortingLayer("BackLayer", m_mapBackObj);
 	}
-	private void SetBeforeCardsLayerDarkImageAlpha(float needAlpha)
+	private void SetBeforeCardsLayerDarkImageAlpha(float needAlpha = 0.5f)
 	{
 		if (needAlpha > 0f)
 		{

@@ -23,7 +23,7 @@ public class DeckCard : MonoBehaviour
         GetComponent<Animator>().speed = Globals.gGamePlaySpeedMult;
     }
 
-    public void SetCardImageColor(float color, bool smooth)
+    public void SetCardImageColor(float color, bool smooth = true)
     {
         if (m_cardImageColor == color)
             return;

@@ -201,7 +201,7 @@ public class User
 		SetFlag( "real_pc", (realPurchasesCount + 1).ToString() );
 	}
 	
-	public void Update( float deltaTime, bool afterLoad )
+	public void Update( float deltaTime, bool afterLoad = false )
 	{
 		if ( m_coinsToDraw != m_coins )
 		{

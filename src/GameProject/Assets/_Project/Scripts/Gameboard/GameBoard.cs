@@ -470,7 +470,7 @@ public partial class GameBoard : BaseBoard
 		UpdateAdditionalTaskInfo();
 	}
 	
-	private void WasRemovedCardByClickOrChnagedCardInDeck(Card removedCard)
+	private void WasRemovedCardByClickOrChnagedCardInDeck(Card removedCard = null)
 	{
 		CheckExplodingBarrel(removedCard);
 	}

@@ -1,0 +1,5 @@
+public enum AdditionalTaskType
+{
+	COLLECT_SUITS,
+	COLLECT_NAMES
+}

@@ -1,0 +1,6 @@
+public enum BoardType
+{
+	LOADING_BOARD,
+	MAP_BOARD,
+	GAME_BOARD
+}

@@ -1,0 +1,5 @@
+public enum ProgressBarType
+{
+  HORIZONTAL,
+  HORIZONTAL_REVERS
+}

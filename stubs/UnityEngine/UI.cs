@@ -1,0 +1,190 @@
+// Stand-in for Unity UI (Graphic, Image, Text, Selectable, Button), UnityEvents and the EventSystem.
+// A press finds the nearest active ancestor with a Button, as a finger's tap does, honours the CanvasGroups
+// that block raycasts or make it not interactable, sets currentSelectedGameObject and invokes onClick.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> m_listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) { m_listeners.Add(call); }
+        public void RemoveListener(UnityAction call) { m_listeners.Remove(call); }
+        public void RemoveAllListeners() { m_listeners.Clear(); }
+
+        public void Invoke()
+        {
+            foreach (UnityAction a in m_listeners.ToArray()) Engine.Call(() => a());
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+
+    public class Graphic : Behaviour
+    {
+        public Color color { get; set; } = Color.white;
+        public Material material { get; set; }
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+
+        float m_fillAmount = 1;
+        public Sprite sprite { get; set; }
+        public Type type { get; set; }
+        public bool preserveAspect { get; set; }
+        public float fillAmount { get { return m_fillAmount; } set { m_fillAmount = Mathf.Clamp01(value); } }
+
+        public void SetNativeSize()
+        {
+            if (sprite != null) rectTransform.sizeDelta = sprite.rect.size;
+        }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public string text { get; set; } = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool resizeTextForBestFit { get; set; }
+        public int resizeTextMaxSize { get; set; } = 40;
+        public int resizeTextMinSize { get; set; } = 10;
+        public float lineSpacing { get; set; } = 1;
+
+        /// <summary>An estimate: half the font size a character.</summary>
+        public float preferredWidth { get { return (text ?? "").Length * fontSize * 0.5f; } }
+    }
+
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+        public Color highlightedColor { get; set; }
+        public Color pressedColor { get; set; }
+        public Color disabledColor { get; set; }
+        public float colorMultiplier { get; set; }
+        public float fadeDuration { get; set; }
+    }
+
+    public class Selectable : Behaviour
+    {
+        public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, disabledColor = Color.gray, colorMultiplier = 1, fadeDuration = 0.1f };
+        public bool interactable { get; set; } = true;
+    }
+
+    public class Button : Selectable, ICloneHook
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; private set; } = new ButtonClickedEvent();
+
+        void ICloneHook.AfterClone() { onClick = new ButtonClickedEvent(); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    using UnityEngine.UI;
+
+    public class EventSystem : MonoBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+
+        void Awake() { current = this; }
+
+        void OnDestroy()
+        {
+            if (current == this) current = null;
+        }
+
+        /// <summary>Handles a finger that went down this frame: on the object the host named, or on the topmost
+        /// UI graphic under it.</summary>
+        internal static void ProcessPress()
+        {
+            if (!Input.GetMouseButtonDown(0) || current == null) return;
+            GameObject target = Input.PressedObject ?? RaycastUI(Input.mousePosition);
+            Button button = FindButton(target);
+            if (button == null) return;
+            current.currentSelectedGameObject = button.gameObject;
+            button.onClick.Invoke();
+        }
+
+        /// <summary>The nearest active ancestor with an enabled, interactable Button, unless a CanvasGroup on the
+        /// way up blocks raycasts or is not interactable.</summary>
+        public static Button FindButton(GameObject target)
+        {
+            if (target == null || !target.activeInHierarchy) return null;
+            Button found = null;
+            for (Transform t = target.transform; t != null; t = t.parent)
+            {
+                CanvasGroup g = t.GetComponent<CanvasGroup>();
+                if (g != null && g.enabled && (!g.blocksRaycasts || (found != null && !g.interactable))) return null;
+                if (found == null)
+                {
+                    Button b = t.GetComponent<Button>();
+                    if (b != null && b.enabled && b.interactable) found = b;
+                }
+                if (g != null && g.ignoreParentGroups) break;
+            }
+            return found;
+        }
+
+        /// <summary>The last-drawn active graphic whose rectangle holds the screen point.</summary>
+        static GameObject RaycastUI(Vector3 screen)
+        {
+            Camera cam = Camera.main;
+            if (cam == null) return null;
+            Vector3 world = cam.ScreenToWorldPoint(screen);
+            GameObject hit = null;
+            int bestOrder = int.MinValue;
+            foreach (GameObject go in Engine.AllObjects(true))
+            {
+                Graphic g = go.GetComponent<Graphic>();
+                if (g == null || !g.enabled || !g.raycastTarget) continue;
+                RectTransform rt = g.rectTransform;
+                Vector3 local = rt.InverseTransformPoint(world);
+                if (!rt.rect.Contains(local)) continue;
+                int order = SortingOrder(go.transform);
+                if (order >= bestOrder)
+                {
+                    bestOrder = order;
+                    hit = go;
+                }
+            }
+            return hit;
+        }
+
+        static int SortingOrder(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                Canvas c = t.GetComponent<Canvas>();
+                if (c != null && c.overrideSorting) return c.sortingOrder;
+            }
+            return 0;
+        }
+    }
+}
