@@ -1,0 +1,81 @@
+// Test helper: one run of the game through the host's classes, in a fresh data folder, with the game's and the
+// stand-ins' static state reset first (as a new process would have it). Log lines are kept.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Host;
+using UnityEngine;
+
+public sealed class GameSession : IDisposable
+{
+    public readonly string DataDir = Path.Combine(Path.GetTempPath(), "solitaire_test_" + Guid.NewGuid().ToString("N"));
+    public readonly List<string> Log = new List<string>();
+
+    /// <summary>Starts the game; with flags, a returning player whose profile holds them (e.g. ("lr_1_1", "3")).</summary>
+    public GameSession(params (string name, string value)[] flags) : this(50, 5, flags) { }
+
+    public GameSession(int coins, int hearts, params (string name, string value)[] flags)
+    {
+        Directory.CreateDirectory(DataDir);
+        if (flags.Length > 0) WriteProfile(coins, hearts, flags);
+        Environment.SetEnvironmentVariable("SOLITAIRE_DATA_DIR", DataDir);
+        ResetStatics(typeof(GameApp).Assembly);
+        ResetStatics(typeof(Engine).Assembly);
+        Engine.LogHandler = Log.Add;
+        Device.Start();
+    }
+
+    void WriteProfile(int coins, int hearts, (string name, string value)[] flags)
+    {
+        StringBuilder sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n");
+        sb.Append("<root coins=\"" + coins + "\" hearts=\"" + hearts + "\">\n  <flags>\n");
+        foreach ((string name, string value) in flags) sb.Append("    <flag name=\"" + name + "\" value=\"" + value + "\"/>\n");
+        sb.Append("  </flags>\n</root>\n");
+        File.WriteAllText(Path.Combine(DataDir, "profile.xml"), sb.ToString());
+    }
+
+    static void ResetStatics(Assembly assembly)
+    {
+        foreach (Type t in assembly.GetTypes())
+        {
+            if (t.IsGenericTypeDefinition) continue;
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsLiteral) continue;
+                if (f.IsInitOnly)
+                {
+                    if (f.GetValue(null) is System.Collections.IList list && !list.IsReadOnly && !list.IsFixedSize) list.Clear();
+                    continue;
+                }
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            }
+            t.TypeInitializer?.Invoke(null, null);
+        }
+    }
+
+    /// <summary>Runs host lines ("wait 3", "press button_ok", ...); returns what they print.</summary>
+    public string Do(params string[] lines)
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (string line in lines) sb.Append(Device.Execute(line));
+        return sb.ToString();
+    }
+
+    public string Show() { return Device.Show(); }
+
+    /// <summary>The active object of that name (or showing that sprite), as `press` finds it.</summary>
+    public GameObject Find(string name) { return Device.Find(name); }
+
+    public IEnumerable<string> Exceptions { get { return Log.Where(l => l.StartsWith("error: Exception")); } }
+
+    public User User { get { return Globals.gGameApp.User; } }
+
+    public void Dispose()
+    {
+        Engine.LogHandler = Console.WriteLine;
+        try { Directory.Delete(DataDir, true); } catch (IOException) { }
+    }
+}
