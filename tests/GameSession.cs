@@ -1,6 +1,7 @@
 // Test helper: one run of the game through the host's classes, in a fresh data folder, with the game's and the
 // stand-ins' static state reset first (as a new process would have it). Log lines are kept.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -37,6 +38,10 @@ public sealed class GameSession : IDisposable
         File.WriteAllText(Path.Combine(DataDir, "profile.xml"), sb.ToString());
     }
 
+    static readonly Dictionary<FieldInfo, object> s_initialStatics = new Dictionary<FieldInfo, object>();
+
+    /// <summary>Puts every static field of the assembly back to the value it had before the first session
+    /// (collections and the game's own objects as fresh copies), as a new process would have it.</summary>
     static void ResetStatics(Assembly assembly)
     {
         foreach (Type t in assembly.GetTypes())
@@ -45,15 +50,29 @@ public sealed class GameSession : IDisposable
             foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (f.IsLiteral) continue;
-                if (f.IsInitOnly)
+                if (!s_initialStatics.ContainsKey(f)) s_initialStatics[f] = Copy(f.GetValue(null));
+                object initial = Copy(s_initialStatics[f]);
+                if (!f.IsInitOnly) f.SetValue(null, initial);
+                else if (f.GetValue(null) is IList list && !list.IsReadOnly && !list.IsFixedSize)
                 {
-                    if (f.GetValue(null) is System.Collections.IList list && !list.IsReadOnly && !list.IsFixedSize) list.Clear();
-                    continue;
+                    list.Clear();
+                    foreach (object item in (IList)initial) list.Add(item);
                 }
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             }
-            t.TypeInitializer?.Invoke(null, null);
         }
+    }
+
+    static object Copy(object value)
+    {
+        if (value == null || value is Delegate || value is UnityEngine.Object) return value;
+        Type t = value.GetType();
+        if (t.IsValueType || t == typeof(string)) return value;
+        if (value is IList || value is IDictionary) return Activator.CreateInstance(t, value);
+        if (t.Assembly == typeof(GameApp).Assembly || t.Assembly == typeof(Engine).Assembly)
+        {
+            return typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(value, null);
+        }
+        return value;
     }
 
     /// <summary>Runs host lines ("wait 3", "press button_ok", ...); returns what they print.</summary>

@@ -21,7 +21,6 @@ namespace UnityEngine
         static bool s_held, s_down, s_up;
         static readonly List<KeyCode> s_keysDown = new List<KeyCode>();
         static readonly Queue<Action> s_pending = new Queue<Action>();
-        static bool s_pendingStep;
 
         public static Vector3 mousePosition { get; private set; }
         public static Gyroscope gyro { get { return s_gyro; } }

@@ -434,7 +434,7 @@ namespace UnityEngine
                 bool engine = t.Assembly == s_engineAssembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!engine && !IsSerializable(f.FieldType)) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map, engine));
