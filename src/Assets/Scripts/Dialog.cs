@@ -205,7 +205,7 @@ public class Dialog : MonoBehaviour
 			else if (specialMarker == "tutorial_dialog_replace_cards_booster" ||
 				specialMarker == "tutorial_dialog_remove_cards_booster" ||
 				specialMarker == "tutorial_dialog_mix_cards_booster" ||
-				specialMarker == "tutorial_dialog_show_cards_tutor")
+				specialMarker == "tutorial_dialog_show_cards_booster")
 			{
 				needShiftPos = new Vector3(0, Globals.gGameHeight / (2 * Globals.gNeedDlgLayerScale) - shiftY, 0);
 			}

@@ -520,6 +520,7 @@ public partial class GameBoard : BaseBoard
         {
             CreateRandomCardNamesList();
         }
+        m_randomCardNames.Remove(nameWithSuit);
     }
     #endregion
 

@@ -1437,8 +1437,8 @@ public class GameApp : MonoBehaviour
             DateTime fillAllHearts = curTime.AddMinutes(notificationSeconds);
             if (fillAllHearts.Hour < 8 || fillAllHearts.Hour > 22)
             {
-                fillAllHearts = fillAllHearts.AddHours(24 - fillAllHearts.Hour + 10);
                 notificationSeconds += (24 - fillAllHearts.Hour + 10) * 60;
+                fillAllHearts = fillAllHearts.AddHours(24 - fillAllHearts.Hour + 10);
             }
 
             int notoffString = UnityEngine.Random.Range(580, 584);
@@ -1462,8 +1462,8 @@ public class GameApp : MonoBehaviour
             DateTime appearTime = curTime.AddMinutes(appearTimeMinutes);
             if (appearTime.Hour < 8 || appearTime.Hour > 22)
             {
-                appearTime = appearTime.AddHours(24 - appearTime.Hour + 10);
                 notificationTime += (24 - appearTime.Hour + 10) * 60;
+                appearTime = appearTime.AddHours(24 - appearTime.Hour + 10);
             }
 
             int notofString = UnityEngine.Random.Range(600, 602);
