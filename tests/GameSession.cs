@@ -67,6 +67,7 @@ public sealed class GameSession : IDisposable
         if (value == null || value is Delegate || value is UnityEngine.Object) return value;
         Type t = value.GetType();
         if (t.IsValueType || t == typeof(string)) return value;
+        if (value is Array array) return array.Clone();
         if (value is IList || value is IDictionary) return Activator.CreateInstance(t, value);
         if (t.Assembly == typeof(GameApp).Assembly || t.Assembly == typeof(Engine).Assembly)
         {
