@@ -6,7 +6,7 @@ using UnityEngine.UI;
 // giving up it turns into the level-start dialog again, to restart the level or go back to the map).
 public class BuyCardsDialog : Dialog
 {
-	static readonly string[] m_boosterNames = { "booster_jokers", "booster_bomb", "booster_rocket" };
+	readonly string[] m_boosterNames = { "booster_jokers", "booster_bomb", "booster_rocket" };
 
 	GameObject m_playButton;
 	GameObject m_closeButton;
@@ -14,7 +14,7 @@ public class BuyCardsDialog : Dialog
 	GameObject m_buyButton;
 	GameObject m_giveUpButton;
 	GameObject m_skipTaskButton;
-	GameObject[] m_boosterButtons = new GameObject[m_boosterNames.Length];
+	GameObject[] m_boosterButtons = new GameObject[3];
 
 	GameObject m_fairyObj;
 	Text m_bubbleText;
@@ -72,7 +72,7 @@ public class BuyCardsDialog : Dialog
 
 		for (int i = 0; i < m_boosterNames.Length; i++)
 		{
-			m_boosterButtons[i] = InitButton(m_boosterNames[i], -1);
+			m_boosterButtons[i] = InitButton("boosters/" + m_boosterNames[i], -1);
 		}
 
 		CreateNewYearImageOnButton(m_playButton);

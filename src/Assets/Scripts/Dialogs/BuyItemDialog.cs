@@ -4,7 +4,7 @@ using UnityEngine.UI;
 // Buy hearts (up to the maximum) or one show/replace/remove/mix cards booster for coins, or go to the store.
 public class BuyItemDialog : Dialog
 {
-	static readonly string[] m_itemNames = { "hearts", "show_cards", "replace_cards", "remove_cards", "mix_cards" };
+	readonly string[] m_itemNames = { "hearts", "show_cards", "replace_cards", "remove_cards", "mix_cards" };
 
 	GameObject m_buyButton;
 	GameObject m_storeButton;
