@@ -21,7 +21,6 @@ public class BuyCardsDialog : Dialog
 
 	int m_buyCardsUseId;
 	LevelAdditionalTask m_additionalTask;
-	bool m_loseMode = true;
 	bool m_buy5CardsTutor = false;
 
 	void Awake()
@@ -93,7 +92,6 @@ public class BuyCardsDialog : Dialog
 
 	public void SwitchToLoseDialogMode(bool loseMode)
 	{
-		m_loseMode = loseMode;
 		bool onMap = Globals.gGameApp.m_board.GetBoardType() == BoardType.MAP_BOARD;
 
 		m_playButton.SetActive(!loseMode);
