@@ -4,6 +4,9 @@ using UnityEngine.UI;
 // Buy hearts (up to the maximum) or one show/replace/remove/mix cards booster for coins, or go to the store.
 public class BuyItemDialog : Dialog
 {
+	const int BuyHeartsCost = 100; // hearts up to Globals.gMaxHeartsCount
+	const int BuyItemCost = 50; // one show/replace/remove/mix cards booster
+
 	readonly string[] m_itemNames = { "hearts", "show_cards", "replace_cards", "remove_cards", "mix_cards" };
 
 	GameObject m_buyButton;
@@ -23,11 +26,11 @@ public class BuyItemDialog : Dialog
 	{
 		m_itemName = itemName;
 		m_itemsCount = 1;
-		m_cost = Globals.gBuyItemCost;
+		m_cost = BuyItemCost;
 		if (itemName == "hearts")
 		{
 			m_itemsCount = Mathf.Max(1, Globals.gMaxHeartsCount - Globals.gGameApp.User.m_hearts);
-			m_cost = Globals.gBuyHeartsCost;
+			m_cost = BuyHeartsCost;
 		}
 
 		m_buyButton = InitButton("button_buy");

@@ -62,8 +62,6 @@ public class Globals
 	public static List<RealPurchase>	gRealPurchases						= new List<RealPurchase>();
 	
 	public static int					gRouletteSpinCost					= 30;
-	public static int					gBuyHeartsCost						= 100; // buy item dialog: hearts up to gMaxHeartsCount
-	public static int					gBuyItemCost						= 50; // buy item dialog: one show/replace/remove/mix cards booster
 	
 	public static int					gUpdateString						= 501;
 	public static bool 					gNeedUpdateAvailableDialog			= false;
