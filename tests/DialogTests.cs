@@ -55,7 +55,7 @@ public class DialogTests
             Assert.Equal("Hearts", DialogText(DialogTypes.BUY_ITEM_DIALOG, "header"));
             game.Do("press button_buy", "wait 3");
             Assert.Equal(Globals.gMaxHeartsCount, game.User.m_hearts);
-            Assert.Equal(200 - Globals.gBuyHeartsCost, game.User.m_coins);
+            Assert.Equal(100, game.User.m_coins);
             Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
             Assert.Empty(game.Exceptions);
         }
@@ -115,7 +115,7 @@ public class DialogTests
             game.Do("press booster_show_cards", "wait 2");
             Assert.Equal("Show cards", DialogText(DialogTypes.BUY_ITEM_DIALOG, "header"));
             game.Do("press button_buy", "wait 3");
-            Assert.Equal(200 - Globals.gBuyItemCost, game.User.m_coins);
+            Assert.Equal(150, game.User.m_coins);
             Assert.Equal(1, game.User.GetAbilitiesCount("show_cards"));
             Assert.Empty(game.Exceptions);
         }
