@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine's Time, Application, Screen, SystemInfo, Debug, SceneManager, WWW and the yield
 // instructions. Application's data folder comes from the SOLITAIRE_DATA_DIR environment variable; WWW makes a
 // real HTTP GET, and SOLITAIRE_URL_BASE (e.g. http://127.0.0.1:8000) replaces the scheme and host of its URLs.
+// Frames here take no real time, so while a coroutine waits on a request each frame lasts up to its real length,
+// as on a device (otherwise the answer would come seconds of game time too late, after the map has started).
 using System;
 using System.IO;
 using System.Net.Http;
@@ -126,7 +128,14 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public bool isDone { get { return m_task.IsCompleted; } }
-        public override bool keepWaiting { get { return !isDone; } }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (!isDone) ((IAsyncResult)m_task).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(Engine.FrameStep));
+                return !isDone;
+            }
+        }
         public string text { get { return m_task.IsCompletedSuccessfully ? m_task.Result : ""; } }
 
         public string error
