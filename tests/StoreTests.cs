@@ -125,10 +125,7 @@ public class StoreTests
         using (new LocalServer())
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_2_7", "3")))
         {
-            game.Do("wait 6");
-            Assert.True(Globals.gGameApp.IsShowAdShouldBeShownInLevelStartDialog());
-            Globals.gGameApp.StartShowAd(false);
-            game.Do("wait 2");
+            game.Do("wait 6", "press level_icon_button(Clone)", "wait 2", "press button_ad", "wait 3");
             Assert.Equal(new[] { "rewardedVideo" }, Advertisement.Shown);
             Assert.NotNull(game.Find("ad_reward_dialog(Clone)"));
             Assert.Equal("3", game.Find("coin_count_text").GetComponent<UnityEngine.UI.Text>().text);
