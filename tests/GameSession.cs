@@ -23,6 +23,10 @@ public sealed class GameSession : IDisposable
         Directory.CreateDirectory(DataDir);
         if (flags.Length > 0) WriteProfile(coins, hearts, flags);
         Environment.SetEnvironmentVariable("SOLITAIRE_DATA_DIR", DataDir);
+        if (Environment.GetEnvironmentVariable("SOLITAIRE_URL_BASE") == null)
+        {
+            Environment.SetEnvironmentVariable("SOLITAIRE_URL_BASE", "http://127.0.0.1:9");
+        }
         ResetStatics(typeof(GameApp).Assembly);
         ResetStatics(typeof(Engine).Assembly);
         Engine.LogHandler = Log.Add;
