@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -33,6 +34,10 @@ public class StoreTests
             m_listener.Start();
             Task.Run(() => Serve(appVersion));
             Environment.SetEnvironmentVariable("SOLITAIRE_URL_BASE", baseUrl);
+            using (HttpClient warmUp = new HttpClient())
+            {
+                warmUp.GetAsync(baseUrl + AppVersionFile).Wait();
+            }
         }
 
         void Serve(string appVersion)
