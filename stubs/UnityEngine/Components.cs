@@ -238,6 +238,7 @@ namespace UnityEngine
         AnimationClipInfo m_current;
         float m_time;
         int m_nextEvent;
+        float m_endedAt = -1; // Time.time when the clip ended: its state stays and its time runs on, as in Unity
 
         public float speed { get; set; } = 1;
 
@@ -265,11 +266,12 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             if (m_current == null) return new AnimatorStateInfo();
+            float time = m_endedAt < 0 ? m_time : m_time + (Time.time - m_endedAt) * speed;
             return new AnimatorStateInfo
             {
                 shortNameHash = StringToHash(m_current.name),
                 length = m_current.length,
-                normalizedTime = m_current.length > 0 ? m_time / m_current.length : 1
+                normalizedTime = m_current.length > 0 ? time / m_current.length : 1
             };
         }
 
@@ -277,6 +279,7 @@ namespace UnityEngine
         {
             m_current = clip;
             m_time = time;
+            m_endedAt = -1;
             m_nextEvent = 0;
             while (m_nextEvent < clip.events.Count && clip.events[m_nextEvent].time < time) m_nextEvent++;
             if (!s_animators.Contains(this)) s_animators.Add(this);
@@ -301,7 +304,11 @@ namespace UnityEngine
                     if (c is MonoBehaviour && !c.m_destroyed) Engine.Send(c, ev.method, ev.arg);
                 }
             }
-            if (m_current == clip && m_time >= clip.length && m_nextEvent >= clip.events.Count) s_animators.Remove(this);
+            if (m_current == clip && m_time >= clip.length && m_nextEvent >= clip.events.Count)
+            {
+                s_animators.Remove(this);
+                m_endedAt = Time.time;
+            }
         }
 
         internal static void UpdateAll(float dt)
