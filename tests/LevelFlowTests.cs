@@ -151,6 +151,118 @@ public class LevelFlowTests
 		}
 	}
 
+	// a tap on an object's screen point, as a finger does it
+	static void TapOn(GameSession game, GameObject target)
+	{
+		Vector3 screen = Camera.main.WorldToScreenPoint(target.transform.position);
+		game.Do(FormattableString.Invariant($"tap {screen.x} {screen.y}"), "wait 1.5");
+	}
+
+	static object Phrase(Dialog tutorial)
+	{
+		int id = Field<int>(tutorial, "m_phraseId");
+		System.Collections.IList phrases = Field<System.Collections.IList>(tutorial, "m_phrases");
+		return id < phrases.Count ? phrases[id] : null;
+	}
+
+	// walks the open tutorial as a player: each phrase that waits for a tap on its target is first tapped
+	// beside it (it must stay), then on it (it must go on); the others go on at a tap anywhere
+	static List<string> WalkTutorial(GameSession game)
+	{
+		List<string> markers = new List<string>();
+		for (int i = 0; i < 10 && Open(DialogTypes.TUTORIAL_DIALOG) != null; i++)
+		{
+			Dialog tutorial = Open(DialogTypes.TUTORIAL_DIALOG);
+			TutorialDialogPhrase phrase = (TutorialDialogPhrase)Phrase(tutorial);
+			if (phrase == null) break; // closing
+			markers.Add(phrase.m_specialMarker);
+			GameObject target = null;
+			if (phrase.m_specialMarker == "swamp_card_tutor") target = phrase.m_highlitedObjects[0].m_gameObject;
+			else if (phrase.m_specialMarker == "snow_card_remover_tutor") target = Board.m_boosterShowCardsButton;
+			else Assert.True(phrase.m_skipByClick || phrase.m_specialMarker == "holder_card_tutor", phrase.m_specialMarker);
+			if (target != null)
+			{
+				game.Do("tap 540 1850", "wait 1.5");
+				Assert.Same(phrase, Phrase(tutorial));
+				TapOn(game, target);
+			}
+			else
+			{
+				game.Do("tap 540 1850", "wait 1.5");
+			}
+			Assert.NotSame(phrase, Phrase(tutorial));
+		}
+		game.Do("wait 2");
+		Assert.Null(Open(DialogTypes.TUTORIAL_DIALOG));
+		return markers;
+	}
+
+	[Theory]
+	[InlineData(2, 1, "holder_card_tutor")]
+	[InlineData(3, 1, "swamp_card_tutor")]
+	[InlineData(4, 1, "stone_card_tutor_1 stone_card_tutor_2")]
+	[InlineData(5, 1, "waterfall_card_tutor_1 waterfall_card_tutor_2")]
+	[InlineData(6, 1, "snow_card_tutor")]
+	[InlineData(6, 2, "snow_card_remover_tutor")]
+	[InlineData(7, 1, "lava_card_tutor_1 lava_card_tutor_2")]
+	[InlineData(8, 1, "runa_tutor")]
+	[InlineData(9, 1, "liana_tutor_1 liana_tutor_2")]
+	[InlineData(10, 1, "swamp_slug_tutor_1 swamp_slug_tutor_2")]
+	[InlineData(11, 1, "broom_leaf_tutor")]
+	[InlineData(12, 1, "flower_bee_tutor_1 flower_bee_tutor_2")]
+	[InlineData(13, 1, "flashlight_tutor_1 flashlight_tutor_2")]
+	[InlineData(14, 1, "swamp_card_tutor")]
+	[InlineData(15, 1, "runa_tutor")]
+	[InlineData(16, 1, "lizzard_big_tutor")]
+	[InlineData(16, 4, "lizzard_small_tutor")]
+	[InlineData(17, 1, "wineskin_tutor")]
+	[InlineData(18, 1, "crystal_tutor")]
+	[InlineData(19, 1, "crab_tutor")]
+	[InlineData(20, 1, "barrel_tutor_1")]
+	[InlineData(21, 1, "coral_tutor")]
+	[InlineData(22, 1, "geyser_tutor")]
+	[InlineData(23, 1, "peacock_tutor peacock_tutor_2")]
+	public void LocationTutorialOpensOnItsLevelAndGoesOnAtTheTapsItAsks(int loc, int level, string phrases)
+	{
+		List<(string, string)> flags = Reached(loc);
+		for (int won = 1; won < level; won++) flags.Add(("lr_" + loc + "_" + won, "3"));
+		using (GameSession game = new GameSession(500, 5, flags.ToArray()))
+		{
+			PlayFromMap(game, "level_icon_button(Clone)#" + level);
+			Assert.Equal(level, Globals.gGameBoardId);
+			Assert.NotNull(Open(DialogTypes.TUTORIAL_DIALOG));
+			Assert.Equal(phrases, string.Join(" ", WalkTutorial(game)));
+			Assert.Equal(loc + "_" + level, game.User.GetFlag("last_tutor_marker"));
+			Assert.True(!game.Exceptions.Any(), string.Join("\n", game.Log.Where(l => l.StartsWith("error"))));
+		}
+	}
+
+	// the key tutorials of the first two chest steps: at location 1's chest, or at location 2's after the skip
+	[Theory]
+	[InlineData(1, false)]
+	[InlineData(2, true)]
+	public void KeyTutorialsOpenOnTheFirstTwoChestSteps(int loc, bool skipped)
+	{
+		List<(string, string)> flags = Reached(loc);
+		for (int level = 1; level <= LevelsIn(loc); level++) flags.Add(("lr_" + loc + "_" + level, "3"));
+		if (skipped) flags.Add(("skip_tutor_and_levels", "yes"));
+		using (GameSession game = new GameSession(500, 5, flags.ToArray()))
+		{
+			PlayFromMap(game, "level_chest_icon_button(Clone)");
+			Assert.Equal("key_card_tutor_text key_card_tutor", string.Join(" ", WalkTutorial(game)));
+			TakeCardsUntil(game, n => Board.GetAllCardLockersByName("key_card").Count == 0);
+			game.Do("wait 12");
+			Assert.Equal(2, Board.m_levelChestId);
+			Assert.Equal("key_card_tutor_2", string.Join(" ", WalkTutorial(game)));
+			Assert.Equal(loc + "_" + (LevelsIn(loc) + 1) + "_2", game.User.GetFlag("last_tutor_marker"));
+			TakeCardsUntil(game, n => Board.GetAllCardLockersByName("key_card").Count == 0);
+			game.Do("wait 12");
+			Assert.Equal(3, Board.m_levelChestId);
+			Assert.Null(Open(DialogTypes.TUTORIAL_DIALOG));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
 	// --- 9. Chest levels ---
 
 	static int ObjectsIn(string level)
@@ -169,7 +281,7 @@ public class LevelFlowTests
 			GameDeck deck = Board.m_deck;
 			for (int step = 1; step <= 3; step++)
 			{
-				Assert.Equal(step, Field<int>(Board, "m_levelChestId"));
+				Assert.Equal(step, Board.m_levelChestId);
 				Assert.Equal(ObjectsIn("loc_2/level_chest_" + step), Board.m_cards.Count);
 				Assert.Same(deck, Board.m_deck);
 				TakeCardsUntil(game, n => Board.GetAllCardLockersByName("key_card").Count == 0);
@@ -297,6 +409,25 @@ public class LevelFlowTests
 			game.Do("wait 10");
 			Assert.NotNull(Open(DialogTypes.WIN_DIALOG));
 			Assert.True(game.User.GetLevelResult(1000, 1) > 0);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void DragonTutorialsOpenAtTheStartAndAtTheFirstRefill()
+	{
+		using (GameSession game = new GameSession(500, 5, OnAdventure(6)))
+		{
+			game.Do("wait 8");
+			Press(game, "adventure_button(Clone)", 3);
+			PlayFromMap(game, "level_dragon_icon_button(Clone)");
+			Assert.Equal("dragon_tutor_1", string.Join(" ", WalkTutorial(game)));
+			float x = Board.GetAllUpperOpenedCards().First().m_posFromXml.x;
+			List<Card> column = Board.m_cards.Where(c => c.m_posFromXml.x == x).ToList();
+			TakeCardsUntil(game, n => !column.Any(Board.m_cards.Contains), c => column.Contains(c));
+			game.Do("wait 3");
+			Assert.Equal("dragon_tutor_2", string.Join(" ", WalkTutorial(game)));
+			Assert.Equal("yes", game.User.GetFlag("was_dragon_tutor2"));
 			Assert.Empty(game.Exceptions);
 		}
 	}
