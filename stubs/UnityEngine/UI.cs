@@ -177,12 +177,14 @@ namespace UnityEngine.EventSystems
             return hit;
         }
 
+        // the sorting order of the nearest overriding canvas; the sorting layer "BackLayer" (the backdrop) is
+        // drawn behind every other layer, whatever its order
         static int SortingOrder(Transform t)
         {
             for (; t != null; t = t.parent)
             {
                 Canvas c = t.GetComponent<Canvas>();
-                if (c != null && c.overrideSorting) return c.sortingOrder;
+                if (c != null && c.overrideSorting) return c.sortingLayerName == "BackLayer" ? c.sortingOrder - 1000000 : c.sortingOrder;
             }
             return 0;
         }
