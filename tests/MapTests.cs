@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -38,6 +40,25 @@ public class MapTests
     }
 
     static string Location() { return GameObject.Find("BackLayerTransfered").transform.GetChild(0).name; }
+
+    /// <summary>What GameBoard does for a level: notes the level and its result when it starts, saves the
+    /// stars when it is won, and goes back to the map.</summary>
+    static void ReturnFromWonLevel(GameSession game, int back, int level, int stars)
+    {
+        Globals.gLastLevelInfo.m_mapBackId = back;
+        Globals.gLastLevelInfo.m_levelId = level;
+        Globals.gLastLevelInfo.m_prevResult = System.Math.Max(0, game.User.GetLevelResult(back, level));
+        game.User.LevelFinsihed(back, level, stars);
+        Globals.gGameApp.StartLoadScene("map");
+    }
+
+    /// <summary>Whether that dialog is open, or, while its view is not in the project yet (another part's work),
+    /// whether the game asked for it (the creator that tried to load the view).</summary>
+    static bool Opened(GameSession game, DialogTypes type, string view, string creator)
+    {
+        if (Resources.Load("prefabs/dialogs/" + view) != null) return OpenDialog(type) != null;
+        return game.Exceptions.Any(e => e.Contains("GameApp.CreateDialog") && e.Contains(creator));
+    }
 
     static Dialog OpenDialog(DialogTypes type) { return Globals.gGameApp.GetDialog(type); }
 
@@ -96,6 +117,335 @@ public class MapTests
             Assert.Equal("map_back_01", Location());
             Assert.False(GameObject.Find("BeforeBackLayer"));
             Assert.Equal(("20", 0f), Centred());
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void LevelIconsShowTheStarsWonAndALevelPastTheOpenOnesSaysSo()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_1_2", "1")))
+        {
+            game.Do("wait 6");
+            int[] stars = Enumerable.Range(1, 4).Select(k => game.Find("level_icon_button(Clone)#" + k).transform.Cast<Transform>().Count(t => t.name.StartsWith("star_"))).ToArray();
+            Assert.Equal(new[] { 3, 1, 0, 0 }, stars);
+            Assert.NotNull(game.Find("level_icon_button(Clone)#3").transform.Find("active_level(Clone)"));
+            game.Do("press level_icon_button(Clone)#4", "wait 1");
+            Assert.Equal(Globals.gGameApp.GetGameText(31), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void ReturningFromAWonLevelFliesTheStarsToTheChestMovesOnAndOpensTheNextDialogs()
+    {
+        using (GameSession game = new GameSession(Won(1, 1).Take(11).Append(("chest_stars", "4")).ToArray()))
+        {
+            game.Do("wait 6");
+            game.User.m_timeToFreeSpin = 0;
+            ReturnFromWonLevel(game, 1, 12, 3);
+            game.Do("wait 2");
+            Assert.Equal("4/20", Text(game.Find("map_chest(Clone)")));
+            Assert.Equal(("12", 0f), Centred());
+            game.Do("wait 3");
+            Assert.Equal("7/20", Text(game.Find("map_chest(Clone)")));
+            Assert.Equal(3, game.Find("level_icon_button(Clone)#12").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
+            Assert.Equal("13", Centred().level);
+            Assert.NotNull(OpenDialog(DialogTypes.RAIT_DIALOG));
+            Assert.Null(OpenDialog(DialogTypes.ROULETTE_DIALOG));
+            Assert.Empty(game.Exceptions);
+            game.Do("wait 1", "press button_exit", "wait 4");
+            Assert.True(Opened(game, DialogTypes.BUY_CARDS_DIALOG, "buy_cards_dialog", "MapBoard.CreateLevelStartDialog"));
+            Assert.Equal((1, 13), (Globals.gMapBackdId, Globals.gGameBoardId));
+        }
+    }
+
+    [Fact]
+    public void TheChestBelowTwentyStarsSaysSoAndAtTwentyOpens()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("chest_stars", "19")))
+        {
+            game.Do("wait 6");
+            Assert.Equal("19/20", Text(game.Find("map_chest(Clone)")));
+            game.Do("press map_chest(Clone)", "wait 1");
+            Assert.Equal(Globals.gGameApp.GetGameText(32), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Empty(game.Exceptions);
+        }
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("chest_stars", "20")))
+        {
+            game.Do("wait 6");
+            Assert.Equal("chest_charged", game.Find("chest_root").GetComponent<Animator>().CurrentClip);
+            game.Do("press map_chest(Clone)", "wait 1");
+            Assert.True(Opened(game, DialogTypes.CHEST_DIALOG, "chest_dialog", "GameApp.CreateChestDialog"));
+        }
+    }
+
+    [Fact]
+    public void TheTimedTaskGrowsFromLevelsPaysWhenDoneAndANewOneStarts()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_1_2", "2"), ("lr_2_10", "3"), ("was_task_tutor", "yes"), ("task_info", "cs_1_8_10_5_3000")))
+        {
+            game.Do("wait 6", "press task_button(Clone)", "wait 2");
+            TaskDialog dialog = (TaskDialog)OpenDialog(DialogTypes.TASK_DIALOG);
+            Assert.Equal("8/10", Text(dialog.gameObject, "text_label_progress"));
+            Assert.Equal(string.Format(Globals.gGameApp.GetGameText(810), 10), Text(dialog.gameObject, "bubble_root/bubble_text"));
+            game.Do("press button_ok", "wait 2");
+            Assert.NotNull(game.Find("task_button(Clone)"));
+
+            ReturnFromWonLevel(game, 1, 3, 3);
+            game.Do("wait 6");
+            Assert.Equal(216f, game.Find("task_button(Clone)").transform.Find("progress").GetComponent<RectTransform>().sizeDelta.x, 1);
+            dialog = (TaskDialog)OpenDialog(DialogTypes.TASK_DIALOG);
+            Assert.Equal(Globals.gGameApp.GetGameText(802), Text(dialog.gameObject, "header"));
+            Assert.Equal(Globals.gGameApp.GetGameText(34), Text(dialog.gameObject, "button_ok/text_label"));
+            game.Do("press button_ok", "wait 3");
+            Assert.Equal(55, game.User.m_coins);
+            Assert.Equal("55", Text(game.Find("hud_top_coins(Clone)")));
+            Assert.Equal(2, Globals.gActiveTask.m_difficulty);
+            Assert.NotEqual(GameTaskType.COLLECT_STARS, Globals.gActiveTask.m_type);
+            Assert.Equal("0/" + Globals.gActiveTask.m_need, Globals.gActiveTask.m_have + "/" + Globals.gActiveTask.m_need);
+            Assert.NotNull(game.Find("task_button(Clone)"));
+            Assert.DoesNotContain(game.Exceptions, e => !e.Contains("CreateLevelStartDialog"));
+        }
+    }
+
+    [Fact]
+    public void TheAdventureButtonFadesToTheAdventureWithItsLevelsAndTimer()
+    {
+        (string, string)[] profile = Won(1, 3, ("was_adv_tutor", "yes"), ("was_task_tutor", "yes"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
+            .Concat(Enumerable.Range(1, 10).Select(level => ("lr_4_" + level, "3"))).ToArray();
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 6");
+            Assert.Equal("map_back_04", Location());
+            GameObject button = game.Find("adventure_button(Clone)");
+            Assert.Equal(Globals.gGameApp.GetGameText(721), Text(button, "text_label_header"));
+            Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(720) + "23", Text(button));
+            game.Do("press adventure_button(Clone)", "wait 2");
+            Assert.Equal("map_back_1000", Location());
+            Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, LevelLabels().Select(t => t.GetComponent<Text>().text).Where(t => t.Length > 0));
+            Assert.NotNull(game.Find("level_dragon_icon_button(Clone)"));
+            Assert.Equal(Globals.gGameApp.GetGameText(722), Text(button, "text_label_header"));
+            Assert.Equal("yes", game.User.GetFlag("was_adv_tutor"));
+            game.Do("press level_dragon_icon_button(Clone)", "wait 1");
+            Assert.Equal(Globals.gGameApp.GetGameText(27), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            game.Do("wait 1", "press button_ok", "wait 2", "press adventure_button(Clone)", "wait 2");
+            Assert.Equal("map_back_04", Location());
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheOfferButtonShowsTheOfferAndOpensTheStore()
+    {
+        (string, string)[] profile = Won(1, 1).Take(15).Append(("update_str", "400")).Append(("active_offer", "com.ixlera.solitaire2018starter|3000")).ToArray();
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 6");
+            GameObject button = game.Find("offer_button(Clone)");
+            Assert.Equal(Globals.gGameApp.GetGameText(520), Text(button, "text_label_header"));
+            Assert.StartsWith("49:", Text(button));
+            game.Do("press button_ok", "wait 2");
+            Assert.Null(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG));
+            Assert.False(Opened(game, DialogTypes.STORE_DIALOG, "store_dialog", "GameApp.CreateStoreDialog"));
+            game.Do("press offer_button(Clone)", "wait 1");
+            Assert.True(Opened(game, DialogTypes.STORE_DIALOG, "store_dialog", "GameApp.CreateStoreDialog"));
+        }
+    }
+
+    [Fact]
+    public void TheRouletteSpinsFreeThenForThirtyCoinsAndGivesThePrize()
+    {
+        // Fifteen hearts keep the hearts off the wheel and only the mix booster is open: the prize is known.
+        using (GameSession game = new GameSession(100, 15, ("lr_1_1", "3"), ("was_mix_cards_tutor", "yes")))
+        {
+            game.Do("wait 6");
+            game.User.m_timeToFreeSpin = 0;
+            game.Do("wait 1");
+            Assert.Equal(Globals.gGameApp.GetGameText(592), Text(game.Find("roulette_button(Clone)")));
+            game.Do("press roulette_button(Clone)", "wait 2");
+            Assert.Equal(Globals.gGameApp.GetGameText(591), Text(game.Find("button_spin"), "text_label_2"));
+            game.Do("press button_spin", "wait 8");
+            Assert.Equal(100, game.User.m_coins);
+            Assert.Equal(1, game.User.GetIntFlag("mix_cards"));
+            Assert.InRange(game.User.m_timeToFreeSpin, Globals.gFreeSpinChargeTime - 10, Globals.gFreeSpinChargeTime);
+            game.Do("wait 1");
+            Assert.Equal("30", Text(game.Find("button_spin"), "text_label_2"));
+            Assert.NotNull(game.Find("free_spin_text(Clone)"));
+            game.Do("press button_spin", "wait 8");
+            Assert.Equal(70, game.User.m_coins);
+            Assert.Equal(2, game.User.GetIntFlag("mix_cards"));
+            game.Do("press button_close", "wait 2");
+            Assert.Null(OpenDialog(DialogTypes.ROULETTE_DIALOG));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void OptionsToggleMusicAndSoundSavedInTheProfileAndApplied()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3")))
+        {
+            game.Do("wait 6", "press hud_bottom_options", "wait 2");
+            Assert.False(game.Find("button_to_map"));
+            Assert.Equal("option_music", game.Find("button_music").GetComponent<Image>().sprite.name);
+            game.Do("press button_music", "wait 1", "press button_sound", "wait 1");
+            Assert.Equal("option_music_disabled", game.Find("button_music").GetComponent<Image>().sprite.name);
+            Assert.Equal("option_sound_disabled", game.Find("button_sound").GetComponent<Image>().sprite.name);
+            AudioSource[] sources = GameObject.Find("GameApp").GetComponents<AudioSource>();
+            AudioSource music = sources[0], dialogSound = sources.Single(s => s.clip != null && s.clip.name == "show_dialog");
+            Assert.Equal((0f, 0f), (music.volume, dialogSound.volume));
+            XElement saved = XElement.Load(Path.Combine(game.DataDir, "profile.xml"));
+            Assert.Equal(("0", "0"), ((string)saved.Attribute("music_volume"), (string)saved.Attribute("sounds_volume")));
+            game.Do("press button_music", "wait 1", "press button_close", "wait 2");
+            Assert.True(music.volume > 0);
+            Assert.Equal("0.8", (string)XElement.Load(Path.Combine(game.DataDir, "profile.xml")).Attribute("music_volume"));
+            Assert.Null(OpenDialog(DialogTypes.OPTIONS_DIALOG));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void MoreGamesComesEveryTenStartsAndItsButtonsOpenTheStorePages()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("after_more_games", "9")))
+        {
+            game.Do("wait 6");
+            Assert.Equal(Globals.gGameApp.GetGameText(20), Text(OpenDialog(DialogTypes.MORE_GAMES_DIALOG).gameObject, "ribbon/ribbon_text"));
+            Assert.Equal(0, game.User.GetIntFlag("after_more_games"));
+            game.Do("press button_mahjong", "wait 1");
+            Assert.Contains("log: OpenURL: http://play.google.com/store/apps/details?id=com.ixlera.mahjong", game.Log);
+            Assert.Equal("yes", game.User.GetFlag("more_games_click_mahjong"));
+            game.Do("press button_ok", "wait 2");
+            Assert.Null(OpenDialog(DialogTypes.MORE_GAMES_DIALOG));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void RateOpensTheStorePageForFourOrFiveStarsAndOffersContactBelow()
+    {
+        (string, string)[] profile = Won(1, 1).Take(11).ToArray();
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 1, 12, 3);
+            game.Do("wait 6", "press rate_5", "wait 3");
+            Assert.Equal("yes", game.User.GetFlag("was_rate"));
+            Assert.Contains("log: OpenURL: http://play.google.com/store/apps/details?id=com.ixlera.solitaire2018", game.Log);
+            Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
+        }
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 1, 12, 3);
+            game.Do("wait 6", "press rate_2", "wait 3");
+            Assert.Equal(Globals.gGameApp.GetGameText(24), Text(OpenDialog(DialogTypes.RAIT_DIALOG).gameObject, "bubble_root/bubble_text"));
+            Assert.DoesNotContain(game.Log, l => l.StartsWith("log: OpenURL"));
+            game.Do("press button_contact", "wait 2");
+            Assert.Contains(game.Log, l => l.StartsWith("log: OpenURL: mailto:"));
+            Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
+        }
+    }
+
+    [Fact]
+    public void TheNotificationRequestComesAfterLevelTenOfLocationTwoAndTurnsThemOn()
+    {
+        (string, string)[] profile = Won(1, 1, ("notiff_enabled", "no"), ("was_task_tutor", "yes"), ("level_chest", "1"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
+            .Concat(Enumerable.Range(1, 9).Select(level => ("lr_2_" + level, "3"))).ToArray();
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 2, 10, 3);
+            game.Do("wait 6");
+            Assert.Equal(Globals.gGameApp.GetGameText(46), Text(OpenDialog(DialogTypes.NOTIFICATION_REQUEST_DIALOG).gameObject));
+            game.Do("press button_yes", "wait 2");
+            Assert.Equal("yes", game.User.GetFlag("notiff_enabled"));
+            Assert.True(DevToDev.PushManager.PushNotificationsEnabled);
+            Assert.DoesNotContain(game.Exceptions, e => !e.Contains("CreateLevelStartDialog"));
+        }
+    }
+
+    [Fact]
+    public void UpdateInfoComesOnceAfterLevelFifteen()
+    {
+        (string, string)[] profile = Won(1, 1).Take(15).Append(("update_str", "400")).ToArray();
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 6");
+            Assert.Equal(Globals.gGameApp.GetGameText(501), Text(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG).gameObject));
+            Assert.Equal("501", game.User.GetFlag("update_str"));
+            game.Do("press button_ok", "wait 2");
+            Assert.Null(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void ANewLocationIsIntroducedOnFirstEntry()
+    {
+        using (GameSession game = new GameSession(Won(1, 1, ("level_chest", "1"), ("update_str", "501"))))
+        {
+            game.Do("wait 1");
+            Assert.Equal("2", game.User.GetFlag("location_presentation"));
+            game.Do("wait 4");
+            GameObject intro = game.Find("new_location_intro(Clone)");
+            Assert.Equal(Globals.gGameApp.GetGameText(51), Text(intro));
+            Assert.Equal(0f, game.Find("level_icon_button(Clone)").GetComponent<CanvasGroup>().alpha);
+            game.Do("wait 5");
+            Assert.False(intro);
+            Assert.Equal(1f, game.Find("level_icon_button(Clone)").GetComponent<CanvasGroup>().alpha);
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheHudCountsHeartsAndCoinsWithTheTimeToTheNextHeartAndItsButtonsOpenTheStore()
+    {
+        foreach (string button in new[] { "buy_hearts_button", "buy_coins_button" })
+        {
+            using (GameSession game = new GameSession(1250, 3, ("lr_1_1", "3")))
+            {
+                game.Do("wait 6");
+                GameObject hearts = game.Find("hud_top_hearts(Clone)");
+                Assert.Equal("3", Text(hearts, "text_label_count"));
+                Assert.Matches("^29:5[0-9]$", Text(hearts, "text_label_time"));
+                Assert.Equal("1 250", Text(game.Find("hud_top_coins(Clone)")));
+                game.User.m_unlimitedHeartsTimeLeft = 5430;
+                game.Do("wait 1");
+                Assert.False(hearts.transform.Find("text_label_count").gameObject.activeSelf);
+                Assert.True(hearts.transform.Find("infinity_sign").gameObject.activeSelf);
+                Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
+                game.Do("press " + button, "wait 1");
+                Assert.True(Opened(game, DialogTypes.STORE_DIALOG, "store_dialog", "GameApp.CreateStoreDialog"));
+            }
+        }
+    }
+
+    [Fact]
+    public void TheBackKeyAsksToQuitWhoseExitEndsTheProgramAndContinueCloses()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3")))
+        {
+            game.Do("wait 6", "back", "wait 2");
+            Assert.Equal(Globals.gGameApp.GetGameText(42), Text(OpenDialog(DialogTypes.ANDROID_EXIT_DIALOG).gameObject));
+            game.Do("press button_continue", "wait 2");
+            Assert.Null(OpenDialog(DialogTypes.ANDROID_EXIT_DIALOG));
+            game.Do("back", "wait 2", "press button_exit", "wait 1");
+            Assert.True(Engine.QuitRequested);
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheLevelsOptionsToMapAsksBeforeLeavingForTheMap()
+    {
+        using (GameSession game = new GameSession())
+        {
+            game.Do("wait 8", "back", "wait 2", "press button_to_map", "wait 3");
+            Assert.Equal(Globals.gGameApp.GetGameText(37), Text(OpenDialog(DialogTypes.EXIT_DIALOG).gameObject, "bubble_root/bubble_text"));
+            game.Do("press button_exit", "wait 6");
+            Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
             Assert.Empty(game.Exceptions);
         }
     }
