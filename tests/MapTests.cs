@@ -52,14 +52,6 @@ public class MapTests
         Globals.gGameApp.StartLoadScene("map");
     }
 
-    /// <summary>Whether that dialog is open, or, while its view is not in the project yet (another part's work),
-    /// whether the game asked for it (the creator that tried to load the view).</summary>
-    static bool Opened(GameSession game, DialogTypes type, string view, string creator)
-    {
-        if (Resources.Load("prefabs/dialogs/" + view) != null) return OpenDialog(type) != null;
-        return game.Exceptions.Any(e => e.Contains("GameApp.CreateDialog") && e.Contains(creator));
-    }
-
     static Dialog OpenDialog(DialogTypes type) { return Globals.gGameApp.GetDialog(type); }
 
     [Fact]
@@ -155,7 +147,7 @@ public class MapTests
             Assert.Null(OpenDialog(DialogTypes.ROULETTE_DIALOG));
             Assert.Empty(game.Exceptions);
             game.Do("wait 1", "press button_exit", "wait 4");
-            Assert.True(Opened(game, DialogTypes.BUY_CARDS_DIALOG, "buy_cards_dialog", "MapBoard.CreateLevelStartDialog"));
+            Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             Assert.Equal((1, 13), (Globals.gMapBackdId, Globals.gGameBoardId));
         }
     }
@@ -176,7 +168,7 @@ public class MapTests
             game.Do("wait 6");
             Assert.Equal("chest_charged", game.Find("chest_root").GetComponent<Animator>().CurrentClip);
             game.Do("press map_chest(Clone)", "wait 1");
-            Assert.True(Opened(game, DialogTypes.CHEST_DIALOG, "chest_dialog", "GameApp.CreateChestDialog"));
+            Assert.NotNull(OpenDialog(DialogTypes.CHEST_DIALOG));
         }
     }
 
@@ -205,7 +197,7 @@ public class MapTests
             Assert.NotEqual(GameTaskType.COLLECT_STARS, Globals.gActiveTask.m_type);
             Assert.Equal("0/" + Globals.gActiveTask.m_need, Globals.gActiveTask.m_have + "/" + Globals.gActiveTask.m_need);
             Assert.NotNull(game.Find("task_button(Clone)"));
-            Assert.DoesNotContain(game.Exceptions, e => !e.Contains("CreateLevelStartDialog"));
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -247,9 +239,9 @@ public class MapTests
             Assert.StartsWith("49:", Text(button));
             game.Do("press button_ok", "wait 2");
             Assert.Null(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG));
-            Assert.False(Opened(game, DialogTypes.STORE_DIALOG, "store_dialog", "GameApp.CreateStoreDialog"));
+            Assert.Null(OpenDialog(DialogTypes.STORE_DIALOG));
             game.Do("press offer_button(Clone)", "wait 1");
-            Assert.True(Opened(game, DialogTypes.STORE_DIALOG, "store_dialog", "GameApp.CreateStoreDialog"));
+            Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
         }
     }
 
@@ -362,7 +354,7 @@ public class MapTests
             game.Do("press button_yes", "wait 2");
             Assert.Equal("yes", game.User.GetFlag("notiff_enabled"));
             Assert.True(DevToDev.PushManager.PushNotificationsEnabled);
-            Assert.DoesNotContain(game.Exceptions, e => !e.Contains("CreateLevelStartDialog"));
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -417,7 +409,7 @@ public class MapTests
                 Assert.True(hearts.transform.Find("infinity_sign").gameObject.activeSelf);
                 Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
                 game.Do("press " + button, "wait 1");
-                Assert.True(Opened(game, DialogTypes.STORE_DIALOG, "store_dialog", "GameApp.CreateStoreDialog"));
+                Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
             }
         }
     }
