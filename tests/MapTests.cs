@@ -441,4 +441,236 @@ public class MapTests
             Assert.Empty(game.Exceptions);
         }
     }
+
+    // The rules the jobs rest on.
+
+    [Fact]
+    public void APathDragFlingsOneIconFurtherWhenFastAndStopsAtTheEnds()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_1_2", "2")))
+        {
+            game.Do("wait 6");
+            Assert.Equal(1f, game.Find("level_icon_button(Clone)#3").transform.localScale.x, 3);
+            Assert.Equal(0.6f, game.Find("level_icon_button(Clone)#7").transform.localScale.x, 3);
+            game.Do("drag 1000 960 100 960", "wait 2");
+            Assert.Equal(("8", 0f), Centred());
+            game.Do("drag 100 960 1000 960", "wait 2", "drag 100 960 1000 960", "wait 2");
+            Assert.Equal(("1", 0f), Centred());
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void RouletteWithTooFewCoinsSpinsNotAndOpensTheStoreAndTheLastHeartWinsUnlimitedHearts()
+    {
+        using (GameSession game = new GameSession(20, 15, ("lr_1_1", "3"), ("was_mix_cards_tutor", "yes")))
+        {
+            game.Do("wait 6", "press roulette_button(Clone)", "wait 2", "press button_spin", "wait 0.5");
+            Assert.Equal(Globals.gGameApp.GetGameText(5), Text(game.Find("not_enought_text(Clone)"), "text"));
+            game.Do("wait 1.5");
+            Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+            Assert.Equal((20, 0), (game.User.m_coins, game.User.GetIntFlag("mix_cards")));
+            Assert.Empty(game.Exceptions);
+        }
+        using (GameSession game = new GameSession(100, 1, ("lr_1_1", "3"), ("was_mix_cards_tutor", "yes")))
+        {
+            game.Do("wait 6", "press roulette_button(Clone)", "wait 2", "press button_spin", "wait 8");
+            Assert.Equal(70, game.User.m_coins);
+            Assert.Equal("yes", game.User.GetFlag("roulette_unlim"));
+            Assert.InRange(game.User.m_unlimitedHeartsTimeLeft, 2400, 2460);
+            Assert.Equal(0, game.User.GetIntFlag("mix_cards"));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void ATaskCountsOnlyItsCardsOrStarsWhileItRuns()
+    {
+        (GameTaskType type, string[] counted, string[] notCounted)[] cases =
+        {
+            (GameTaskType.COLLECT_SUIT_HEARTS, new[] { "7 hearts", "ace hearts" }, new[] { "7 diamonds", "king spades" }),
+            (GameTaskType.COLLECT_SUIT_SPADES_CLUBS, new[] { "2 spades", "queen clubs" }, new[] { "2 hearts", "9 diamonds" }),
+            (GameTaskType.COLLECT_HIGHT_CARDS, new[] { "jack clubs", "ace hearts" }, new[] { "10 spades", "2 hearts" }),
+            (GameTaskType.COLLECT_LOW_CARDS, new[] { "2 clubs", "10 hearts" }, new[] { "jack spades", "ace diamonds" }),
+            (GameTaskType.COLLECT_STARS, new string[0], new[] { "5 hearts", "king clubs" }),
+        };
+        foreach ((GameTaskType type, string[] counted, string[] notCounted) in cases)
+        {
+            GameTask task = new GameTask { m_type = type, m_need = 3 };
+            foreach (string card in counted.Concat(notCounted)) task.CardWasCollected(card.Split(' ')[0], card.Split(' ')[1]);
+            Assert.Equal(counted.Length, task.m_have);
+            Assert.Equal(counted.Length, task.m_collectedLastTime);
+        }
+        GameTask stars = new GameTask { m_type = GameTaskType.COLLECT_STARS, m_need = 5 };
+        stars.WasEarnedStars(3);
+        stars.WasEarnedStars(3);
+        stars.WasEarnedStars(3);
+        Assert.Equal(6, stars.m_have);
+        GameTask over = new GameTask { m_type = GameTaskType.COLLECT_SUIT_HEARTS, m_need = 5, m_activeTimeLeft = 0 };
+        over.CardWasCollected("7", "hearts");
+        Assert.Equal(0, over.m_have);
+    }
+
+    [Fact]
+    public void ATaskOnlyAfterLevelTwoTenAndOneTimedOutIsFollowedByAnEasierOfAnotherKind()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_2_9", "3")))
+        {
+            game.Do("wait 6");
+            Assert.Null(game.Find("task_button(Clone)"));
+            Assert.Null(Globals.gActiveTask);
+        }
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_2_10", "3"), ("was_task_tutor", "yes"), ("task_info", "cssc_2_40_200_10_0")))
+        {
+            game.Do("wait 6", "press task_button(Clone)", "wait 2");
+            TaskDialog dialog = (TaskDialog)OpenDialog(DialogTypes.TASK_DIALOG);
+            Assert.Equal(Globals.gGameApp.GetGameText(801), Text(dialog.gameObject, "header"));
+            Assert.Equal(Globals.gGameApp.GetGameText(813), Text(dialog.gameObject, "bubble_root/bubble_text"));
+            game.Do("press button_ok", "wait 3");
+            Assert.Equal(50, game.User.m_coins);
+            Assert.Equal(1, Globals.gActiveTask.m_difficulty);
+            Assert.NotEqual(GameTaskType.COLLECT_SUIT_SPADES_CLUBS, Globals.gActiveTask.m_type);
+            Assert.InRange(Globals.gActiveTask.m_activeTimeLeft, 7190f, 7200f);
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheFirstTaskAndAdventureAreIntroducedAndATapOnTheirButtonGoesOn()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_2_10", "3")))
+        {
+            game.Do("wait 8");
+            Assert.Equal("yes", game.User.GetFlag("was_task_tutor"));
+            Assert.NotNull(game.Find("task_button(Clone)(Clone)"));
+            game.Do("press task_button(Clone)", "wait 3");
+            Assert.Null(OpenDialog(DialogTypes.TUTORIAL_DIALOG));
+            Assert.NotNull(OpenDialog(DialogTypes.TASK_DIALOG));
+            Assert.Empty(game.Exceptions);
+        }
+        (string, string)[] profile = Won(1, 3, ("was_task_tutor", "yes"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
+            .Concat(Enumerable.Range(1, 10).Select(level => ("lr_4_" + level, "3"))).ToArray();
+        using (GameSession game = new GameSession(profile))
+        {
+            game.Do("wait 8");
+            Assert.NotNull(OpenDialog(DialogTypes.TUTORIAL_DIALOG));
+            game.Do("press adventure_button(Clone)", "wait 3");
+            Assert.Null(OpenDialog(DialogTypes.TUTORIAL_DIALOG));
+            Assert.Equal("map_back_1000", Location());
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void ABetterResultAddsOnlyTheNewStarsToTheChestAndAnOldLevelKeepsThePathInPlace()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "1"), ("lr_1_2", "2"), ("chest_stars", "3")))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 1, 1, 3);
+            game.Do("wait 6");
+            Assert.Equal("5/20", Text(game.Find("map_chest(Clone)")));
+            Assert.Equal(3, game.Find("level_icon_button(Clone)#1").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
+            Assert.Equal(("1", 0f), Centred());
+            Assert.Null(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
+            ReturnFromWonLevel(game, 1, 2, 1);
+            game.Do("wait 6");
+            Assert.Equal("5/20", Text(game.Find("map_chest(Clone)")));
+            Assert.Equal(2, game.User.GetLevelResult(1, 2));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheRateMoreGamesUpdateAndNotificationDialogsComeOnlyWhenTheirConditionsHold()
+    {
+        using (GameSession game = new GameSession(Won(1, 1).Take(11).Append(("was_rate", "yes")).ToArray()))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 1, 12, 3);
+            game.Do("wait 6");
+            Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
+            Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
+        }
+        using (GameSession game = new GameSession(Won(1, 1).Take(12).ToArray()))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 1, 13, 3);
+            game.Do("wait 6");
+            Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
+        }
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("after_more_games", "13"), ("more_games_click_mahjong", "yes")))
+        {
+            game.Do("wait 6");
+            Assert.Null(OpenDialog(DialogTypes.MORE_GAMES_DIALOG));
+            Assert.Equal(14, game.User.GetIntFlag("after_more_games"));
+        }
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("after_more_games", "14"), ("more_games_click_mahjong", "yes")))
+        {
+            game.Do("wait 6");
+            Assert.NotNull(OpenDialog(DialogTypes.MORE_GAMES_DIALOG));
+        }
+        using (GameSession game = new GameSession(Won(1, 1).Take(14).Append(("update_str", "400")).ToArray()))
+        {
+            game.Do("wait 6");
+            Assert.Null(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG));
+            Assert.Equal("501", game.User.GetFlag("update_str"));
+        }
+        (string, string)[] notifications = Won(1, 1, ("was_task_tutor", "yes"), ("level_chest", "1"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
+            .Concat(Enumerable.Range(1, 9).Select(level => ("lr_2_" + level, "3"))).ToArray();
+        using (GameSession game = new GameSession(notifications))
+        {
+            game.Do("wait 6");
+            ReturnFromWonLevel(game, 2, 10, 3);
+            game.Do("wait 6");
+            Assert.Null(OpenDialog(DialogTypes.NOTIFICATION_REQUEST_DIALOG));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void AnAdventureNotOpenYetSaysWhenAndOneTimedOutEndsWithItsButton()
+    {
+        using (GameSession game = new GameSession(Won(1, 1, ("lr_2_5", "3"), ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))))
+        {
+            game.Do("wait 6");
+            Assert.Equal(Globals.gGameApp.GetGameText(725), Text(game.Find("adventure_button(Clone)")));
+            game.Do("press adventure_button(Clone)", "wait 1");
+            Assert.Equal(Globals.gGameApp.GetGameText(726), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Null(Globals.gActiveAdventure);
+            Assert.Empty(game.Exceptions);
+        }
+        (string, string)[] timedOut = Won(1, 3, ("was_adv_tutor", "yes"), ("was_task_tutor", "yes"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"),
+                ("adventure_levels", "3_1_4_2_3_3_4_4_3_5_4_6_3_7"), ("adventure_time_left", "0"), ("adv_add_levels", "1"))
+            .Concat(Enumerable.Range(1, 10).Select(level => ("lr_4_" + level, "3"))).ToArray();
+        using (GameSession game = new GameSession(timedOut))
+        {
+            game.Do("wait 6");
+            Assert.Equal(Globals.gGameApp.GetGameText(595), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            game.Do("press button_ok", "wait 3");
+            Assert.Null(Globals.gActiveAdventure);
+            Assert.Equal("", game.User.GetFlag("adventure_levels"));
+            Assert.Equal(0, game.User.GetIntFlag("adv_add_levels"));
+            Assert.Null(game.Find("adventure_button(Clone)"));
+            Assert.Empty(game.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void AnOfferThatEndsShowsTheStoreOnceMoreAndItsButtonLeaves()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("active_offer", "com.ixlera.solitaire2018starter|12")))
+        {
+            game.Do("wait 6");
+            Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+            game.Do("press button_close", "wait 3");
+            Assert.Null(OpenDialog(DialogTypes.STORE_DIALOG));
+            Assert.NotNull(game.Find("offer_button(Clone)"));
+            game.Do("wait 6");
+            Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+            Assert.Null(Globals.gActiveOffer);
+            Assert.Null(game.Find("offer_button(Clone)"));
+            Assert.Empty(game.Exceptions);
+        }
+    }
 }
