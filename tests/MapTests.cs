@@ -169,6 +169,7 @@ public class MapTests
             Assert.Equal("chest_charged", game.Find("chest_root").GetComponent<Animator>().CurrentClip);
             game.Do("press map_chest(Clone)", "wait 1");
             Assert.NotNull(OpenDialog(DialogTypes.CHEST_DIALOG));
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -182,8 +183,6 @@ public class MapTests
             Assert.Equal("8/10", Text(dialog.gameObject, "text_label_progress"));
             Assert.Equal(string.Format(Globals.gGameApp.GetGameText(810), 10), Text(dialog.gameObject, "bubble_root/bubble_text"));
             game.Do("press button_ok", "wait 2");
-            Assert.NotNull(game.Find("task_button(Clone)"));
-
             ReturnFromWonLevel(game, 1, 3, 3);
             game.Do("wait 6");
             Assert.Equal(216f, game.Find("task_button(Clone)").transform.Find("progress").GetComponent<RectTransform>().sizeDelta.x, 1);
@@ -195,7 +194,7 @@ public class MapTests
             Assert.Equal("55", Text(game.Find("hud_top_coins(Clone)")));
             Assert.Equal(2, Globals.gActiveTask.m_difficulty);
             Assert.NotEqual(GameTaskType.COLLECT_STARS, Globals.gActiveTask.m_type);
-            Assert.Equal("0/" + Globals.gActiveTask.m_need, Globals.gActiveTask.m_have + "/" + Globals.gActiveTask.m_need);
+            Assert.Equal(0, Globals.gActiveTask.m_have);
             Assert.NotNull(game.Find("task_button(Clone)"));
             Assert.Empty(game.Exceptions);
         }
@@ -215,7 +214,7 @@ public class MapTests
             Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(720) + "23", Text(button));
             game.Do("press adventure_button(Clone)", "wait 2");
             Assert.Equal("map_back_1000", Location());
-            Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, LevelLabels().Select(t => t.GetComponent<Text>().text).Where(t => t.Length > 0));
+            Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, LevelLabels().Select(t => t.GetComponent<Text>().text));
             Assert.NotNull(game.Find("level_dragon_icon_button(Clone)"));
             Assert.Equal(Globals.gGameApp.GetGameText(722), Text(button, "text_label_header"));
             Assert.Equal("yes", game.User.GetFlag("was_adv_tutor"));
@@ -242,6 +241,7 @@ public class MapTests
             Assert.Null(OpenDialog(DialogTypes.STORE_DIALOG));
             game.Do("press offer_button(Clone)", "wait 1");
             Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -326,6 +326,7 @@ public class MapTests
             Assert.Equal("yes", game.User.GetFlag("was_rate"));
             Assert.Contains("log: OpenURL: http://play.google.com/store/apps/details?id=com.ixlera.solitaire2018", game.Log);
             Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
+            Assert.Empty(game.Exceptions);
         }
         using (GameSession game = new GameSession(profile))
         {
@@ -337,6 +338,7 @@ public class MapTests
             game.Do("press button_contact", "wait 2");
             Assert.Contains(game.Log, l => l.StartsWith("log: OpenURL: mailto:"));
             Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -410,6 +412,7 @@ public class MapTests
                 Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
                 game.Do("press " + button, "wait 1");
                 Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+                Assert.Empty(game.Exceptions);
             }
         }
     }
