@@ -39,6 +39,13 @@ public class MapTests
         return (label.GetComponent<Text>().text, label.position.x);
     }
 
+    /// <summary>That level's icon sits in the middle (to the pixel that the path's whole-pixel step leaves).</summary>
+    static void AssertCentred(string level)
+    {
+        Assert.Equal(level, Centred().level);
+        Assert.InRange(Centred().x, -1f, 1f);
+    }
+
     static string Location() { return GameObject.Find("BackLayerTransfered").transform.GetChild(0).name; }
 
     /// <summary>What GameBoard does for a level: notes the level and its result when it starts, saves the
@@ -60,13 +67,11 @@ public class MapTests
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_1_2", "2")))
         {
             game.Do("wait 6");
-            Assert.Equal(("3", 0f), Centred());
+            AssertCentred("3");
             game.Do("drag 800 960 400 960");
             Assert.InRange(LevelLabels().First(t => t.GetComponent<Text>().text == "3").position.x, -410f, -390f);
             game.Do("wait 1");
-            (string level, float x) = Centred();
-            Assert.Equal("5", level);
-            Assert.InRange(x, -1f, 1f);
+            AssertCentred("5");
             Assert.Empty(game.Exceptions);
         }
     }
@@ -78,10 +83,10 @@ public class MapTests
         {
             game.Do("wait 6");
             Assert.Equal("map_back_02", Location());
-            Assert.Equal("21", Centred().level);
+            AssertCentred("21");
             game.Do("press next_location_button", "wait 2");
             Assert.Equal("map_back_01", Location());
-            Assert.Equal(("20", 0f), Centred());
+            AssertCentred("20");
             game.Do("press next_location_button", "wait 2");
             Assert.Equal("map_back_02", Location());
             Assert.Empty(game.Exceptions);
@@ -108,7 +113,7 @@ public class MapTests
             game.Do("press button_ok", "wait 2", "press miniature_01", "wait 2");
             Assert.Equal("map_back_01", Location());
             Assert.False(GameObject.Find("BeforeBackLayer"));
-            Assert.Equal(("20", 0f), Centred());
+            AssertCentred("20");
             Assert.Empty(game.Exceptions);
         }
     }
@@ -138,17 +143,45 @@ public class MapTests
             ReturnFromWonLevel(game, 1, 12, 3);
             game.Do("wait 2");
             Assert.Equal("4/20", Text(game.Find("map_chest(Clone)")));
-            Assert.Equal(("12", 0f), Centred());
+            AssertCentred("12");
             game.Do("wait 3");
             Assert.Equal("7/20", Text(game.Find("map_chest(Clone)")));
             Assert.Equal(3, game.Find("level_icon_button(Clone)#12").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
-            Assert.Equal("13", Centred().level);
             Assert.NotNull(OpenDialog(DialogTypes.RAIT_DIALOG));
             Assert.Null(OpenDialog(DialogTypes.ROULETTE_DIALOG));
+            game.Do("wait 1");
+            AssertCentred("13");
             Assert.Empty(game.Exceptions);
-            game.Do("wait 1", "press button_exit", "wait 4");
+            game.Do("press button_exit", "wait 4");
             Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             Assert.Equal((1, 13), (Globals.gMapBackdId, Globals.gGameBoardId));
+        }
+    }
+
+    [Fact]
+    public void ALevelPlayedAndWonFromTheMapBringsItsStarsBackAndOffersTheNext()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "1"), ("was_undo_tutor", "yes"), ("was_add_star_tutor", "yes"), ("was_buy_5_card_tutor", "yes"), ("was_combo_tutor", "yes")))
+        {
+            game.Do("wait 6", "press level_icon_button(Clone)", "wait 2", "press button_play", "wait 12");
+            GameBoard board = (GameBoard)Globals.gGameApp.m_board;
+            Globals.gGameBoardCheatsEnabled = true; // the game's own cheat: any open card matches the deck card
+            for (int i = 0; i < 80 && board.m_cards.Count > 0; i++)
+            {
+                Card card = board.m_cards.FirstOrDefault(c => c.IsOpened() && board.IsUpperCard(c));
+                game.Do(card == null ? "press DecCardsCollider" : "press " + card.m_name + "_" + card.m_suit, "wait 0.5");
+            }
+            game.Do("wait 12", "press button_continue", "wait 3");
+            Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
+            Assert.Equal("0/20", Text(game.Find("map_chest(Clone)")));
+            game.Do("wait 5");
+            Assert.Equal(3, game.User.GetLevelResult(1, 1));
+            Assert.Equal("2/20", Text(game.Find("map_chest(Clone)")));
+            Assert.Equal(3, game.Find("level_icon_button(Clone)#1").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
+            AssertCentred("2");
+            Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
+            Assert.Equal(2, Globals.gGameBoardId);
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -456,9 +489,9 @@ public class MapTests
             Assert.Equal(1f, game.Find("level_icon_button(Clone)#3").transform.localScale.x, 3);
             Assert.Equal(0.6f, game.Find("level_icon_button(Clone)#7").transform.localScale.x, 3);
             game.Do("drag 1000 960 100 960", "wait 2");
-            Assert.Equal(("8", 0f), Centred());
+            AssertCentred("8");
             game.Do("drag 100 960 1000 960", "wait 2", "drag 100 960 1000 960", "wait 2");
-            Assert.Equal(("1", 0f), Centred());
+            AssertCentred("1");
             Assert.Empty(game.Exceptions);
         }
     }
@@ -574,7 +607,7 @@ public class MapTests
             game.Do("wait 6");
             Assert.Equal("5/20", Text(game.Find("map_chest(Clone)")));
             Assert.Equal(3, game.Find("level_icon_button(Clone)#1").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
-            Assert.Equal(("1", 0f), Centred());
+            AssertCentred("1");
             Assert.Null(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             ReturnFromWonLevel(game, 1, 2, 1);
             game.Do("wait 6");
