@@ -161,10 +161,12 @@ public class MapTests
     [Fact]
     public void ALevelPlayedAndWonFromTheMapBringsItsStarsBackAndOffersTheNext()
     {
-        using (GameSession game = new GameSession(("lr_1_1", "1"), ("was_undo_tutor", "yes"), ("was_add_star_tutor", "yes"), ("was_buy_5_card_tutor", "yes"), ("was_combo_tutor", "yes")))
+        using (GameSession game = new GameSession(("lr_1_1", "1"), ("was_undo_tutor", "yes"), ("was_add_star_tutor", "yes"), ("was_buy_5_card_tutor", "yes"), ("was_combo_tutor", "yes"),
+            ("was_task_tutor", "yes"), ("task_info", "cssc_1_0_100_5_3000")))
         {
             game.Do("wait 6", "press level_icon_button(Clone)", "wait 2", "press button_play", "wait 12");
             GameBoard board = (GameBoard)Globals.gGameApp.m_board;
+            int black = board.m_cards.Count(c => c.m_suit == "spades" || c.m_suit == "clubs");
             Globals.gGameBoardCheatsEnabled = true; // the game's own cheat: any open card matches the deck card
             for (int i = 0; i < 80 && board.m_cards.Count > 0; i++)
             {
@@ -181,6 +183,9 @@ public class MapTests
             AssertCentred("2");
             Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             Assert.Equal(2, Globals.gGameBoardId);
+            Assert.InRange(black, 2, 100);
+            Assert.Equal(black, Globals.gActiveTask.m_have);
+            Assert.Equal(216f * black / 100, game.Find("task_button(Clone)").transform.Find("progress").GetComponent<RectTransform>().sizeDelta.x, 1);
             Assert.Empty(game.Exceptions);
         }
     }
