@@ -9,22 +9,30 @@ using Xunit;
 /// <summary>The map screen's jobs, each run from the host as a player runs it.</summary>
 public class MapTests
 {
-    /// <summary>Profile flags: every level of these locations won with three stars.</summary>
-    static (string, string)[] Won(int fromBack, int toBack, params (string, string)[] more)
+    /// <summary>Profile flags: every level up to this one won with three stars, and more flags.</summary>
+    static (string, string)[] WonUpTo(int lastBack, int lastLevel, params (string, string)[] more)
     {
         List<(string, string)> flags = new List<(string, string)>();
-        for (int back = fromBack; back <= toBack; back++)
+        for (int back = 1; back <= lastBack; back++)
         {
-            for (int level = 1; level <= CommonFunctions.GetLevelsInLocationCount(back); level++) flags.Add(("lr_" + back + "_" + level, "3"));
+            int levels = back < lastBack ? CommonFunctions.GetLevelsInLocationCount(back) : lastLevel;
+            for (int level = 1; level <= levels; level++) flags.Add(("lr_" + back + "_" + level, "3"));
         }
         flags.AddRange(more);
         return flags.ToArray();
     }
 
+    /// <summary>The starter offer was shown before, so no offer comes by itself (it would after level 2-5).</summary>
+    static readonly (string, string) NoStarterOffer = ("last_enabled_offer", "com.ixlera.solitaire2018starter");
+
     static string Text(GameObject go, string path = "text_label")
     {
         return go.transform.Find(path).GetComponent<Text>().text;
     }
+
+    static string DialogText(DialogTypes type, string path = "text_label") { return Text(OpenDialog(type).gameObject, path); }
+
+    static int StarsOn(GameObject levelIcon) { return levelIcon.transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")); }
 
     /// <summary>The number labels of the level icons on the path (moved to the HUD layer by the map).</summary>
     static IEnumerable<Transform> LevelLabels()
@@ -79,7 +87,7 @@ public class MapTests
     [Fact]
     public void TheArrowsSwitchLocationAndALockedOneSaysSo()
     {
-        using (GameSession game = new GameSession(Won(1, 1, ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"))))
+        using (GameSession game = new GameSession(WonUpTo(1, 20, ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"))))
         {
             game.Do("wait 6");
             Assert.Equal("map_back_02", Location());
@@ -91,11 +99,11 @@ public class MapTests
             Assert.Equal("map_back_02", Location());
             Assert.Empty(game.Exceptions);
         }
-        using (GameSession game = new GameSession(Won(1, 1, ("update_str", "501"))))
+        using (GameSession game = new GameSession(WonUpTo(1, 20, ("update_str", "501"))))
         {
             game.Do("wait 6", "press next_location_button", "wait 1");
             Assert.Equal("map_back_01", Location());
-            Assert.Equal(Globals.gGameApp.GetGameText(45), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(45), DialogText(DialogTypes.INFO_DIALOG));
             Assert.Empty(game.Exceptions);
         }
     }
@@ -103,13 +111,13 @@ public class MapTests
     [Fact]
     public void TheMapButtonOpensTheLocationPickerWhereALockedLocationSaysSo()
     {
-        using (GameSession game = new GameSession(Won(1, 1, ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"))))
+        using (GameSession game = new GameSession(WonUpTo(1, 20, ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"))))
         {
             game.Do("wait 6", "press hud_bottom_map", "wait 1");
             Assert.Equal(Globals.gGameApp.GetGameText(51), game.Find("location_name").GetComponent<Text>().text);
             Assert.Equal("0/60", game.Find("location_stars_count").GetComponent<Text>().text);
             game.Do("press miniature_03", "wait 2");
-            Assert.Equal(Globals.gGameApp.GetGameText(44), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(44), DialogText(DialogTypes.INFO_DIALOG));
             game.Do("press button_ok", "wait 2", "press miniature_01", "wait 2");
             Assert.Equal("map_back_01", Location());
             Assert.False(GameObject.Find("BeforeBackLayer"));
@@ -124,11 +132,11 @@ public class MapTests
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_1_2", "1")))
         {
             game.Do("wait 6");
-            int[] stars = Enumerable.Range(1, 4).Select(k => game.Find("level_icon_button(Clone)#" + k).transform.Cast<Transform>().Count(t => t.name.StartsWith("star_"))).ToArray();
+            int[] stars = Enumerable.Range(1, 4).Select(k => StarsOn(game.Find("level_icon_button(Clone)#" + k))).ToArray();
             Assert.Equal(new[] { 3, 1, 0, 0 }, stars);
             Assert.NotNull(game.Find("level_icon_button(Clone)#3").transform.Find("active_level(Clone)"));
             game.Do("press level_icon_button(Clone)#4", "wait 1");
-            Assert.Equal(Globals.gGameApp.GetGameText(31), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(31), DialogText(DialogTypes.INFO_DIALOG));
             Assert.Empty(game.Exceptions);
         }
     }
@@ -136,7 +144,7 @@ public class MapTests
     [Fact]
     public void ReturningFromAWonLevelFliesTheStarsToTheChestMovesOnAndOpensTheNextDialogs()
     {
-        using (GameSession game = new GameSession(Won(1, 1).Take(11).Append(("chest_stars", "4")).ToArray()))
+        using (GameSession game = new GameSession(WonUpTo(1, 11, ("chest_stars", "4"))))
         {
             game.Do("wait 6");
             game.User.m_timeToFreeSpin = 0;
@@ -146,7 +154,7 @@ public class MapTests
             AssertCentred("12");
             game.Do("wait 3");
             Assert.Equal("7/20", Text(game.Find("map_chest(Clone)")));
-            Assert.Equal(3, game.Find("level_icon_button(Clone)#12").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
+            Assert.Equal(3, StarsOn(game.Find("level_icon_button(Clone)#12")));
             Assert.NotNull(OpenDialog(DialogTypes.RAIT_DIALOG));
             Assert.Null(OpenDialog(DialogTypes.ROULETTE_DIALOG));
             game.Do("wait 1");
@@ -179,7 +187,7 @@ public class MapTests
             game.Do("wait 5");
             Assert.Equal(3, game.User.GetLevelResult(1, 1));
             Assert.Equal("2/20", Text(game.Find("map_chest(Clone)")));
-            Assert.Equal(3, game.Find("level_icon_button(Clone)#1").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
+            Assert.Equal(3, StarsOn(game.Find("level_icon_button(Clone)#1")));
             AssertCentred("2");
             Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             Assert.Equal(2, Globals.gGameBoardId);
@@ -198,7 +206,7 @@ public class MapTests
             game.Do("wait 6");
             Assert.Equal("19/20", Text(game.Find("map_chest(Clone)")));
             game.Do("press map_chest(Clone)", "wait 1");
-            Assert.Equal(Globals.gGameApp.GetGameText(32), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(32), DialogText(DialogTypes.INFO_DIALOG));
             Assert.Empty(game.Exceptions);
         }
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("chest_stars", "20")))
@@ -241,8 +249,7 @@ public class MapTests
     [Fact]
     public void TheAdventureButtonFadesToTheAdventureWithItsLevelsAndTimer()
     {
-        (string, string)[] profile = Won(1, 3, ("was_adv_tutor", "yes"), ("was_task_tutor", "yes"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
-            .Concat(Enumerable.Range(1, 10).Select(level => ("lr_4_" + level, "3"))).ToArray();
+        (string, string)[] profile = WonUpTo(4, 10, ("was_adv_tutor", "yes"), ("was_task_tutor", "yes"), ("update_str", "501"), NoStarterOffer);
         using (GameSession game = new GameSession(profile))
         {
             game.Do("wait 6");
@@ -257,7 +264,7 @@ public class MapTests
             Assert.Equal(Globals.gGameApp.GetGameText(722), Text(button, "text_label_header"));
             Assert.Equal("yes", game.User.GetFlag("was_adv_tutor"));
             game.Do("press level_dragon_icon_button(Clone)", "wait 1");
-            Assert.Equal(Globals.gGameApp.GetGameText(27), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(27), DialogText(DialogTypes.INFO_DIALOG));
             game.Do("wait 1", "press button_ok", "wait 2", "press adventure_button(Clone)", "wait 2");
             Assert.Equal("map_back_04", Location());
             Assert.Empty(game.Exceptions);
@@ -267,7 +274,7 @@ public class MapTests
     [Fact]
     public void TheOfferButtonShowsTheOfferAndOpensTheStore()
     {
-        (string, string)[] profile = Won(1, 1).Take(15).Append(("update_str", "400")).Append(("active_offer", "com.ixlera.solitaire2018starter|3000")).ToArray();
+        (string, string)[] profile = WonUpTo(1, 15, ("update_str", "400"), ("active_offer", "com.ixlera.solitaire2018starter|3000"));
         using (GameSession game = new GameSession(profile))
         {
             game.Do("wait 6");
@@ -341,7 +348,7 @@ public class MapTests
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("after_more_games", "9")))
         {
             game.Do("wait 6");
-            Assert.Equal(Globals.gGameApp.GetGameText(20), Text(OpenDialog(DialogTypes.MORE_GAMES_DIALOG).gameObject, "ribbon/ribbon_text"));
+            Assert.Equal(Globals.gGameApp.GetGameText(20), DialogText(DialogTypes.MORE_GAMES_DIALOG, "ribbon/ribbon_text"));
             Assert.Equal(0, game.User.GetIntFlag("after_more_games"));
             game.Do("press button_mahjong", "wait 1");
             Assert.Contains("log: OpenURL: http://play.google.com/store/apps/details?id=com.ixlera.mahjong", game.Log);
@@ -355,7 +362,7 @@ public class MapTests
     [Fact]
     public void RateOpensTheStorePageForFourOrFiveStarsAndOffersContactBelow()
     {
-        (string, string)[] profile = Won(1, 1).Take(11).ToArray();
+        (string, string)[] profile = WonUpTo(1, 11);
         using (GameSession game = new GameSession(profile))
         {
             game.Do("wait 6");
@@ -371,7 +378,7 @@ public class MapTests
             game.Do("wait 6");
             ReturnFromWonLevel(game, 1, 12, 3);
             game.Do("wait 6", "press rate_2", "wait 3");
-            Assert.Equal(Globals.gGameApp.GetGameText(24), Text(OpenDialog(DialogTypes.RAIT_DIALOG).gameObject, "bubble_root/bubble_text"));
+            Assert.Equal(Globals.gGameApp.GetGameText(24), DialogText(DialogTypes.RAIT_DIALOG, "bubble_root/bubble_text"));
             Assert.DoesNotContain(game.Log, l => l.StartsWith("log: OpenURL"));
             game.Do("press button_contact", "wait 2");
             Assert.Contains(game.Log, l => l.StartsWith("log: OpenURL: mailto:"));
@@ -383,14 +390,13 @@ public class MapTests
     [Fact]
     public void TheNotificationRequestComesAfterLevelTenOfLocationTwoAndTurnsThemOn()
     {
-        (string, string)[] profile = Won(1, 1, ("notiff_enabled", "no"), ("was_task_tutor", "yes"), ("level_chest", "1"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
-            .Concat(Enumerable.Range(1, 9).Select(level => ("lr_2_" + level, "3"))).ToArray();
+        (string, string)[] profile = WonUpTo(2, 9, ("notiff_enabled", "no"), ("was_task_tutor", "yes"), NoStarterOffer);
         using (GameSession game = new GameSession(profile))
         {
             game.Do("wait 6");
             ReturnFromWonLevel(game, 2, 10, 3);
             game.Do("wait 6");
-            Assert.Equal(Globals.gGameApp.GetGameText(46), Text(OpenDialog(DialogTypes.NOTIFICATION_REQUEST_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(46), DialogText(DialogTypes.NOTIFICATION_REQUEST_DIALOG));
             game.Do("press button_yes", "wait 2");
             Assert.Equal("yes", game.User.GetFlag("notiff_enabled"));
             Assert.True(DevToDev.PushManager.PushNotificationsEnabled);
@@ -401,11 +407,11 @@ public class MapTests
     [Fact]
     public void UpdateInfoComesOnceAfterLevelFifteen()
     {
-        (string, string)[] profile = Won(1, 1).Take(15).Append(("update_str", "400")).ToArray();
+        (string, string)[] profile = WonUpTo(1, 15, ("update_str", "400"));
         using (GameSession game = new GameSession(profile))
         {
             game.Do("wait 6");
-            Assert.Equal(Globals.gGameApp.GetGameText(501), Text(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(501), DialogText(DialogTypes.UPDATE_INFO_DIALOG));
             Assert.Equal("501", game.User.GetFlag("update_str"));
             game.Do("press button_ok", "wait 2");
             Assert.Null(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG));
@@ -416,7 +422,7 @@ public class MapTests
     [Fact]
     public void ANewLocationIsIntroducedOnFirstEntry()
     {
-        using (GameSession game = new GameSession(Won(1, 1, ("level_chest", "1"), ("update_str", "501"))))
+        using (GameSession game = new GameSession(WonUpTo(1, 20, ("level_chest", "1"), ("update_str", "501"))))
         {
             game.Do("wait 1");
             Assert.Equal("2", game.User.GetFlag("location_presentation"));
@@ -461,7 +467,7 @@ public class MapTests
         using (GameSession game = new GameSession(("lr_1_1", "3")))
         {
             game.Do("wait 6", "back", "wait 2");
-            Assert.Equal(Globals.gGameApp.GetGameText(42), Text(OpenDialog(DialogTypes.ANDROID_EXIT_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(42), DialogText(DialogTypes.ANDROID_EXIT_DIALOG));
             game.Do("press button_continue", "wait 2");
             Assert.Null(OpenDialog(DialogTypes.ANDROID_EXIT_DIALOG));
             game.Do("back", "wait 2", "press button_exit", "wait 1");
@@ -476,7 +482,7 @@ public class MapTests
         using (GameSession game = new GameSession())
         {
             game.Do("wait 8", "back", "wait 2", "press button_to_map", "wait 3");
-            Assert.Equal(Globals.gGameApp.GetGameText(37), Text(OpenDialog(DialogTypes.EXIT_DIALOG).gameObject, "bubble_root/bubble_text"));
+            Assert.Equal(Globals.gGameApp.GetGameText(37), DialogText(DialogTypes.EXIT_DIALOG, "bubble_root/bubble_text"));
             game.Do("press button_exit", "wait 6");
             Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
             Assert.Empty(game.Exceptions);
@@ -589,8 +595,7 @@ public class MapTests
             Assert.NotNull(OpenDialog(DialogTypes.TASK_DIALOG));
             Assert.Empty(game.Exceptions);
         }
-        (string, string)[] profile = Won(1, 3, ("was_task_tutor", "yes"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
-            .Concat(Enumerable.Range(1, 10).Select(level => ("lr_4_" + level, "3"))).ToArray();
+        (string, string)[] profile = WonUpTo(4, 10, ("was_task_tutor", "yes"), ("update_str", "501"), NoStarterOffer);
         using (GameSession game = new GameSession(profile))
         {
             game.Do("wait 8");
@@ -611,7 +616,7 @@ public class MapTests
             ReturnFromWonLevel(game, 1, 1, 3);
             game.Do("wait 6");
             Assert.Equal("5/20", Text(game.Find("map_chest(Clone)")));
-            Assert.Equal(3, game.Find("level_icon_button(Clone)#1").transform.Cast<Transform>().Count(t => t.name.StartsWith("star_")));
+            Assert.Equal(3, StarsOn(game.Find("level_icon_button(Clone)#1")));
             AssertCentred("1");
             Assert.Null(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             ReturnFromWonLevel(game, 1, 2, 1);
@@ -625,7 +630,7 @@ public class MapTests
     [Fact]
     public void TheRateMoreGamesUpdateAndNotificationDialogsComeOnlyWhenTheirConditionsHold()
     {
-        using (GameSession game = new GameSession(Won(1, 1).Take(11).Append(("was_rate", "yes")).ToArray()))
+        using (GameSession game = new GameSession(WonUpTo(1, 11, ("was_rate", "yes"))))
         {
             game.Do("wait 6");
             ReturnFromWonLevel(game, 1, 12, 3);
@@ -633,7 +638,7 @@ public class MapTests
             Assert.Null(OpenDialog(DialogTypes.RAIT_DIALOG));
             Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
         }
-        using (GameSession game = new GameSession(Won(1, 1).Take(12).ToArray()))
+        using (GameSession game = new GameSession(WonUpTo(1, 12)))
         {
             game.Do("wait 6");
             ReturnFromWonLevel(game, 1, 13, 3);
@@ -651,14 +656,13 @@ public class MapTests
             game.Do("wait 6");
             Assert.NotNull(OpenDialog(DialogTypes.MORE_GAMES_DIALOG));
         }
-        using (GameSession game = new GameSession(Won(1, 1).Take(14).Append(("update_str", "400")).ToArray()))
+        using (GameSession game = new GameSession(WonUpTo(1, 14, ("update_str", "400"))))
         {
             game.Do("wait 6");
             Assert.Null(OpenDialog(DialogTypes.UPDATE_INFO_DIALOG));
             Assert.Equal("501", game.User.GetFlag("update_str"));
         }
-        (string, string)[] notifications = Won(1, 1, ("was_task_tutor", "yes"), ("level_chest", "1"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))
-            .Concat(Enumerable.Range(1, 9).Select(level => ("lr_2_" + level, "3"))).ToArray();
+        (string, string)[] notifications = WonUpTo(2, 9, ("was_task_tutor", "yes"), NoStarterOffer);
         using (GameSession game = new GameSession(notifications))
         {
             game.Do("wait 6");
@@ -672,22 +676,21 @@ public class MapTests
     [Fact]
     public void AnAdventureNotOpenYetSaysWhenAndOneTimedOutEndsWithItsButton()
     {
-        using (GameSession game = new GameSession(Won(1, 1, ("lr_2_5", "3"), ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"))))
+        using (GameSession game = new GameSession(WonUpTo(1, 20, ("lr_2_5", "3"), ("level_chest", "1"), ("location_presentation", "2"), ("update_str", "501"), NoStarterOffer)))
         {
             game.Do("wait 6");
             Assert.Equal(Globals.gGameApp.GetGameText(725), Text(game.Find("adventure_button(Clone)")));
             game.Do("press adventure_button(Clone)", "wait 1");
-            Assert.Equal(Globals.gGameApp.GetGameText(726), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(726), DialogText(DialogTypes.INFO_DIALOG));
             Assert.Null(Globals.gActiveAdventure);
             Assert.Empty(game.Exceptions);
         }
-        (string, string)[] timedOut = Won(1, 3, ("was_adv_tutor", "yes"), ("was_task_tutor", "yes"), ("update_str", "501"), ("last_enabled_offer", "com.ixlera.solitaire2018starter"),
-                ("adventure_levels", "3_1_4_2_3_3_4_4_3_5_4_6_3_7"), ("adventure_time_left", "0"), ("adv_add_levels", "1"))
-            .Concat(Enumerable.Range(1, 10).Select(level => ("lr_4_" + level, "3"))).ToArray();
+        (string, string)[] timedOut = WonUpTo(4, 10, ("was_adv_tutor", "yes"), ("was_task_tutor", "yes"), ("update_str", "501"), NoStarterOffer,
+            ("adventure_levels", "3_1_4_2_3_3_4_4_3_5_4_6_3_7"), ("adventure_time_left", "0"), ("adv_add_levels", "1"));
         using (GameSession game = new GameSession(timedOut))
         {
             game.Do("wait 6");
-            Assert.Equal(Globals.gGameApp.GetGameText(595), Text(OpenDialog(DialogTypes.INFO_DIALOG).gameObject));
+            Assert.Equal(Globals.gGameApp.GetGameText(595), DialogText(DialogTypes.INFO_DIALOG));
             game.Do("press button_ok", "wait 3");
             Assert.Null(Globals.gActiveAdventure);
             Assert.Equal("", game.User.GetFlag("adventure_levels"));
