@@ -31,7 +31,7 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
         public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
 
-        /// <summary>The object that a pressed finger touches this frame, when the host tapped it by name.</summary>
+        /// <summary>The object that a held finger touches, when the host tapped it by name (until it lifts).</summary>
         internal static GameObject PressedObject { get; private set; }
 
         /// <summary>Queues one frame's input change; each queued change is applied at the start of its own frame.</summary>
@@ -63,10 +63,10 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
+            if (s_up) PressedObject = null;
             s_down = false;
             s_up = false;
             s_keysDown.Clear();
-            PressedObject = null;
         }
 
         internal static void Reset()

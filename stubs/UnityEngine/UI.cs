@@ -1,6 +1,7 @@
 // Stand-in for Unity UI (Graphic, Image, Text, Selectable, Button), UnityEvents and the EventSystem.
 // A press finds the nearest active ancestor with a Button, as a finger's tap does, honours the CanvasGroups
-// that block raycasts or make it not interactable, sets currentSelectedGameObject and invokes onClick.
+// that block raycasts or make it not interactable and sets currentSelectedGameObject; the release over that
+// same button invokes onClick.
 using System;
 using System.Collections.Generic;
 
@@ -120,14 +121,23 @@ namespace UnityEngine.EventSystems
             if (current == this) current = null;
         }
 
-        /// <summary>Handles a finger that went down this frame: on the object the host named, or on the topmost
-        /// UI graphic under it.</summary>
+        Button m_pressedButton;
+
+        /// <summary>Handles the finger as Unity's input module does: going down on a button (the object the host
+        /// named, or the topmost UI graphic under it) selects it; lifting over that same button clicks it, so a
+        /// finger that drags off and lifts elsewhere clicks nothing.</summary>
         internal static void ProcessPress()
         {
-            if (!Input.GetMouseButtonDown(0) || current == null) return;
-            GameObject target = Input.PressedObject ?? RaycastUI(Input.mousePosition);
-            Button button = FindButton(target);
-            if (button == null) return;
+            if (current == null) return;
+            if (Input.GetMouseButtonDown(0))
+            {
+                current.m_pressedButton = FindButton(Input.PressedObject ?? RaycastUI(Input.mousePosition));
+                if (current.m_pressedButton != null) current.currentSelectedGameObject = current.m_pressedButton.gameObject;
+            }
+            if (!Input.GetMouseButtonUp(0) || current.m_pressedButton == null) return;
+            Button button = current.m_pressedButton;
+            current.m_pressedButton = null;
+            if (FindButton(Input.PressedObject ?? RaycastUI(Input.mousePosition)) != button) return;
             current.currentSelectedGameObject = button.gameObject;
             button.onClick.Invoke();
         }
