@@ -76,10 +76,14 @@ public class MapTests
         {
             game.Do("wait 6");
             AssertCentred("3");
-            game.Do("drag 800 960 400 960");
-            Assert.InRange(LevelLabels().First(t => t.GetComponent<Text>().text == "3").position.x, -410f, -390f);
+            game.Do("drag 540 380 940 380"); // the finger goes down on icon 3, which slides along under it
+            Assert.InRange(LevelLabels().First(t => t.GetComponent<Text>().text == "3").position.x, 390f, 410f);
             game.Do("wait 1");
-            AssertCentred("5");
+            AssertCentred("1");
+            Assert.Null(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
+            game.Do("tap 540 359", "wait 2"); // a tap on the centred icon's number
+            Assert.Equal(1, Globals.gGameBoardId);
+            Assert.NotNull(OpenDialog(DialogTypes.BUY_CARDS_DIALOG));
             Assert.Empty(game.Exceptions);
         }
     }
