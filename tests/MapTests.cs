@@ -120,6 +120,10 @@ public class MapTests
             game.Do("wait 6", "press hud_bottom_map", "wait 1");
             Assert.Equal(Globals.gGameApp.GetGameText(51), game.Find("location_name").GetComponent<Text>().text);
             Assert.Equal("0/60", game.Find("location_stars_count").GetComponent<Text>().text);
+            game.Do("drag 700 960 300 960", "wait 2");
+            Assert.Equal(Globals.gGameApp.GetGameText(52), game.Find("location_name").GetComponent<Text>().text);
+            Assert.Equal(Globals.gGameApp.GetGameText(48), game.Find("location_stars_count").GetComponent<Text>().text);
+            Assert.Null(OpenDialog(DialogTypes.INFO_DIALOG));
             game.Do("press miniature_03", "wait 2");
             Assert.Equal(Globals.gGameApp.GetGameText(44), DialogText(DialogTypes.INFO_DIALOG));
             game.Do("press button_ok", "wait 2", "press miniature_01", "wait 2");
