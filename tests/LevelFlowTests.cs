@@ -431,4 +431,51 @@ public class LevelFlowTests
 			Assert.Empty(game.Exceptions);
 		}
 	}
+
+	// --- 14. The level tester (a tester's build: the cheat buttons are there) ---
+
+	static GameObject ButtonWithText(string text)
+	{
+		return Board.m_overCardsAndHudLayer.transform.Cast<Transform>().Select(t => t.gameObject)
+			.Single(b => b.GetComponent<Button>() != null && b.transform.Find("text_label").GetComponent<Text>().text == text);
+	}
+
+	[Fact]
+	public void TestLevelButtonPlaysTheLevelByItselfRepeatsItAndWritesTheResults()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "level_tester_" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		string was = Directory.GetCurrentDirectory();
+		List<(string, string)> flags = Reached(1);
+		flags.Add(("lr_1_1", "3"));
+		try
+		{
+			Directory.SetCurrentDirectory(folder);
+			using (GameSession game = new GameSession(500, 5, flags.ToArray()))
+			{
+				Globals.gNeedCheatButtons = true;
+				LevelTesterInfo.m_iterationsCount = 3;
+				PlayFromMap(game, "level_icon_button(Clone)#2");
+				int hearts = game.User.m_hearts;
+				Press(game, "options", 2);
+				Press(game, "button_close", 2);
+				TapOn(game, ButtonWithText("test Level"));
+				Assert.True(Globals.gLevelTesterInfo.m_active);
+				for (int i = 0; i < 300 && Globals.gGameBoardId == 2; i++) game.Do("wait 1");
+				Assert.Equal(3, Globals.gGameBoardId);
+				string[] results = File.ReadAllLines(Path.Combine(folder, "level_test_result.txt"));
+				Assert.Equal(2, results.Length);
+				Assert.Matches(@"^Level - 1 2 lose - (\d) win - (\d) ", results[1]);
+				System.Text.RegularExpressions.Match counts = System.Text.RegularExpressions.Regex.Match(results[1], @"lose - (\d) win - (\d)");
+				Assert.Equal(3, int.Parse(counts.Groups[1].Value) + int.Parse(counts.Groups[2].Value));
+				Assert.Equal(hearts, game.User.m_hearts);
+				Assert.Empty(game.Exceptions);
+			}
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(was);
+			Directory.Delete(folder, true);
+		}
+	}
 }
