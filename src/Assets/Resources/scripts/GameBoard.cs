@@ -601,9 +601,6 @@ public partial class GameBoard : BaseBoard {
 			if (startTestLevelNSomeDelayAfterFailReaction) {
 				return;
 			}
-			if (m_additionalTask != null) {
-				m_additionalTask.ResetProgress();
-			}
 			if(m_aciveComboLenght >= Globals.gComboStartCardsCount) {
 				SoundsManager.Instance.PlaySound("end_combo");
 			} else {
@@ -611,6 +608,9 @@ public partial class GameBoard : BaseBoard {
 			}
 
 			FillUndoInfoFromOpenNewDeckCard(cardNameAndSuit);
+			if (m_additionalTask != null) {
+				m_additionalTask.ResetProgress();
+			}
 
 			if(m_dragonLevel && m_aciveComboLenght >= Globals.gComboStartCardsCount) {
 				StartFlyStoneToDragon();
