@@ -282,6 +282,8 @@ public class LevelFlowTests
 			for (int step = 1; step <= 3; step++)
 			{
 				Assert.Equal(step, Board.m_levelChestId);
+				Assert.Null(Open(DialogTypes.CHEST_DIALOG));
+				Assert.Equal(4, game.User.m_hearts); // one heart for the three steps
 				Assert.Equal(ObjectsIn("loc_2/level_chest_" + step), Board.m_cards.Count);
 				Assert.Same(deck, Board.m_deck);
 				TakeCardsUntil(game, n => Board.GetAllCardLockersByName("key_card").Count == 0);
@@ -292,6 +294,7 @@ public class LevelFlowTests
 			game.Do("wait 3");
 			Assert.NotNull(Open(DialogTypes.CHEST_DIALOG));
 			Assert.Equal(3, game.User.GetLevelResult(2, LevelsIn(2) + 1));
+			Assert.Equal(5, game.User.m_hearts);
 			int coins = game.User.m_coins;
 			Press(game, "button_ok", 8);
 			Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
@@ -361,6 +364,7 @@ public class LevelFlowTests
 			Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
 			Assert.Null(Globals.gActiveAdventure);
 			Assert.Equal("", game.User.GetFlag("adventure_levels"));
+			Assert.Equal("map_back_04", GameObject.Find("BackLayerTransfered").transform.GetChild(0).name);
 			Assert.Empty(game.Exceptions);
 		}
 	}
@@ -428,6 +432,52 @@ public class LevelFlowTests
 			game.Do("wait 3");
 			Assert.Equal("dragon_tutor_2", string.Join(" ", WalkTutorial(game)));
 			Assert.Equal("yes", game.User.GetFlag("was_dragon_tutor2"));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	static GameSession PlayAdventureLevelOne()
+	{
+		GameSession game = new GameSession(500, 5, OnAdventure(0));
+		game.Do("wait 8");
+		Press(game, "adventure_button(Clone)", 3);
+		PlayFromMap(game, "level_icon_button(Clone)");
+		Press(game, "button_ok", 2);
+		return game;
+	}
+
+	// an undo puts back the step the undone move had reached: a deck draw that broke the order too
+	[Fact]
+	public void ExtraTaskProgressComesBackWithTheUndoOfACardOrADraw()
+	{
+		using (GameSession game = PlayAdventureLevelOne())
+		{
+			Press(game, "8_spades");
+			Press(game, "7_hearts");
+			Assert.Equal(new[] { true, false }, Ticks());
+			Press(game, "DecCardsCollider", 2);
+			Assert.Equal(new[] { false, false }, Ticks());
+			Press(game, "Undo", 2);
+			Assert.Equal("7_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(new[] { true, false }, Ticks());
+			Press(game, "Undo", 2);
+			Assert.Equal(new[] { false, false }, Ticks());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void ExtraTaskDoneByItsCardsWinsWithoutTheLoseDialog()
+	{
+		using (GameSession game = PlayAdventureLevelOne())
+		{
+			Globals.gGameBoardCheatsEnabled = true;
+			foreach (string card in new[] { "8_spades", "7_hearts", "6_clubs", "5_spades", "4_diamonds", "3_hearts", "10_diamonds" }) Press(game, card);
+			Assert.Equal(new[] { true, true }, Ticks());
+			Press(game, "jack_hearts", 10);
+			Assert.Null(Open(DialogTypes.BUY_CARDS_DIALOG));
+			Assert.NotNull(Open(DialogTypes.WIN_DIALOG));
+			Assert.Equal(500, game.User.m_coins);
 			Assert.Empty(game.Exceptions);
 		}
 	}
