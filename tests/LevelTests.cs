@@ -1,0 +1,305 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The level's jobs (deal, deck, undo, boosters, combos and stars, hints, bomb/rocket/joker and the crown, win,
+// exit), each played from the host with taps through the game's own code, then the rules they rest on.
+public class LevelTests
+{
+	static readonly string[] s_tutors = { "undo", "combo", "add_star", "buy_5_card", "show_cards", "replace_cards", "remove_cards", "mix_cards", "joker", "bomb", "rocket" };
+
+	static GameBoard Board { get { return (GameBoard)Globals.gGameApp.m_board; } }
+
+	static string Face(Card card) { return card.m_name + "_" + card.m_suit; }
+
+	static Card CardNamed(string face) { return Board.m_cards.Single(c => Face(c) == face); }
+
+	/// <summary>The host line that taps this card where it shows its face (a joker shows "joker").</summary>
+	static string Tap(Card card) { return "press " + card.m_cardImageObj.GetComponent<Image>().sprite.name; }
+
+	static List<Card> Playable() { return Board.GetPossibleTurnCards(Board.m_deck.m_upperCardNameAnSuit); }
+
+	static (string, string)[] Flags(params (string, string)[] more)
+	{
+		return s_tutors.Select(t => ("was_" + t + "_tutor", "yes")).Concat(more).ToArray();
+	}
+
+	/// <summary>A new player in level 1-1, its tutorials seen, once the cards have opened.</summary>
+	static GameSession LevelOne(int coins = 200, params (string, string)[] more)
+	{
+		GameSession game = new GameSession(coins, 5, Flags(more.Append(("last_tutor_marker", "1_1")).ToArray()));
+		game.Do("wait 14");
+		Assert.True(Board.m_cardsUnfoldfinished);
+		return game;
+	}
+
+	/// <summary>A returning player who has passed location 1 up to the level before this one plays it from the map.</summary>
+	static GameSession FromMap(int level, int coins, params (string, string)[] more) { return FromMap(level, coins, new string[0], more); }
+
+	/// <summary>The same, with taps in the level-start dialog before play.</summary>
+	static GameSession FromMap(int level, int coins, string[] inDialog, params (string, string)[] more)
+	{
+		List<(string, string)> flags = Enumerable.Range(1, level - 1).Select(l => ("lr_1_" + l, "3")).ToList();
+		GameSession game = new GameSession(coins, 5, Flags(flags.Concat(more).ToArray()));
+		game.Do("wait 5", "press level_icon_button(Clone)#" + level, "wait 2");
+		game.Do(inDialog);
+		game.Do("press button_play", "wait 15");
+		Assert.Equal(level, Globals.gGameBoardId);
+		Assert.True(Board.m_cardsUnfoldfinished);
+		return game;
+	}
+
+	[Fact]
+	public void DealFliesTheLevelFileCardsInAndOpensTheTopOnes()
+	{
+		using (GameSession game = new GameSession(Flags(("last_tutor_marker", "1_1"))))
+		{
+			while (!(Globals.gGameApp.m_board is GameBoard) || Board.m_deck == null) game.Do("wait 0.03");
+			List<Card> cards = Board.m_cards.ToList();
+			Assert.All(cards, c => Assert.False(c.m_cardImageObj.activeSelf));
+			game.Do("wait 14");
+			string xml = ((TextAsset)Resources.Load("data/game_boards/loc_1/level_1")).text;
+			Assert.Equal(xml.Split("<Object").Length - 1, cards.Count);
+			Assert.All(cards, c => Assert.True(c.m_cardImageObj.activeSelf));
+			foreach (Card card in cards)
+			{
+				Vector3 p = card.transform.localPosition;
+				Assert.Contains("image=\"" + Face(card) + "\" center_pos=\"" + (p.x + 540) + " " + (960 - p.y) + "\"", xml);
+				Assert.Equal(Board.IsUpperCard(card), card.IsOpened());
+			}
+			Assert.Equal(new[] { "10_diamonds", "6_clubs", "7_hearts", "8_spades" }, cards.Where(c => c.IsOpened()).Select(Face).OrderBy(f => f));
+			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(new[] { "10_diamonds", "8_spades" }, Playable().Select(Face).OrderBy(f => f));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void DeckDrawsItsNextCardAndShakesTheCardsThatCouldHaveBeenPlayed()
+	{
+		using (GameSession game = LevelOne())
+		{
+			string next = Board.m_deck.m_deckCardNames[0];
+			int left = Board.m_deck.GetCardsInDeckLeftCount();
+			game.Do("press DecCardsCollider", "wait 0.3");
+			Assert.Equal("missTurnTrigger", CardNamed("8_spades").GetComponent<Animator>().CurrentClip);
+			Assert.Equal("missTurnTrigger", CardNamed("10_diamonds").GetComponent<Animator>().CurrentClip);
+			Assert.NotEqual("missTurnTrigger", CardNamed("7_hearts").GetComponent<Animator>().CurrentClip);
+			game.Do("wait 1");
+			Assert.Equal(left - 1, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Equal(next, Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(next, game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void UndoTakesBackABoardCardThenADrawEachForItsCoinsAndSaysWhenCoinsAreShort()
+	{
+		using (GameSession game = LevelOne(10))
+		{
+			Card eight = CardNamed("8_spades"), four = CardNamed("4_diamonds");
+			game.Do("press 8_spades", "wait 1.5");
+			Assert.True(four.IsOpened());
+			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
+			game.Do("press Undo", "wait 1.5");
+			Assert.Contains(eight, Board.m_cards);
+			Assert.Equal(new Vector3(90, 142, 0), eight.transform.localPosition);
+			Assert.False(four.IsOpened());
+			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(10, game.User.m_coins);
+			Assert.Equal("10", game.Find("UndoCost").transform.Find("text_label").GetComponent<Text>().text);
+
+			int left = Board.m_deck.GetCardsInDeckLeftCount();
+			string drawn = Board.m_deck.m_deckCardNames[0];
+			game.Do("press DecCardsCollider", "wait 1", "press Undo", "wait 1.5");
+			Assert.Equal(left, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(0, game.User.m_coins);
+
+			game.Do("press 8_spades", "wait 1.5", "press Undo", "wait 0.3");
+			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(Globals.gGameApp.GetGameText(5), game.Find("not_enought_text(Clone)").transform.Find("text").GetComponent<Text>().text);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	static void PlayWhilePossible(GameSession game)
+	{
+		for (List<Card> playable = Playable(); playable.Count > 0; playable = Playable()) game.Do(Tap(playable[0]), "wait 0.6");
+		game.Do("wait 1");
+	}
+
+	static Text CountText(GameSession game, string booster) { return game.Find(booster).transform.Find("count_text").GetComponent<Text>(); }
+
+	[Fact]
+	public void BoostersMixShowReplaceAndRemoveCards()
+	{
+		using (GameSession game = LevelOne(200, ("show_cards", "1"), ("replace_cards", "1"), ("remove_cards", "1"), ("mix_cards", "2")))
+		{
+			List<string> faces = Board.m_cards.Select(Face).OrderBy(f => f).ToList();
+			game.Do("press booster_mix_cards", "wait 3");
+			Assert.Equal(faces, Board.m_cards.Select(Face).OrderBy(f => f));
+			Assert.Equal(new[] { "10_diamonds", "8_spades" }, Playable().Select(Face).OrderBy(f => f));
+			Assert.Equal("1", CountText(game, "booster_mix_cards").text);
+
+			game.Do("press booster_show_cards", "wait 3");
+			Assert.All(Board.m_cards, c => Assert.True(c.IsOpened()));
+			Assert.Equal("+", CountText(game, "booster_show_cards").text);
+
+			PlayWhilePossible(game);
+			Assert.NotEmpty(Board.m_cards);
+			game.Do("press booster_replace_cards", "wait 3");
+			Assert.NotEmpty(Playable());
+			Assert.Equal(0, game.User.GetAbilitiesCount("replace_cards"));
+
+			int cards = Board.m_cards.Count, scores = Board.m_scores;
+			game.Do("press booster_remove_cards", "wait 1");
+			Assert.Equal(Globals.gGameApp.GetGameText(41), game.Find("info_string(Clone)").transform.Find("text_label").GetComponent<Text>().text);
+			Assert.Equal("+", CountText(game, "booster_remove_cards").text);
+			game.Do("press booster_remove_cards", "wait 1");
+			Assert.Equal("1", CountText(game, "booster_remove_cards").text);
+			Card upper = Board.m_cards.First(c => Board.IsUpperCard(c));
+			game.Do("press booster_remove_cards", "wait 1", Tap(upper), "wait 3");
+			Assert.Equal(cards - 1, Board.m_cards.Count);
+			Assert.DoesNotContain(upper, Board.m_cards);
+			Assert.Equal(scores + (Board.m_aciveComboLenght < Globals.gComboStartCardsCount ? Globals.gCardNotInComboScores : Globals.gCardInComboScores), Board.m_scores);
+			Assert.Equal(0, game.User.GetAbilitiesCount("remove_cards"));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void CombosShowTheirTextScoreMoreAndStarsFillThePanelAndAddDeckCards()
+	{
+		using (GameSession game = FromMap(3, 200, ("lr_1_3", "1"), ("replace_cards", "9")))
+		{
+			Image bar = game.Find("star_panel(Clone)").transform.Find("progress_bar/imageProgress").GetComponent<Image>();
+			int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
+			float fill = bar.fillAmount;
+			for (int played = 1; Board.m_cards.Count > 1; played++)
+			{
+				if (Playable().Count == 0) game.Do("press booster_replace_cards", "wait 3");
+				int scores = Board.m_scores;
+				game.Do(Tap(Playable()[0]), "wait 0.6");
+				Assert.Equal(played, Board.m_aciveComboLenght);
+				Assert.Equal(scores + (played < 5 ? Globals.gCardNotInComboScores : Globals.gCardInComboScores), Board.m_scores);
+				Assert.True(bar.fillAmount > fill || fill == 1);
+				fill = bar.fillAmount;
+				GameObject text = game.Find("start_combo_text(Clone)");
+				if (played == 5 || played == 10) Assert.Equal(Globals.gGameApp.GetGameText(played == 5 ? 450 : 451), text.transform.Find("text").GetComponent<Text>().text);
+				if (played == 8) Assert.Null(text);
+			}
+			game.Do("wait 2");
+			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
+			Assert.Equal(deckCards + 3, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	/// <summary>The largest x scale each object reaches while the game runs for that long.</summary>
+	static float[] MaxScales(GameSession game, float seconds, params GameObject[] objects)
+	{
+		float[] max = objects.Select(o => o.transform.localScale.x).ToArray();
+		for (float t = 0; t < seconds; t += 0.1f)
+		{
+			game.Do("wait 0.1");
+			for (int i = 0; i < objects.Length; i++) max[i] = Mathf.Max(max[i], objects[i].transform.localScale.x);
+		}
+		return max;
+	}
+
+	[Fact]
+	public void HintLevelPulsesThePlayableCardsAndTheDeckWhenStuck()
+	{
+		using (GameSession game = FromMap(2, 200))
+		{
+			Assert.True(Board.m_needHintPossibleMoves);
+			Card five = CardNamed("5_diamonds");
+			List<Card> others = Board.m_cards.Where(c => c != five).ToList();
+			float[] scales = MaxScales(game, 4.5f, Board.m_cards.Select(c => c.gameObject).ToArray());
+			Assert.True(scales[Board.m_cards.IndexOf(five)] > 1.05f);
+			Assert.All(others, c => Assert.Equal(1, scales[Board.m_cards.IndexOf(c)]));
+
+			for (int i = 0; i < 20 && Playable().Count > 0; i++) game.Do("press DecCardsCollider", "wait 1");
+			Assert.Empty(Playable());
+			GameObject deckCard = Board.m_deck.m_deckCardObjects[0];
+			scales = MaxScales(game, 4, Board.m_cards.Select(c => c.gameObject).Append(deckCard).ToArray());
+			Assert.True(scales.Last() > 1.05f);
+			Assert.All(scales.SkipLast(1), s => Assert.Equal(1, s));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	static Card CardWith(string booster) { return Board.m_cards.Single(c => c.AttachedBombOrRocket != null && c.AttachedBombOrRocket.m_name == booster); }
+
+	[Fact]
+	public void CrownAndLevelStartBoostersPutAJokerABombAndARocketUnderCards()
+	{
+		using (GameSession game = FromMap(1, 200, new[] { "press booster_rocket", "wait 1" }, ("lr_1_1", "3"), ("crown", "2"), ("booster_rocket", "1")))
+		{
+			Assert.Equal("0", game.User.GetFlag("crown"));
+			Assert.Equal(0, game.User.GetAbilitiesCount("booster_rocket"));
+			Card joker = Board.m_cards.Single(c => c.m_name == "joker");
+			Card[] boosters = { CardWith("booster_bomb_fx"), CardWith("booster_rocket_fx") };
+			Assert.Equal(3, boosters.Append(joker).Distinct().Count());
+			Assert.All(boosters.Append(joker), c => Assert.False(Board.IsUpperCard(c)));
+			for (int turn = 0; turn < 40 && boosters.Append(joker).Any(c => Board.m_cards.Contains(c)); turn++)
+			{
+				Card booster = boosters.FirstOrDefault(c => Board.m_cards.Contains(c) && Board.IsUpperCard(c));
+				if (booster != null)
+				{
+					string name = booster.AttachedBombOrRocket.m_name;
+					List<Card> around = Board.m_cards.Where(c => c != booster && c != joker && Board.IsUpperCard(c) && (name == "booster_bomb_fx"
+						? (c.transform.position - booster.transform.position).magnitude < 350 * Board.m_cardsLayerScale
+						: Mathf.Abs(c.transform.position.x - booster.transform.position.x) < 160 * Board.m_cardsLayerScale)).ToList();
+					game.Do("press " + name, "wait 3");
+					Assert.DoesNotContain(booster, Board.m_cards);
+					Assert.DoesNotContain(Board.m_cardLockers, l => l.m_name == name);
+					Assert.All(around, c => Assert.DoesNotContain(c, Board.m_cards));
+				}
+				else if (Board.m_cards.Contains(joker) && Board.IsUpperCard(joker))
+				{
+					Assert.Contains(joker, Playable());
+					game.Do("press joker", "wait 1.5");
+					Assert.Equal("joker_wild", Board.m_deck.m_upperCardNameAnSuit);
+					Assert.Equal(Board.m_cards.Where(c => c.IsOpened() && Board.IsUpperCard(c)), Playable());
+				}
+				else game.Do(Playable().Count > 0 ? Tap(Playable()[0]) : "press DecCardsCollider", "wait 1");
+			}
+			Assert.DoesNotContain(Board.m_cards, c => boosters.Contains(c) || c == joker);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void WinRunsTheDeckCarouselThenTheWinDialogSavesStarsAndCrownReturnsTheHeartAndGoesToTheMap()
+	{
+		using (GameSession game = FromMap(11, 200, ("crown", "1"), ("replace_cards", "20")))
+		{
+			Assert.Equal(4, game.User.m_hearts);
+			for (int turn = 0; turn < 30 && Board.m_cards.Count > 0; turn++)
+			{
+				if (Playable().Count == 0) game.Do("press booster_replace_cards", "wait 3");
+				game.Do(Tap(Playable()[0]), "wait 0.6");
+			}
+			GameObject deckCard = Board.m_deck.m_deckCardObjects[0];
+			game.Do("wait 0.5");
+			Assert.Equal("deckCardFinalCaruselTrigger", deckCard.GetComponent<Animator>().CurrentClip);
+			Assert.Null(Globals.gGameApp.GetDialog(DialogTypes.WIN_DIALOG));
+			game.Do("wait 6");
+			Dialog win = Globals.gGameApp.GetDialog(DialogTypes.WIN_DIALOG);
+			Assert.NotNull(win);
+			Assert.Equal(3, win.transform.Cast<Transform>().Count(t => t.name == "win_dialog_star(Clone)" && t.gameObject.activeSelf));
+			Assert.True(win.transform.Find("back/crown_full").gameObject.activeSelf);
+			Assert.Equal(3, game.User.GetLevelResult(1, 11));
+			Assert.Equal("2", game.User.GetFlag("crown"));
+			Assert.Equal(5, game.User.m_hearts);
+			game.Do("press button_continue", "wait 6");
+			Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+}
