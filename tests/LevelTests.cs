@@ -89,8 +89,9 @@ public class LevelTests
 			Assert.NotEqual("missTurnTrigger", CardNamed("7_hearts").GetComponent<Animator>().CurrentClip);
 			game.Do("wait 1");
 			Assert.Equal(left - 1, Board.m_deck.GetCardsInDeckLeftCount());
-			Assert.Equal(next, Board.m_deck.m_upperCardNameAnSuit);
-			Assert.Equal(next, game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
+			string drawn = Board.m_deck.m_upperCardNameAnSuit;
+			Assert.True(drawn == next || (next.StartsWith("9_") && !drawn.StartsWith("9_")));  // never the same rank twice
+			Assert.Equal(drawn, game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
 			Assert.Empty(game.Exceptions);
 		}
 	}
@@ -113,15 +114,19 @@ public class LevelTests
 			Assert.Equal("10", game.Find("UndoCost").transform.Find("text_label").GetComponent<Text>().text);
 
 			int left = Board.m_deck.GetCardsInDeckLeftCount();
-			string drawn = Board.m_deck.m_deckCardNames[0];
-			game.Do("press DecCardsCollider", "wait 1", "press Undo", "wait 1.5");
+			game.Do("press DecCardsCollider", "wait 1");
+			string drawn = Board.m_deck.m_upperCardNameAnSuit;
+			game.Do("press Undo", "wait 1.5");
 			Assert.Equal(left, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Equal(drawn, Board.m_deck.m_deckCardNames[0]);
 			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
 			Assert.Equal(0, game.User.m_coins);
 
 			game.Do("press 8_spades", "wait 1.5", "press Undo", "wait 0.3");
 			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
 			Assert.Equal(Globals.gGameApp.GetGameText(5), game.Find("not_enought_text(Clone)").transform.Find("text").GetComponent<Text>().text);
+			game.Do("wait 2");
+			Assert.NotNull(Open(DialogTypes.STORE_DIALOG));
 			Assert.Empty(game.Exceptions);
 		}
 	}
@@ -303,6 +308,33 @@ public class LevelTests
 		}
 	}
 
+	static Dialog Open(DialogTypes type) { return Globals.gGameApp.GetDialog(type); }
+
+	[Fact]
+	public void OptionsToMapAsksFirstAndTheBackKeyOpensAndClosesTheOptions()
+	{
+		using (GameSession game = LevelOne())
+		{
+			game.Do("press options", "wait 2", "press button_to_map", "wait 3");
+			Assert.Null(Open(DialogTypes.OPTIONS_DIALOG));
+			Assert.NotNull(Open(DialogTypes.EXIT_DIALOG));
+			game.Do("press button_continue", "wait 2");
+			Assert.Equal(0, Globals.gGameApp.GetDialogsCount());
+			game.Do("press 8_spades", "wait 1");
+			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
+
+			game.Do("back", "wait 2");
+			Assert.NotNull(Open(DialogTypes.OPTIONS_DIALOG));
+			game.Do("back", "wait 2");
+			Assert.Equal(0, Globals.gGameApp.GetDialogsCount());
+
+			game.Do("back", "wait 2", "press button_to_map", "wait 3", "press button_exit", "wait 6");
+			Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
+			Assert.Equal(4, game.User.m_hearts);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
 	// ---------------------------------------------------------------- the rules the jobs rest on
 
 	static readonly string[] s_levelOneRun = { "8_spades", "7_hearts", "6_clubs", "5_spades", "4_diamonds", "3_hearts" };
@@ -332,6 +364,222 @@ public class LevelTests
 			Assert.NotNull(game.Find("Undo"));
 			game.Do("press Undo", "wait 1.5");
 			Assert.Contains(CardNamed("10_diamonds"), Board.m_cards);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void DealWithNoMatchingTopCardSwapsInADeckCardThatMatches()
+	{
+		using (GameSession game = new GameSession(Flags(("last_tutor_marker", "1_1"))))
+		{
+			while (!(Globals.gGameApp.m_board is GameBoard) || Board.m_deck == null) game.Do("wait 0.03");
+			Board.m_deck.SetUpperCardNameAndSuit("2_clubs");
+			game.Do("wait 14");
+			Assert.NotEmpty(Playable());
+			Assert.Contains("2_clubs", Board.m_deck.m_deckCardNames);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void DrawsWithNoMoveEndInAForcedPlayableCard()
+	{
+		using (GameSession game = LevelOne())
+		{
+			foreach (string face in s_levelOneRun) game.Do("press " + face, "wait 0.6");
+			game.Do("wait 1");
+			Assert.Empty(Playable());
+			for (int i = 0; i < Board.m_deck.m_deckCardNames.Count; i++) Board.m_deck.m_deckCardNames[i] = (i % 2 == 0 ? "5_" : "2_") + "clubs";
+			int draws = 0;
+			while (Playable().Count == 0 && draws < 10)
+			{
+				game.Do("press DecCardsCollider", "wait 1");
+				draws++;
+			}
+			Assert.InRange(draws, 3, 4);
+			Assert.Equal("jack", Board.m_deck.m_upperCardName);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void UndoWaitsForTheCardToLandAndKeepsWhatTheShowCardsBoosterOpened()
+	{
+		using (GameSession game = LevelOne(200, ("show_cards", "1")))
+		{
+			game.Do("press booster_show_cards", "wait 3", "press 8_spades", "press Undo", "wait 1.5");
+			Assert.DoesNotContain(Board.m_cards, c => Face(c) == "8_spades");
+			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal(0, Board.m_deck.m_undoMakedCount);
+			game.Do("press Undo", "wait 1.5");
+			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.True(CardNamed("4_diamonds").IsOpened());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void UndoTakesADeckCardBackFromSpicesAndGivesThemTheirHitBack()
+	{
+		List<(string, string)> flags = new List<(string, string)> { ("last_tutor_marker", "14_1"), ("level_chest", "13"), ("was_adv_tutor", "yes"), ("was_task_tutor", "yes") };
+		for (int loc = 1; loc < 14; loc++)
+		{
+			flags.Add(("lr_" + loc + "_1", "3"));
+			flags.Add(("lr_" + loc + "_" + CommonFunctions.GetLevelsInLocationCount(loc), "3"));
+		}
+		using (GameSession game = new GameSession(200, 5, Flags(flags.ToArray())))
+		{
+			game.Do("wait 20", "press level_icon_button(Clone)", "wait 2", "press button_play", "wait 15");
+			CardsLocker spices = Board.m_cardLockers.Single(l => l.m_name == "spices_card");
+			string deckCard = Board.m_deck.m_upperCardNameAnSuit;
+			game.Do("press spices_card", "wait 3");
+			Assert.Equal(1, spices.m_health);
+			Assert.NotEqual(deckCard, Board.m_deck.m_upperCardNameAnSuit);
+			game.Do("press Undo", "wait 3");
+			Assert.Equal(2, spices.m_health);
+			Assert.Same(spices, spices.AttachedCard.AttachedLocker);
+			Assert.Equal(deckCard, Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal("10", game.Find("UndoCost").transform.Find("text_label").GetComponent<Text>().text);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void LockedBoosterSaysSoAndKeepsItsCount()
+	{
+		using (GameSession game = new GameSession(200, 5, ("last_tutor_marker", "1_1"), ("was_undo_tutor", "yes"), ("replace_cards", "1")))
+		{
+			game.Do("wait 14", "press booster_replace_cards", "wait 2");
+			Assert.Equal(Globals.gGameApp.GetGameText(17), Open(DialogTypes.INFO_DIALOG).transform.Find("text_label").GetComponent<Text>().text);
+			Assert.Equal(1, game.User.GetAbilitiesCount("replace_cards"));
+			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void RemoveCardModeHoldsTheDeckAndTheOtherBoosters()
+	{
+		using (GameSession game = LevelOne(200, ("remove_cards", "1"), ("show_cards", "1")))
+		{
+			int left = Board.m_deck.GetCardsInDeckLeftCount();
+			game.Do("press booster_remove_cards", "wait 1", "press DecCardsCollider", "wait 1", "press booster_show_cards", "wait 2");
+			Assert.Equal(left, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Equal(1, game.User.GetAbilitiesCount("show_cards"));
+			Assert.False(CardNamed("3_hearts").IsOpened());
+			game.Do("press booster_remove_cards", "wait 1", "press DecCardsCollider", "wait 1");
+			Assert.Equal(1, game.User.GetAbilitiesCount("remove_cards"));
+			Assert.Equal(left - 1, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void ShowCardsOpensFiveOfSevenClosedCards()
+	{
+		using (GameSession game = FromMap(10, 200, ("show_cards", "1")))
+		{
+			List<Card> closed = Board.m_cards.Where(c => !c.IsOpened()).ToList();
+			Assert.Equal(7, closed.Count);
+			game.Do("press booster_show_cards", "wait 3");
+			Assert.Equal(5, closed.Count(c => c.IsOpened()));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void ADrawEndsTheComboAndItsBubble()
+	{
+		using (GameSession game = LevelOne())
+		{
+			foreach (string face in s_levelOneRun.Take(5)) game.Do("press " + face, "wait 0.6");
+			Assert.NotNull(game.Find("EndCombo"));
+			game.Do("press DecCardsCollider", "wait 1");
+			Assert.Equal(0, Board.m_aciveComboLenght);
+			Assert.Null(game.Find("EndCombo"));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void StarsAddNoDeckCardsBeforeLevelTwoIsPassed()
+	{
+		using (GameSession game = LevelOne())
+		{
+			int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
+			foreach (string face in s_levelOneRun) game.Do("press " + face, "wait 0.6");
+			game.Do("wait 3");
+			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
+			Assert.Equal(deckCards, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void EachDeckCardLeftAtTheWinAddsAThirdOfAComboCardToTheScore()
+	{
+		using (GameSession game = LevelOne(200, ("replace_cards", "3")))
+		{
+			foreach (string face in s_levelOneRun.Take(4)) game.Do("press " + face, "wait 0.6");
+			game.Do("press DecCardsCollider", "wait 1");
+			for (int turn = 0; turn < 10 && Board.m_cards.Count > 1; turn++)
+			{
+				if (Playable().Count == 0) game.Do("wait 1", "press booster_replace_cards", "wait 3");
+				game.Do(Tap(Playable()[0]), "wait 0.6");
+			}
+			if (Playable().Count == 0) game.Do("wait 1", "press booster_replace_cards", "wait 3");
+			Assert.Equal(7 * Globals.gCardNotInComboScores, Board.m_scores);
+			game.Do(Tap(Playable()[0]), "wait 8");
+			Assert.Equal(8 * Globals.gCardNotInComboScores + 14 * (Globals.gCardInComboScores / 3), Board.m_scores);
+			Assert.Equal(3, Open(DialogTypes.WIN_DIALOG).transform.Cast<Transform>().Count(t => t.name == "win_dialog_star(Clone)" && t.gameObject.activeSelf));
+			Assert.Equal(3, game.User.GetLevelResult(1, 1));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AWinWithNoComboAndAnEmptyDeckEarnsOneStarWithoutACarousel()
+	{
+		using (GameSession game = LevelOne(200, ("replace_cards", "3")))
+		{
+			foreach (string face in s_levelOneRun.Take(4)) game.Do("press " + face, "wait 0.6");
+			while (Board.m_deck.GetCardsInDeckLeftCount() > 0) game.Do("press DecCardsCollider", "wait 0.6");
+			for (int turn = 0; turn < 10 && Board.m_cards.Count > 0; turn++)
+			{
+				if (Playable().Count == 0) game.Do("wait 1", "press booster_replace_cards", "wait 3");
+				game.Do(Tap(Playable()[0]), "wait 0.6");
+			}
+			Assert.Empty(Board.m_cards);
+			game.Do("wait 1.5");
+			Dialog win = Open(DialogTypes.WIN_DIALOG);
+			game.Do("wait 4");
+			Assert.Equal(1, win.transform.Cast<Transform>().Count(t => t.name == "win_dialog_star(Clone)" && t.gameObject.activeSelf));
+			Assert.Equal(1, game.User.GetLevelResult(1, 1));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void LeavingALevelWithACrownWarnsThatItIsLost()
+	{
+		using (GameSession game = FromMap(11, 200, ("crown", "1")))
+		{
+			game.Do("press options", "wait 2", "press button_to_map", "wait 3");
+			Assert.Equal(Globals.gGameApp.GetGameText(18), Open(DialogTypes.EXIT_DIALOG).transform.Find("bubble_root/bubble_text").GetComponent<Text>().text);
+			game.Do("press button_exit", "wait 6");
+			Assert.Equal("0", game.User.GetFlag("crown"));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void APassedHintLevelGivesNoHints()
+	{
+		using (GameSession game = FromMap(2, 200, ("lr_1_2", "3")))
+		{
+			float[] scales = MaxScales(game, 4.5f, Board.m_cards.Select(c => c.gameObject).ToArray());
+			Assert.All(scales, s => Assert.Equal(1, s));
 			Assert.Empty(game.Exceptions);
 		}
 	}
