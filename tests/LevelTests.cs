@@ -311,14 +311,14 @@ public class LevelTests
 	static Dialog Open(DialogTypes type) { return Globals.gGameApp.GetDialog(type); }
 
 	[Fact]
-	public void OptionsToMapAsksFirstAndTheBackKeyOpensAndClosesTheOptions()
+	public void OptionsToMapAsksFirstAndTheBackKeyClosesWhatIsOpenOrOpensTheOptions()
 	{
 		using (GameSession game = LevelOne())
 		{
 			game.Do("press options", "wait 2", "press button_to_map", "wait 3");
 			Assert.Null(Open(DialogTypes.OPTIONS_DIALOG));
 			Assert.NotNull(Open(DialogTypes.EXIT_DIALOG));
-			game.Do("press button_continue", "wait 2");
+			game.Do("back", "wait 2");
 			Assert.Equal(0, Globals.gGameApp.GetDialogsCount());
 			game.Do("press 8_spades", "wait 1");
 			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
@@ -328,7 +328,7 @@ public class LevelTests
 			game.Do("back", "wait 2");
 			Assert.Equal(0, Globals.gGameApp.GetDialogsCount());
 
-			game.Do("back", "wait 2", "press button_to_map", "wait 3", "press button_exit", "wait 6");
+			game.Do("press options", "wait 2", "press button_to_map", "wait 3", "press button_exit", "wait 6");
 			Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
 			Assert.Equal(4, game.User.m_hearts);
 			Assert.Empty(game.Exceptions);
