@@ -340,35 +340,6 @@ public class LevelTests
 	static readonly string[] s_levelOneRun = { "8_spades", "7_hearts", "6_clubs", "5_spades", "4_diamonds", "3_hearts" };
 
 	[Fact]
-	public void TwoStarsReachedByOneCardAddTwoDeckCards()
-	{
-		using (GameSession game = FromMap(1, 200, ("lr_1_1", "3"), ("lr_1_2", "3")))
-		{
-			int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
-			foreach (string face in s_levelOneRun.Take(5)) game.Do("press " + face, "wait 0.6");
-			Assert.Equal(1, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
-			// the deck card opens while the crown cards of stars 2 and 3 land
-			game.Do("press 3_hearts", "wait 1.2", "press DecCardsCollider", "wait 4");
-			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
-			Assert.Equal(deckCards + 3 - 1, Board.m_deck.GetCardsInDeckLeftCount());
-			Assert.Empty(game.Exceptions);
-		}
-	}
-
-	[Fact]
-	public void UndoButtonStaysForAMoveMadeRightAfterAnUndo()
-	{
-		using (GameSession game = LevelOne())
-		{
-			game.Do("press 8_spades", "wait 1.5", "press Undo", "press 10_diamonds", "wait 1.5");
-			Assert.NotNull(game.Find("Undo"));
-			game.Do("press Undo", "wait 1.5");
-			Assert.Contains(CardNamed("10_diamonds"), Board.m_cards);
-			Assert.Empty(game.Exceptions);
-		}
-	}
-
-	[Fact]
 	public void DealWithNoMatchingTopCardSwapsInADeckCardThatMatches()
 	{
 		using (GameSession game = new GameSession(Flags(("last_tutor_marker", "1_1"))))

@@ -13,14 +13,13 @@ public class GameDeck : MonoBehaviour
     public int					m_undoMakedCount;
 	public GameObject			m_endHandObj;
     LTDescr                     m_ednHadnAlphaImageTweenDesc;
-    LTDescr                     m_undoHideTweenDesc;
 	public BoxCollider2D		m_boxColliderUndo;
 	public BoxCollider2D		m_boxColliderDeck;
 	Canvas						m_canvas;
 	public GameObject			m_upperCardObj;
 	private Image				m_upperCardImage;
 	bool                        m_undoButtonHided = true;
-    List<int>                   m_needAddFlyedFromStarCardIds = new List<int>();
+    int                         m_needAddFlyedFromStarCardId = -1;
 	public bool                 m_inMakeUndoCardFromDeck;
 	public GameObject			m_deckCardsColliderObj;
 	List<Card>					m_flayedToDeckCards = new List<Card>();
@@ -345,11 +344,6 @@ public class GameDeck : MonoBehaviour
 
 	public void ShowUndoImage()
 	{
-		if (m_undoHideTweenDesc != null)
-		{
-			LeanTween.cancel(m_undoHideTweenDesc.id);
-			m_undoHideTweenDesc = null;
-		}
 		m_undoButtonHided = false;
 		m_undoObj.SetActive(true);
 		LeanTween.value(m_undoObj, m_undoImage.color.a, 1.0f, 0.5f).setOnUpdate( (float value)=>
@@ -372,14 +366,13 @@ public class GameDeck : MonoBehaviour
 		LeanTween.alphaCanvas(undoCostCanvasGroup, 0, 0.5f);
 
 
-		m_undoHideTweenDesc = LeanTween.value(m_undoObj, m_undoImage.color.a, 0, 0.5f).setOnUpdate( (float value)=>
+		LeanTween.value(m_undoObj, m_undoImage.color.a, 0, 0.5f).setOnUpdate( (float value)=>
 		{
 			Color col = new Color(1,1,1,value);
 			m_undoImage.color = col;
 		}).setOnComplete (()=> 
 		{
 			m_undoObj.SetActive(false);
-			m_undoHideTweenDesc = null;
 		});
 	}
 
@@ -569,17 +562,17 @@ public class GameDeck : MonoBehaviour
         {
             m_updatesFromDeckCardOnOpenPorcces = 0;
         }
-        if((m_needAddFlyedFromStarCardIds.Count > 0) && (m_updatesFromDeckCardOnOpenPorcces > 10))
+        if((m_needAddFlyedFromStarCardId != -1) && (m_updatesFromDeckCardOnOpenPorcces > 10))
         {
-            bool needJocker = m_gameBoard.IsNeedJockerForStarCard(m_needAddFlyedFromStarCardIds[0]);
-			m_needAddFlyedFromStarCardIds.RemoveAt(0);
+            bool needJocker = m_gameBoard.IsNeedJockerForStarCard(m_needAddFlyedFromStarCardId);
+			m_needAddFlyedFromStarCardId = -1;
 		    AddCards(1, -1, false, true, needJocker);
 		}
 	}
 
     public void NeedAddCardFlyedFromStar(int starId)
     {
-        m_needAddFlyedFromStarCardIds.Add(starId);
+        m_needAddFlyedFromStarCardId = starId;
     }
 
 	void AddCards(int cardsCount, int forceNeedCardIdx, bool needFlyAnim = true, bool smoothChangeCardsPos = true, bool addJockerToDeck = false)
