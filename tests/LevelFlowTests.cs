@@ -40,7 +40,7 @@ public class LevelFlowTests
 
 	// a returning player: every level of the locations before loc won with 3 stars (and their chests opened),
 	// the tutorials of the map and of the level's first moves seen, no starter offer
-	static List<(string, string)> Reached(int loc)
+	static List<(string, string)> Reached(int loc, string unseenTutor = null)
 	{
 		List<(string, string)> flags = new List<(string, string)>
 		{
@@ -49,7 +49,7 @@ public class LevelFlowTests
 		};
 		foreach (string tutor in new[] { "combo", "undo", "add_star", "buy_5_card", "show_cards", "replace_cards", "remove_cards", "mix_cards", "bomb", "rocket", "joker" })
 		{
-			flags.Add(("was_" + tutor + "_tutor", "yes"));
+			if (tutor != unseenTutor) flags.Add(("was_" + tutor + "_tutor", "yes"));
 		}
 		for (int l = 1; l < loc; l++)
 		{
@@ -165,32 +165,55 @@ public class LevelFlowTests
 		return id < phrases.Count ? phrases[id] : null;
 	}
 
+	static readonly string[] s_anyTapMarkers = { "holder_card_tutor", "first_combo", "add_star" };
+
+	// what a phrase that waits for a tap on its target asks to be tapped
+	static GameObject TutorialTarget(TutorialDialogPhrase phrase)
+	{
+		switch (phrase.m_specialMarker)
+		{
+			case "swamp_card_tutor": return phrase.m_highlitedObjects[0].m_gameObject;
+			case "snow_card_remover_tutor":
+			case "show_cards_booster_tutor": return Board.m_boosterShowCardsButton;
+			case "replace_cards_booster_tutor": return Board.m_boosterReplaceCardsButton;
+			case "remove_cards_booster_tutor": return Board.m_boosterRemoveCardsButton;
+			case "mix_cards_booster_tutor": return Board.m_boosterMixCardsButton;
+			case "hightlight_undo": return Board.m_deck.m_undoObj;
+			case "bomb_tutor":
+			case "rocket_tutor":
+			case "joker_tutor_step_1": return phrase.m_tutorialCard1.gameObject;
+			case "joker_tutor_step_2": return Playable()[0].gameObject;
+			case "buy_5_cards": return Open(DialogTypes.BUY_CARDS_DIALOG).transform.Find("button_buy").gameObject;
+			default: return null;
+		}
+	}
+
 	// walks the open tutorial as a player: each phrase that waits for a tap on its target is first tapped
 	// beside it (it must stay), then on it (it must go on); the others go on at a tap anywhere
 	static List<string> WalkTutorial(GameSession game)
 	{
 		List<string> markers = new List<string>();
+		game.Do("wait 2"); // shown
 		for (int i = 0; i < 10 && Open(DialogTypes.TUTORIAL_DIALOG) != null; i++)
 		{
 			Dialog tutorial = Open(DialogTypes.TUTORIAL_DIALOG);
 			TutorialDialogPhrase phrase = (TutorialDialogPhrase)Phrase(tutorial);
 			if (phrase == null) break; // closing
 			markers.Add(phrase.m_specialMarker);
-			GameObject target = null;
-			if (phrase.m_specialMarker == "swamp_card_tutor") target = phrase.m_highlitedObjects[0].m_gameObject;
-			else if (phrase.m_specialMarker == "snow_card_remover_tutor") target = Board.m_boosterShowCardsButton;
-			else Assert.True(phrase.m_skipByClick || phrase.m_specialMarker == "holder_card_tutor", phrase.m_specialMarker);
+			GameObject target = TutorialTarget(phrase);
+			if (target == null) Assert.True(phrase.m_skipByClick || s_anyTapMarkers.Contains(phrase.m_specialMarker), phrase.m_specialMarker);
 			if (target != null)
 			{
 				game.Do("tap 540 1850", "wait 1.5");
 				Assert.Same(phrase, Phrase(tutorial));
 				TapOn(game, target);
+				game.Do("wait 1.5");
 			}
 			else
 			{
 				game.Do("tap 540 1850", "wait 1.5");
 			}
-			Assert.NotSame(phrase, Phrase(tutorial));
+			Assert.True(tutorial.m_onClose || !ReferenceEquals(phrase, Phrase(tutorial)), phrase.m_specialMarker + " stays");
 		}
 		game.Do("wait 2");
 		Assert.Null(Open(DialogTypes.TUTORIAL_DIALOG));
@@ -234,6 +257,44 @@ public class LevelFlowTests
 			Assert.Equal(phrases, string.Join(" ", WalkTutorial(game)));
 			Assert.Equal(loc + "_" + level, game.User.GetFlag("last_tutor_marker"));
 			Assert.True(!game.Exceptions.Any(), string.Join("\n", game.Log.Where(l => l.StartsWith("error"))));
+		}
+	}
+
+	// the tutorials that a level's first moves open, each once: on a level of location 1 not won yet, by the
+	// player's moves (a run of five, a draw with a card to play, a draw with none, the deck run out, the first
+	// star) or at the deal (the boosters given on the level-start dialog of 1-4, 1-6, 1-8; the last booster)
+	[Theory]
+	[InlineData("joker", 4, "", "joker_tutor_step_1 joker_tutor_step_2")]
+	[InlineData("bomb", 6, "", "bomb_tutor")]
+	[InlineData("rocket", 8, "", "rocket_tutor")]
+	[InlineData("show_cards", 5, "", "show_cards_booster_tutor")]
+	[InlineData("combo", 2, "play", "first_combo")]
+	[InlineData("undo", 5, "draw", "hightlight_undo")]
+	[InlineData("replace_cards", 5, "draw", "replace_cards_booster_tutor")]
+	[InlineData("remove_cards", 5, "draw", "remove_cards_booster_tutor")]
+	[InlineData("mix_cards", 5, "draw", "mix_cards_booster_tutor")]
+	[InlineData("buy_5_card", 5, "draw", "buy_5_cards")]
+	[InlineData("add_star", 5, "take", "add_star")]
+	public void MoveTutorialOpensAtItsMoveAndGoesOnAtTheTapsItAsks(string tutor, int level, string moves, string phrases)
+	{
+		List<(string, string)> flags = Reached(1, tutor);
+		for (int won = 1; won < level; won++) flags.Add(("lr_1_" + won, "3"));
+		// the boosters unlock in turn: replace, remove, mix, then show
+		string[] boosters = { "replace_cards", "remove_cards", "mix_cards", "show_cards" };
+		int unlocking = Array.IndexOf(boosters, tutor);
+		if (unlocking >= 0) flags.RemoveAll(f => boosters.Skip(unlocking).Any(b => f.Item1 == "was_" + b + "_tutor"));
+		using (GameSession game = new GameSession(500, 5, flags.ToArray()))
+		{
+			PlayFromMap(game, "level_icon_button(Clone)#" + level);
+			for (int i = 0; i < 40 && Open(DialogTypes.TUTORIAL_DIALOG) == null; i++)
+			{
+				if (moves == "take") TakeCardsUntil(game, n => n > 0);
+				else if (moves == "play" && Playable().Count > 0) Press(game, Face(Playable()[0]));
+				else if (moves != "") Press(game, "DecCardsCollider", 2);
+			}
+			Assert.Equal(phrases, string.Join(" ", WalkTutorial(game)));
+			Assert.Equal("yes", game.User.GetFlag("was_" + tutor + "_tutor"));
+			Assert.Empty(game.Exceptions);
 		}
 	}
 
