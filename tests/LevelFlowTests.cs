@@ -113,8 +113,7 @@ public class LevelFlowTests
 			game.Do("wait 8", "tap 540 1200", "wait 1");
 			Press(game, "button_no", 3);
 			Assert.Null(Open(DialogTypes.SKIP_TUTOR_AND_LEVELS_DIALOG));
-			string first = TutorialText();
-			Assert.Equal(Globals.gGameApp.GetGameText(300), first);
+			Assert.Equal(Globals.gGameApp.GetGameText(300), TutorialText());
 			game.Do("tap 540 1200", "wait 1");
 			Assert.Equal(Globals.gGameApp.GetGameText(301), TutorialText());
 			game.Do("tap 540 1200", "wait 1");
@@ -201,17 +200,16 @@ public class LevelFlowTests
 			if (phrase == null) break; // closing
 			markers.Add(phrase.m_specialMarker);
 			GameObject target = TutorialTarget(phrase);
-			if (target == null) Assert.True(phrase.m_skipByClick || s_anyTapMarkers.Contains(phrase.m_specialMarker), phrase.m_specialMarker);
-			if (target != null)
+			game.Do("tap 540 1850", "wait 1.5"); // beside any target: at the top of the screen
+			if (target == null)
 			{
-				game.Do("tap 540 1850", "wait 1.5");
-				Assert.Same(phrase, Phrase(tutorial));
-				TapOn(game, target);
-				game.Do("wait 1.5");
+				Assert.True(phrase.m_skipByClick || s_anyTapMarkers.Contains(phrase.m_specialMarker), phrase.m_specialMarker);
 			}
 			else
 			{
-				game.Do("tap 540 1850", "wait 1.5");
+				Assert.Same(phrase, Phrase(tutorial));
+				TapOn(game, target);
+				game.Do("wait 1.5");
 			}
 			Assert.True(tutorial.m_onClose || !ReferenceEquals(phrase, Phrase(tutorial)), phrase.m_specialMarker + " stays");
 		}
