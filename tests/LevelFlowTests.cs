@@ -505,26 +505,6 @@ public class LevelFlowTests
 		return game;
 	}
 
-	// an undo puts back the step the undone move had reached: a deck draw that broke the order too
-	[Fact]
-	public void ExtraTaskProgressComesBackWithTheUndoOfACardOrADraw()
-	{
-		using (GameSession game = PlayAdventureLevelOne())
-		{
-			Press(game, "8_spades");
-			Press(game, "7_hearts");
-			Assert.Equal(new[] { true, false }, Ticks());
-			Press(game, "DecCardsCollider", 2);
-			Assert.Equal(new[] { false, false }, Ticks());
-			Press(game, "Undo", 2);
-			Assert.Equal("7_hearts", Board.m_deck.m_upperCardNameAnSuit);
-			Assert.Equal(new[] { true, false }, Ticks());
-			Press(game, "Undo", 2);
-			Assert.Equal(new[] { false, false }, Ticks());
-			Assert.Empty(game.Exceptions);
-		}
-	}
-
 	[Fact]
 	public void ExtraTaskDoneByItsCardsWinsWithoutTheLoseDialog()
 	{

@@ -601,6 +601,9 @@ public partial class GameBoard : BaseBoard {
 			if (startTestLevelNSomeDelayAfterFailReaction) {
 				return;
 			}
+			if (m_additionalTask != null) {
+				m_additionalTask.ResetProgress();
+			}
 			if(m_aciveComboLenght >= Globals.gComboStartCardsCount) {
 				SoundsManager.Instance.PlaySound("end_combo");
 			} else {
@@ -608,9 +611,6 @@ public partial class GameBoard : BaseBoard {
 			}
 
 			FillUndoInfoFromOpenNewDeckCard(cardNameAndSuit);
-			if (m_additionalTask != null) {
-				m_additionalTask.ResetProgress();
-			}
 
 			if(m_dragonLevel && m_aciveComboLenght >= Globals.gComboStartCardsCount) {
 				StartFlyStoneToDragon();
