@@ -179,7 +179,7 @@ public class LevelTests
 	[Fact]
 	public void CombosShowTheirTextScoreMoreAndStarsFillThePanelAndAddDeckCards()
 	{
-		using (GameSession game = FromMap(3, 200, ("lr_1_3", "1"), ("replace_cards", "9")))
+		using (GameSession game = FromMap(20, 200, ("replace_cards", "20"), ("update_str", "501")))
 		{
 			Image bar = game.Find("star_panel(Clone)").transform.Find("progress_bar/imageProgress").GetComponent<Image>();
 			int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
@@ -194,7 +194,7 @@ public class LevelTests
 				Assert.True(bar.fillAmount > fill || fill == 1);
 				fill = bar.fillAmount;
 				GameObject text = game.Find("start_combo_text(Clone)");
-				if (played == 5 || played == 10) Assert.Equal(Globals.gGameApp.GetGameText(played == 5 ? 450 : 451), text.transform.Find("text").GetComponent<Text>().text);
+				if (played % 5 == 0) Assert.Equal(Globals.gGameApp.GetGameText(449 + played / 5), text.transform.Find("text").GetComponent<Text>().text);
 				if (played == 8) Assert.Null(text);
 			}
 			game.Do("wait 2");
