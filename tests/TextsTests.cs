@@ -1,18 +1,40 @@
-// Texts: the game's own text manager reads data/game_texts_en and finds the ids of the first screens.
+// Texts: a new player's first level reads every text it shows from data/game_texts_en.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class TextsTests
 {
-    [Fact]
-    public void FirstScreensFindTheirTexts()
+    static IEnumerable<string> DialogTexts()
     {
-        Globals.gLangPostfix = "_en";
-        GameTextManager texts = new GameTextManager();
-        // tap text, skip-tutorial dialog, level 1 tutorial, hearts HUD, a loading tip
-        foreach (int id in new[] { 15, 814, 816, 47, 815, 300, 301, 302, 16, 1, 100 })
-            Assert.False(string.IsNullOrEmpty(texts.GetGameText(id)), "text " + id);
-        Assert.Equal("in 24 hours", string.Format(texts.GetGameText(22), 24));
-        // MapBoard and TaskDialog glue the time units straight to the next number
-        Assert.Equal("2 d 05 h ", "2 " + texts.GetGameText(720) + "05 " + texts.GetGameText(723));
+        return Engine.AllObjects(true).Where(o => o.activeInHierarchy && o.transform.root.name == "DialogsLayer")
+            .Select(o => o.GetComponent<Text>()).Where(t => t != null).Select(t => t.text);
+    }
+
+    [Fact]
+    public void FirstLevelDialogsShowRealTexts()
+    {
+        using (GameSession game = new GameSession())
+        {
+            List<string> shown = new List<string>();
+            game.Do("wait 8");
+            shown.AddRange(DialogTexts());
+            game.Do("tap 540 300", "wait 1");
+            shown.AddRange(DialogTexts());
+            game.Do("press button_no", "wait 3");
+            foreach (string step in new[] { "tap 540 300", "tap 540 300", "press 8_spades", "press 7_hearts", "press 6_clubs", "press 5_spades", "press 4_diamonds", "press 3_hearts", "press DecCardsCollider", "press 10_diamonds", "press jack_hearts" })
+            {
+                shown.AddRange(DialogTexts());
+                game.Do(step, "wait 2");
+            }
+            game.Do("wait 6");
+            shown.AddRange(DialogTexts());
+            Assert.NotNull(Globals.gGameApp.GetDialog(DialogTypes.WIN_DIALOG));
+            Assert.DoesNotContain(game.Log, l => l.Contains("Text not found"));
+            Assert.DoesNotContain(shown, t => t == "");
+            Assert.Contains(Globals.gGameApp.GetGameText(814), shown);
+        }
     }
 }
