@@ -18,10 +18,14 @@ public sealed class GameSession : IDisposable
     /// <summary>Starts the game; with flags, a returning player whose profile holds them (e.g. ("lr_1_1", "3")).</summary>
     public GameSession(params (string name, string value)[] flags) : this(50, 5, flags) { }
 
-    public GameSession(int coins, int hearts, params (string name, string value)[] flags)
+    public GameSession(int coins, int hearts, params (string name, string value)[] flags) : this(dir => { }, coins, hearts, flags) { }
+
+    /// <summary>The same, with files written into the data folder first (e.g. a broken profile).</summary>
+    public GameSession(Action<string> prepareDataDir, int coins = 50, int hearts = 5, params (string name, string value)[] flags)
     {
         Directory.CreateDirectory(DataDir);
         if (flags.Length > 0) WriteProfile(coins, hearts, flags);
+        prepareDataDir(DataDir);
         Environment.SetEnvironmentVariable("SOLITAIRE_DATA_DIR", DataDir);
         if (Environment.GetEnvironmentVariable("SOLITAIRE_URL_BASE") == null)
         {
