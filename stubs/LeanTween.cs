@@ -8,10 +8,8 @@ using UnityEngine;
 
 public enum LeanTweenType
 {
-    notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic,
-    easeInQuart, easeOutQuart, easeInOutQuart, easeInSine, easeOutSine, easeInOutSine, easeInExpo, easeOutExpo,
-    easeInOutExpo, easeInCirc, easeOutCirc, easeInOutCirc, easeInBounce, easeOutBounce, easeInOutBounce,
-    easeInBack, easeOutBack, easeInOutBack
+    linear, easeOutQuad, easeInOutQuad, easeInCubic, easeOutCubic, easeInOutCubic, easeInSine, easeOutSine,
+    easeInOutSine, easeInOutExpo, easeInOutCirc, easeOutBounce, easeInOutBounce, easeInBack, easeOutBack
 }
 
 public class LTDescr
@@ -176,11 +174,6 @@ public static class LeanTween
         s_tweens.RemoveAll(d => ReferenceEquals(d.m_target, gameObject));
     }
 
-    public static bool isTweening(GameObject gameObject)
-    {
-        return s_tweens.Exists(d => ReferenceEquals(d.m_target, gameObject));
-    }
-
     /// <summary>Advances every tween by dt seconds (the frame's scaled time).</summary>
     internal static void Update(float dt)
     {
@@ -276,7 +269,6 @@ public static class LeanTween
         const float s = 1.70158f;
         switch (type)
         {
-            case LeanTweenType.easeInQuad: return t * t;
             case LeanTweenType.easeOutQuad: return 1 - (1 - t) * (1 - t);
             case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2 * t * t : 1 - (float)Math.Pow(-2 * t + 2, 2) / 2;
             case LeanTweenType.easeInCubic: return t * t * t;
@@ -285,23 +277,15 @@ public static class LeanTween
             case LeanTweenType.easeInSine: return 1 - (float)Math.Cos(t * Math.PI / 2);
             case LeanTweenType.easeOutSine: return (float)Math.Sin(t * Math.PI / 2);
             case LeanTweenType.easeInOutSine: return -((float)Math.Cos(Math.PI * t) - 1) / 2;
-            case LeanTweenType.easeInExpo: return t == 0 ? 0 : (float)Math.Pow(2, 10 * t - 10);
-            case LeanTweenType.easeOutExpo: return t == 1 ? 1 : 1 - (float)Math.Pow(2, -10 * t);
             case LeanTweenType.easeInOutExpo:
                 if (t == 0 || t == 1) return t;
                 return t < 0.5f ? (float)Math.Pow(2, 20 * t - 10) / 2 : (2 - (float)Math.Pow(2, -20 * t + 10)) / 2;
-            case LeanTweenType.easeInCirc: return 1 - (float)Math.Sqrt(1 - t * t);
-            case LeanTweenType.easeOutCirc: return (float)Math.Sqrt(1 - (t - 1) * (t - 1));
             case LeanTweenType.easeInOutCirc:
                 return t < 0.5f ? (1 - (float)Math.Sqrt(1 - 4 * t * t)) / 2 : ((float)Math.Sqrt(1 - (float)Math.Pow(-2 * t + 2, 2)) + 1) / 2;
             case LeanTweenType.easeOutBounce: return Bounce(t);
-            case LeanTweenType.easeInBounce: return 1 - Bounce(1 - t);
             case LeanTweenType.easeInOutBounce: return t < 0.5f ? (1 - Bounce(1 - 2 * t)) / 2 : (1 + Bounce(2 * t - 1)) / 2;
             case LeanTweenType.easeInBack: return (s + 1) * t * t * t - s * t * t;
             case LeanTweenType.easeOutBack: return 1 + (s + 1) * (float)Math.Pow(t - 1, 3) + s * (float)Math.Pow(t - 1, 2);
-            case LeanTweenType.easeInOutBack:
-                const float s2 = s * 1.525f;
-                return t < 0.5f ? (float)(Math.Pow(2 * t, 2) * ((s2 + 1) * 2 * t - s2)) / 2 : (float)(Math.Pow(2 * t - 2, 2) * ((s2 + 1) * (t * 2 - 2) + s2) + 2) / 2;
             default: return t;
         }
     }

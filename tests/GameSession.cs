@@ -34,6 +34,7 @@ public sealed class GameSession : IDisposable
         ResetStatics(typeof(GameApp).Assembly);
         ResetStatics(typeof(Engine).Assembly);
         Engine.LogHandler = Log.Add;
+        UnityEngine.Random.InitState(2018);
         Device.Start();
     }
 

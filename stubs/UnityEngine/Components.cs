@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Escape, Space, Return }
+    public enum KeyCode { None, Escape }
 
     public class Gyroscope
     {
@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Gyroscope gyro { get { return s_gyro; } }
-        public static int touchCount { get { return 0; } }
 
         public static bool GetMouseButton(int button) { return button == 0 && s_held; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
@@ -93,8 +92,6 @@ namespace UnityEngine
             }
             return i;
         }
-
-        public static string LayerToName(int layer) { return layer < s_layers.Count ? s_layers[layer] : ""; }
     }
 
     /// <summary>An orthographic camera over the 1080x1920 screen: one world unit per pixel at the default size.</summary>
@@ -217,7 +214,6 @@ namespace UnityEngine
         public float normalizedTime { get; internal set; }
         public int shortNameHash { get; internal set; }
         public float length { get; internal set; }
-        public bool IsName(string name) { return shortNameHash == Animator.StringToHash(name); }
     }
 
     /// <summary>One clip of a view's Animator: its length and its animation events.</summary>
@@ -252,8 +248,6 @@ namespace UnityEngine
             if (!gameObject.activeInHierarchy) return;
             if (m_clips.TryGetValue(name, out AnimationClipInfo clip)) Start(clip, 0);
         }
-
-        public void ResetTrigger(string name) { }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {

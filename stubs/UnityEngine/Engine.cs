@@ -326,11 +326,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            s_coroutines.RemoveAll(co => co.m_owner == owner);
-        }
-
         static void StepCoroutines()
         {
             foreach (Coroutine co in s_coroutines.ToArray())

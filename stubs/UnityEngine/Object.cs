@@ -190,7 +190,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class Coroutine
@@ -206,7 +205,6 @@ namespace UnityEngine
         internal bool m_started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
         public static void print(object message) { Debug.Log(message); }
     }
 
@@ -221,7 +219,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
         public Vector3 localEulerAngles { get { return Normalize(m_localEuler); } set { m_localEuler = value; } }
-        public Quaternion localRotation { get { return Quaternion.Euler(m_localEuler.x, m_localEuler.y, m_localEuler.z); } set { m_localEuler = value.m_euler; } }
         public Quaternion rotation { get { Vector3 e = eulerAngles; return Quaternion.Euler(e.x, e.y, e.z); } set { eulerAngles = value.m_euler; } }
 
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
@@ -332,9 +329,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-
         public Transform GetChild(int index) { return m_children[index]; }
 
         /// <summary>A child by name, or a path of names ("a/b"); inactive children are found too.</summary>
@@ -363,15 +357,6 @@ namespace UnityEngine
             foreach (Transform c in m_children.ToArray()) c.SetParent(null, true);
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-            {
-                if (t == p) return true;
-            }
-            return false;
-        }
-
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
     }
 
@@ -379,7 +364,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
         public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
     }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float fixedDeltaTime { get; set; } = Engine.FrameStep;
-        public static int frameCount { get { return Engine.FrameCount; } }
 
         internal static void Advance(float step)
         {
@@ -37,9 +35,9 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, Android, LinuxPlayer }
+    public enum RuntimePlatform { OSXPlayer, IPhonePlayer, Android }
 
-    public enum SystemLanguage { English, Russian, German, French, Japanese, Unknown }
+    public enum SystemLanguage { English, Russian, German, French, Japanese }
 
     public static class Application
     {
@@ -91,7 +89,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Engine.LogHandler?.Invoke("log: " + message); }
-        public static void LogWarning(object message) { Engine.LogHandler?.Invoke("warning: " + message); }
         public static void LogError(object message) { Engine.LogHandler?.Invoke("error: " + message); }
     }
 

@@ -14,8 +14,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { m_listeners.Remove(call); }
-        public void RemoveAllListeners() { m_listeners.Clear(); }
 
         public void Invoke()
         {
@@ -26,8 +24,7 @@ namespace UnityEngine.Events
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { MiddleCenter }
 }
 
 namespace UnityEngine.UI
@@ -46,12 +43,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         float m_fillAmount = 1;
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public bool preserveAspect { get; set; }
         public float fillAmount { get { return m_fillAmount; } set { m_fillAmount = Mathf.Clamp01(value); } }
 
         public void SetNativeSize()
@@ -65,12 +58,9 @@ namespace UnityEngine.UI
         public string text { get; set; } = "";
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMaxSize { get; set; } = 40;
-        public int resizeTextMinSize { get; set; } = 10;
-        public float lineSpacing { get; set; } = 1;
 
         /// <summary>An estimate: half the font size a character.</summary>
         public float preferredWidth { get { return (text ?? "").Length * fontSize * 0.5f; } }
@@ -111,8 +101,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
 
         public GameObject currentSelectedGameObject { get; private set; }
-
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
         void Awake() { current = this; }
 
