@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -64,6 +65,21 @@ public class AppTests
             game.Do("wait 36");
             Assert.StartsWith("theme_", music.clip.name);
             Assert.NotEqual(first, music.clip.name);
+        }
+    }
+
+    [Fact]
+    public void LevelLoadsBehindTheFadeWithATip()
+    {
+        using (GameSession game = new GameSession(("lr_1_1", "3")))
+        {
+            game.Do("wait 5", "press level_icon_button(Clone)#2", "wait 2", "press button_play", "wait 2.5");
+            string tip = game.Find("GlobalFade").transform.Find("tips_text").GetComponent<Text>().text;
+            Assert.Contains(tip, Enumerable.Range(100, 13).Select(id => Globals.gGameApp.GetGameText(id)));
+            Assert.Equal(1, game.Find("GlobalFade").GetComponent<CanvasGroup>().alpha);
+            game.Do("wait 6");
+            Assert.IsType<GameBoard>(Globals.gGameApp.m_board);
+            Assert.Equal(0, Globals.gGameApp.Fade.GetComponent<CanvasGroup>().alpha);
         }
     }
 }
