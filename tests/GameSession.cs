@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -23,6 +24,8 @@ public sealed class GameSession : IDisposable
     /// <summary>The same, with files written into the data folder first (e.g. a broken profile).</summary>
     public GameSession(Action<string> prepareDataDir, int coins = 50, int hearts = 5, params (string name, string value)[] flags)
     {
+        // one fixed culture whatever the machine's locale: the one the game reads its numbers in (Globals)
+        CultureInfo.CurrentCulture = Globals.gTryParseCulture;
         Directory.CreateDirectory(DataDir);
         if (flags.Length > 0) WriteProfile(coins, hearts, flags);
         prepareDataDir(DataDir);

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -34,10 +33,6 @@ public class StoreTests
             m_listener.Start();
             Task.Run(() => Serve(appVersion));
             Environment.SetEnvironmentVariable("SOLITAIRE_URL_BASE", baseUrl);
-            using (HttpClient warmUp = new HttpClient())
-            {
-                warmUp.GetAsync(baseUrl + AppVersionFile).Wait();
-            }
         }
 
         void Serve(string appVersion)
@@ -150,8 +145,9 @@ public class StoreTests
         using (GameSession game = new GameSession(("lr_1_1", "3")))
         {
             game.Do("wait 6", "focus 0");
-            Assert.Equal(4, NotificationManager.Scheduled.Count(n => n.delay >= TimeSpan.FromDays(1)));
-            Assert.Contains(NotificationManager.Scheduled, n => n.message == Globals.gGameApp.GetGameText(600) || n.message == Globals.gGameApp.GetGameText(601));
+            string[] comeBackTexts = Enumerable.Range(560, 6).Select(Globals.gGameApp.GetGameText).ToArray();
+            Assert.Equal(new[] { 44.0, 66.0, 88.0, 110.0 }, NotificationManager.Scheduled.Where(n => comeBackTexts.Contains(n.message)).Select(n => n.delay.TotalHours));
+            Assert.Single(NotificationManager.Scheduled, n => n.message == Globals.gGameApp.GetGameText(600) || n.message == Globals.gGameApp.GetGameText(601));
             Assert.All(NotificationManager.Scheduled, n => Assert.Equal(Globals.gGameApp.GetGameText(0), n.title));
             game.Do("wait 1", "focus 1", "wait 1");
             Assert.Empty(NotificationManager.Scheduled);

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine's Time, Application, Screen, SystemInfo, Debug, SceneManager, WWW and the yield
 // instructions. Application's data folder comes from the SOLITAIRE_DATA_DIR environment variable; WWW makes a
 // real HTTP GET, and SOLITAIRE_URL_BASE (e.g. http://127.0.0.1:8000) replaces the scheme and host of its URLs.
-// Frames here take no real time, so while a coroutine waits on a request each frame lasts up to its real length,
-// as on a device (otherwise the answer would come seconds of game time too late, after the map has started).
+// Frames here take no real time, so a request blocks until it is done (within its 10 s timeout) and the game reads
+// the answer on the frame after it asked, as a fast network would give it, whatever the machine's load.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -111,7 +111,7 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
     }
 
-    /// <summary>A web request: a real HTTP GET; the coroutine that yields it goes on once it is done.</summary>
+    /// <summary>A web request: a real HTTP GET; the coroutine that yields it goes on the next frame, once it is done.</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
@@ -129,8 +129,8 @@ namespace UnityEngine
         {
             get
             {
-                if (!isDone) ((IAsyncResult)m_task).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(Engine.FrameStep));
-                return !isDone;
+                ((IAsyncResult)m_task).AsyncWaitHandle.WaitOne();
+                return false;
             }
         }
         public string text { get { return m_task.IsCompletedSuccessfully ? m_task.Result : ""; } }
