@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Assets.SimpleAndroidNotifications
 {
-    public enum NotificationIcon { Message, Bell, Clock }
+    public enum NotificationIcon { Message }
 
     public static class NotificationManager
     {

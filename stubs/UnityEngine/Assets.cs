@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine's asset types. Art is never shipped: a sprite, texture, sound, font or material is a
 // blank placeholder that keeps its name and size. TextAsset holds a Resources text or bytes file.
+// Every sound (AudioClip) lasts 30 s: MusicManager plays the next theme when one ends, so the music's track
+// changes rest on that length.
 using System;
 using System.Text;
 
@@ -97,7 +99,7 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get; internal set; } = 30;
+        public float length { get; } = 30;
     }
 
     public class Font : Object { }

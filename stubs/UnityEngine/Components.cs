@@ -98,7 +98,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize { get; set; } = 960;
-        public bool orthographic { get; set; } = true;
 
         public static Camera main
         {

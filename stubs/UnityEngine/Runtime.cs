@@ -14,16 +14,12 @@ namespace UnityEngine
     {
         public static float timeScale { get; set; } = 1;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
 
         internal static void Advance(float step)
         {
-            unscaledDeltaTime = step;
             deltaTime = step * timeScale;
             time += deltaTime;
-            realtimeSinceStartup += step;
         }
 
         internal static void Reset()
@@ -31,7 +27,6 @@ namespace UnityEngine
             timeScale = 1;
             deltaTime = 0;
             time = 0;
-            realtimeSinceStartup = 0;
         }
     }
 
@@ -99,17 +94,7 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
     }
 
-    public class WaitForSeconds : CustomYieldInstruction
-    {
-        readonly float m_until;
-        public WaitForSeconds(float seconds) { m_until = Time.time + seconds; }
-        public override bool keepWaiting { get { return Time.time < m_until; } }
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get { return true; } }
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     /// <summary>A web request: a real HTTP GET; the coroutine that yields it goes on the next frame, once it is done.</summary>
     public class WWW : CustomYieldInstruction, IDisposable

@@ -68,17 +68,14 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor { get; set; }
         public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
         public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
     }
 
     public class Selectable : Behaviour
     {
-        public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, disabledColor = Color.gray, colorMultiplier = 1, fadeDuration = 0.1f };
+        public ColorBlock colors { get; set; } = new ColorBlock { highlightedColor = Color.white, pressedColor = Color.gray, disabledColor = Color.gray };
         public bool interactable { get; set; } = true;
     }
 

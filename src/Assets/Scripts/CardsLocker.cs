@@ -35,11 +35,11 @@ public class CardsLocker : MonoBehaviour
 	public LTDescr m_walkingCrabTween = null;
 
 	// card lockers whose card stays closed until a remover takes the locker away
-	private static readonly List<string> s_closedCardLockers = new List<string> { "stone_card", "snow_card", "lava_card", "leaf_card", "flashlight_card" };
+	private static List<string> m_closedCardLockers = new List<string> { "stone_card", "snow_card", "lava_card", "leaf_card", "flashlight_card" };
 	// card lockers that the deck's upper card, one rank apart from the locked card, has to hit
-	private static readonly List<string> s_deckCardHitLockers = new List<string> { "swamp_card", "spices_card", "flower_bee_card", "crab" };
+	private static List<string> m_deckCardHitLockers = new List<string> { "swamp_card", "spices_card", "flower_bee_card", "crab" };
 	// card lockers whose card is taken as any card (the board removes the locker then)
-	private static readonly List<string> s_takenCardLockers = new List<string> { "waterfall_card", "forge_card", "key_card", "exploding_barrel", "wineskin_card", "candle_card" };
+	private static List<string> m_takenCardLockers = new List<string> { "waterfall_card", "forge_card", "key_card", "exploding_barrel", "wineskin_card", "candle_card" };
 
 	private GameBoard m_gameBoard = null;
 	private Card m_attachedCard = null;
@@ -74,12 +74,12 @@ public class CardsLocker : MonoBehaviour
 	//------------------------------ rules ------------------------------
 	public bool IsLockedCardCanFlyToDeck()
 	{
-		return s_takenCardLockers.Contains(m_name);
+		return m_takenCardLockers.Contains(m_name);
 	}
 
 	public bool IsCanBeRemovedByUpperCardFromDeck()
 	{
-		return s_deckCardHitLockers.Contains(m_name);
+		return m_deckCardHitLockers.Contains(m_name);
 	}
 
 	public bool IsCardCanBeRemovedByBombAndRocket()
@@ -95,7 +95,7 @@ public class CardsLocker : MonoBehaviour
 
 	public bool IsAttachedCardCanBeOpenedByUpper()
 	{
-		return !s_closedCardLockers.Contains(m_name);
+		return !m_closedCardLockers.Contains(m_name);
 	}
 
 	public bool IsShouldBeDeleted()

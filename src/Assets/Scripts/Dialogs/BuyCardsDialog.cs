@@ -137,7 +137,7 @@ public class BuyCardsDialog : Dialog
 				{
 					Globals.gGameApp.User.ChangeAbilitiesCount(m_boosterNames[i], 1);
 				}
-				SelectedBoosters(m_boosterNames[i]) = 1;
+				SetSelectedBoosters(m_boosterNames[i], 1);
 			}
 		}
 		UpdateBoostersCountText();
@@ -201,28 +201,44 @@ public class BuyCardsDialog : Dialog
 			bool available = CommonFunctions.IsBoosterAvailableOnLevelStartDialog(m_boosterNames[i], Globals.gMapBackdId, Globals.gGameBoardId);
 			CommonFunctions.SetButtonText(buttonObj, Globals.gGameApp.User.GetAbilitiesCount(m_boosterNames[i]).ToString());
 			CommonFunctions.SetButtonBoosterLockedState(buttonObj, !available);
-			buttonObj.transform.Find("selected").gameObject.SetActive(SelectedBoosters(m_boosterNames[i]) > 0);
+			buttonObj.transform.Find("selected").gameObject.SetActive(GetSelectedBoosters(m_boosterNames[i]) > 0);
 		}
 	}
 
-	static ref int SelectedBoosters(string boosterName)
+	static int GetSelectedBoosters(string boosterName)
 	{
 		if (boosterName == "booster_jokers")
 		{
-			return ref Globals.gNeedJockerCardsOnGameBoard;
+			return Globals.gNeedJockerCardsOnGameBoard;
 		}
 		if (boosterName == "booster_bomb")
 		{
-			return ref Globals.gNeedBombCardsOnGameBoard;
+			return Globals.gNeedBombCardsOnGameBoard;
 		}
-		return ref Globals.gNeedRocketCardsOnGameBoard;
+		return Globals.gNeedRocketCardsOnGameBoard;
+	}
+
+	static void SetSelectedBoosters(string boosterName, int count)
+	{
+		if (boosterName == "booster_jokers")
+		{
+			Globals.gNeedJockerCardsOnGameBoard = count;
+		}
+		else if (boosterName == "booster_bomb")
+		{
+			Globals.gNeedBombCardsOnGameBoard = count;
+		}
+		else
+		{
+			Globals.gNeedRocketCardsOnGameBoard = count;
+		}
 	}
 
 	void ClearSelectedBoosters()
 	{
 		foreach (string boosterName in m_boosterNames)
 		{
-			SelectedBoosters(boosterName) = 0;
+			SetSelectedBoosters(boosterName, 0);
 		}
 	}
 
@@ -232,13 +248,13 @@ public class BuyCardsDialog : Dialog
 		{
 			Globals.gGameApp.CreateInfoDialog(17);
 		}
-		else if (SelectedBoosters(boosterName) > 0)
+		else if (GetSelectedBoosters(boosterName) > 0)
 		{
-			SelectedBoosters(boosterName) = 0;
+			SetSelectedBoosters(boosterName, 0);
 		}
 		else if (Globals.gGameApp.User.GetAbilitiesCount(boosterName) > 0)
 		{
-			SelectedBoosters(boosterName) = 1;
+			SetSelectedBoosters(boosterName, 1);
 		}
 		else
 		{
@@ -272,9 +288,9 @@ public class BuyCardsDialog : Dialog
 
 			foreach (string boosterName in m_boosterNames)
 			{
-				if (SelectedBoosters(boosterName) > 0)
+				if (GetSelectedBoosters(boosterName) > 0)
 				{
-					user.ChangeAbilitiesCount(boosterName, -SelectedBoosters(boosterName));
+					user.ChangeAbilitiesCount(boosterName, -GetSelectedBoosters(boosterName));
 				}
 			}
 			LeaveLevel("game");
