@@ -354,6 +354,21 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void TenDealsOfALevelWithAForcedDeckCardHoldThatCardOnce()
+	{
+		using (GameSession game = FromMap(20, 200, ("update_str", "501")))
+		{
+			game.User.m_unlimitedHeartsTimeLeft = 3600;
+			for (int deal = 0; deal < 10; deal++)
+			{
+				if (deal > 0) game.Do("press options", "wait 2", "press button_to_map", "wait 3", "press button_exit", "wait 12", "press level_icon_button(Clone)#20", "wait 2", "press button_play", "wait 15");
+				Assert.Single(Board.m_cards.Select(Face).Concat(Board.m_deck.m_deckCardNames).Append(Board.m_deck.m_upperCardNameAnSuit), f => f == "7_spades");
+			}
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void DrawsWithNoMoveEndInAForcedPlayableCard()
 	{
 		using (GameSession game = LevelOne())

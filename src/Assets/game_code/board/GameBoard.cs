@@ -278,6 +278,7 @@ public partial class GameBoard : BaseBoard
 			if (attribute.Name == "force_opened_card")
 			{
 				m_forceOpenedCardInDeckName = attribute.Value;
+				DeleteCardNameAndSuitFromRandomList(attribute.Value);
 			}
 		}
 		List<CardFromXmlInfo> list = new List<CardFromXmlInfo>();
