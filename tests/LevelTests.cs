@@ -406,6 +406,19 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void AMoveMadeRightAfterAnUndoKeepsItsUndoButton()
+	{
+		using (GameSession game = LevelOne())
+		{
+			game.Do("press 8_spades", "wait 1.5", "press Undo", "press 10_diamonds", "wait 1.5");
+			Assert.NotNull(game.Find("Undo"));
+			game.Do("press Undo", "wait 1.5");
+			Assert.Contains(CardNamed("10_diamonds"), Board.m_cards);
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void UndoTakesADeckCardBackFromSpicesAndGivesThemTheirHitBack()
 	{
 		List<(string, string)> flags = new List<(string, string)> { ("last_tutor_marker", "14_1"), ("level_chest", "13"), ("was_adv_tutor", "yes"), ("was_task_tutor", "yes") };

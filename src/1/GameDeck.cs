@@ -13,6 +13,7 @@ public class GameDeck : MonoBehaviour
     public int					m_undoMakedCount;
 	public GameObject			m_endHandObj;
     LTDescr                     m_ednHadnAlphaImageTweenDesc;
+    LTDescr                     m_undoHideTweenDesc;
 	public BoxCollider2D		m_boxColliderUndo;
 	public BoxCollider2D		m_boxColliderDeck;
 	Canvas						m_canvas;
@@ -344,6 +345,10 @@ public class GameDeck : MonoBehaviour
 
 	public void ShowUndoImage()
 	{
+		if (m_undoHideTweenDesc != null)
+		{
+			LeanTween.cancel(m_undoHideTweenDesc.id);
+		}
 		m_undoButtonHided = false;
 		m_undoObj.SetActive(true);
 		LeanTween.value(m_undoObj, m_undoImage.color.a, 1.0f, 0.5f).setOnUpdate( (float value)=>
@@ -366,7 +371,7 @@ public class GameDeck : MonoBehaviour
 		LeanTween.alphaCanvas(undoCostCanvasGroup, 0, 0.5f);
 
 
-		LeanTween.value(m_undoObj, m_undoImage.color.a, 0, 0.5f).setOnUpdate( (float value)=>
+		m_undoHideTweenDesc = LeanTween.value(m_undoObj, m_undoImage.color.a, 0, 0.5f).setOnUpdate( (float value)=>
 		{
 			Color col = new Color(1,1,1,value);
 			m_undoImage.color = col;
