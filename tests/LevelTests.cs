@@ -516,6 +516,21 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void TwoStarsReachedWhileTheDrawnCardOpensAddTwoDeckCards()
+	{
+		using (GameSession game = FromMap(1, 200, ("lr_1_1", "3"), ("lr_1_2", "3")))
+		{
+			int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
+			foreach (string face in s_levelOneRun.Take(5)) game.Do("press " + face, "wait 0.6");
+			Assert.Equal(1, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
+			game.Do("press 3_hearts", "wait 1.2", "press DecCardsCollider", "wait 4");
+			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
+			Assert.Equal(deckCards + 3 - 1, Board.m_deck.GetCardsInDeckLeftCount());  // a card for each star, one drawn
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void EachDeckCardLeftAtTheWinAddsAThirdOfAComboCardToTheScore()
 	{
 		using (GameSession game = LevelOne(200, ("replace_cards", "3")))

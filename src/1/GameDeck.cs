@@ -20,7 +20,7 @@ public class GameDeck : MonoBehaviour
 	public GameObject			m_upperCardObj;
 	private Image				m_upperCardImage;
 	bool                        m_undoButtonHided = true;
-    int                         m_needAddFlyedFromStarCardId = -1;
+    List<int>                   m_needAddFlyedFromStarCardIds = new List<int>();
 	public bool                 m_inMakeUndoCardFromDeck;
 	public GameObject			m_deckCardsColliderObj;
 	List<Card>					m_flayedToDeckCards = new List<Card>();
@@ -567,17 +567,17 @@ public class GameDeck : MonoBehaviour
         {
             m_updatesFromDeckCardOnOpenPorcces = 0;
         }
-        if((m_needAddFlyedFromStarCardId != -1) && (m_updatesFromDeckCardOnOpenPorcces > 10))
+        if((m_needAddFlyedFromStarCardIds.Count > 0) && (m_updatesFromDeckCardOnOpenPorcces > 10))
         {
-            bool needJocker = m_gameBoard.IsNeedJockerForStarCard(m_needAddFlyedFromStarCardId);
-			m_needAddFlyedFromStarCardId = -1;
+            bool needJocker = m_gameBoard.IsNeedJockerForStarCard(m_needAddFlyedFromStarCardIds[0]);
+			m_needAddFlyedFromStarCardIds.RemoveAt(0);
 		    AddCards(1, -1, false, true, needJocker);
 		}
 	}
 
     public void NeedAddCardFlyedFromStar(int starId)
     {
-        m_needAddFlyedFromStarCardId = starId;
+        m_needAddFlyedFromStarCardIds.Add(starId);
     }
 
 	void AddCards(int cardsCount, int forceNeedCardIdx, bool needFlyAnim = true, bool smoothChangeCardsPos = true, bool addJockerToDeck = false)
