@@ -506,6 +506,21 @@ public class LevelFlowTests
 	}
 
 	[Fact]
+	public void AnUndoneDrawGivesTheExtraTaskItsProgressBack()
+	{
+		using (GameSession game = PlayAdventureLevelOne())
+		{
+			Press(game, "8_spades");
+			Press(game, "7_hearts");
+			Press(game, "DecCardsCollider", 2);
+			Assert.Equal(new[] { false, false }, Ticks());
+			Press(game, "Undo", 2);
+			Assert.Equal(new[] { true, false }, Ticks());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void ExtraTaskDoneByItsCardsWinsWithoutTheLoseDialog()
 	{
 		using (GameSession game = PlayAdventureLevelOne())

@@ -601,6 +601,7 @@ public partial class GameBoard : BaseBoard {
 			if (startTestLevelNSomeDelayAfterFailReaction) {
 				return;
 			}
+			FillUndoInfoFromOpenNewDeckCard(cardNameAndSuit);
 			if (m_additionalTask != null) {
 				m_additionalTask.ResetProgress();
 			}
@@ -609,8 +610,6 @@ public partial class GameBoard : BaseBoard {
 			} else {
 				PlayClickOnRightCardSound();
 			}
-
-			FillUndoInfoFromOpenNewDeckCard(cardNameAndSuit);
 
 			if(m_dragonLevel && m_aciveComboLenght >= Globals.gComboStartCardsCount) {
 				StartFlyStoneToDragon();
