@@ -354,6 +354,21 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void TenDealsOfALevelWithAForcedDeckCardHoldThatCardOnce()
+	{
+		using (GameSession game = FromMap(20, 200, ("update_str", "501")))
+		{
+			game.User.m_unlimitedHeartsTimeLeft = 3600;
+			for (int deal = 0; deal < 10; deal++)
+			{
+				if (deal > 0) game.Do("press options", "wait 2", "press button_to_map", "wait 3", "press button_exit", "wait 12", "press level_icon_button(Clone)#20", "wait 2", "press button_play", "wait 15");
+				Assert.Single(Board.m_cards.Select(Face).Concat(Board.m_deck.m_deckCardNames).Append(Board.m_deck.m_upperCardNameAnSuit), f => f == "7_spades");
+			}
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void DrawsWithNoMoveEndInAForcedPlayableCard()
 	{
 		using (GameSession game = LevelOne())
@@ -386,6 +401,19 @@ public class LevelTests
 			game.Do("press Undo", "wait 1.5");
 			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
 			Assert.True(CardNamed("4_diamonds").IsOpened());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AMoveMadeRightAfterAnUndoKeepsItsUndoButton()
+	{
+		using (GameSession game = LevelOne())
+		{
+			game.Do("press 8_spades", "wait 1.5", "press Undo", "press 10_diamonds", "wait 1.5");
+			Assert.NotNull(game.Find("Undo"));
+			game.Do("press Undo", "wait 1.5");
+			Assert.Contains(CardNamed("10_diamonds"), Board.m_cards);
 			Assert.Empty(game.Exceptions);
 		}
 	}
@@ -483,6 +511,21 @@ public class LevelTests
 			game.Do("wait 3");
 			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
 			Assert.Equal(deckCards, Board.m_deck.GetCardsInDeckLeftCount());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TwoStarsReachedWhileTheDrawnCardOpensAddTwoDeckCards()
+	{
+		using (GameSession game = FromMap(1, 200, ("lr_1_1", "3"), ("lr_1_2", "3")))
+		{
+			int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
+			foreach (string face in s_levelOneRun.Take(5)) game.Do("press " + face, "wait 0.6");
+			Assert.Equal(1, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
+			game.Do("press 3_hearts", "wait 1.2", "press DecCardsCollider", "wait 4");
+			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
+			Assert.Equal(deckCards + 3 - 1, Board.m_deck.GetCardsInDeckLeftCount());  // a card for each star, one drawn
 			Assert.Empty(game.Exceptions);
 		}
 	}
