@@ -31,16 +31,16 @@ public class DialogTests
     }
 
     [Fact]
-    public void LevelIconOpensTheLevelStartDialogAndPlayStartsTheLevel()
+    public void LevelIconOpensTheLevelStartDialogWithTheIconsNumberAndPlayStartsTheLevel()
     {
-        using (GameSession game = new GameSession(("lr_1_1", "3")))
+        using (GameSession game = new GameSession(("lr_1_1", "3"), ("lr_1_20", "3"), ("lr_2_1", "3"), ("lr_2_2", "3")))
         {
-            game.Do("wait 5", "press level_icon_button(Clone)", "wait 2");
-            Assert.Equal("Level 1", DialogText(DialogTypes.BUY_CARDS_DIALOG, "header"));
+            game.Do("wait 5", "press level_icon_button(Clone)#3", "wait 2");
+            Assert.Equal("Level 23", DialogText(DialogTypes.BUY_CARDS_DIALOG, "header"));
             Assert.NotEqual("", DialogText(DialogTypes.BUY_CARDS_DIALOG, "bubble_root/bubble_text"));
             game.Do("press button_play", "wait 6");
             Assert.IsType<GameBoard>(Globals.gGameApp.m_board);
-            Assert.Equal(1, Globals.gGameBoardId);
+            Assert.Equal((2, 3), (Globals.gMapBackdId, Globals.gGameBoardId));
             Assert.Equal(4, game.User.m_hearts);
             Assert.Empty(game.Exceptions);
         }

@@ -55,7 +55,9 @@ public class BuyCardsDialog : Dialog
 		InitButtons();
 
 		m_bubbleText = transform.Find("bubble_root").Find("bubble_text").GetComponent<Text>();
-		transform.Find("header").GetComponent<Text>().text = string.Format(Globals.gGameApp.GetGameText(1100), Globals.gGameBoardId);
+		bool ownNumber = Globals.gMapBackdId == 1000 || Globals.gGameBoardId > CommonFunctions.GetLevelsInLocationCount(Globals.gMapBackdId);
+		string levelNumber = ownNumber ? Globals.gGameBoardId.ToString() : DevToDevRealization.GetLevelLinearStrIdForProgresionEvent(Globals.gMapBackdId, Globals.gGameBoardId);
+		transform.Find("header").GetComponent<Text>().text = string.Format(Globals.gGameApp.GetGameText(1100), levelNumber);
 
 		SwitchToLoseDialogMode(true);
 	}
