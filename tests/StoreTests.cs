@@ -77,6 +77,9 @@ public class StoreTests
             string screen = game.Show();
             Assert.Contains("count_text \"200\"", screen);
             Assert.Contains("header_text_label \"" + Globals.gGameApp.GetGameText(TranslateConstants.STORE_HEADER_TEXT) + "\"", screen);
+            game.Do("press button_buy#4", "wait 2"); // More: the two big coin packs
+            string[] prices = Enumerable.Range(1, 5).Select(k => game.Find("store_dialog_tile_coins_" + k).transform.Find("button_buy/text_label").GetComponent<UnityEngine.UI.Text>().text).ToArray();
+            Assert.Equal(new[] { "1.99", "3.99", "6.99", "19.99", "39.99" }, prices);
             game.Do("press button_close", "wait 2");
             Assert.Null(Globals.gGameApp.GetDialog(DialogTypes.STORE_DIALOG));
             Assert.Empty(game.Exceptions);

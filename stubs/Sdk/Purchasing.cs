@@ -1,5 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing) and its receipt validation (UnityEngine.Purchasing.Security).
-// The store answers on a later frame: initialisation with the products that the builder added; a purchase
+// The store answers on a later frame: initialisation with the products that the builder added, priced from the
+// store's own price list (its console's, by product id); a purchase
 // answers unpaid (OnPurchaseFailed). Only a test's own call (StandInStore.AnswerNextPurchasePaid) makes it answer
 // paid, with the receipt that the test gives. CrossPlatformValidator really validates: a Google Play receipt's
 // signature is checked against the Google key, its package against the bundle id. GooglePlayTangle and
@@ -7,6 +8,7 @@
 // receipt is refused.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -28,16 +30,17 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public string localizedPriceString { get; internal set; } = "1.99";
-        public string isoCurrencyCode { get; internal set; } = "USD";
-        public decimal localizedPrice { get; internal set; } = 1.99m;
+        internal ProductMetadata(decimal price) { localizedPrice = price; localizedPriceString = price.ToString(CultureInfo.InvariantCulture); }
+        public string localizedPriceString { get; private set; }
+        public string isoCurrencyCode { get { return "USD"; } }
+        public decimal localizedPrice { get; private set; }
     }
 
     public class Product
     {
-        internal Product(ProductDefinition definition) { this.definition = definition; }
+        internal Product(ProductDefinition definition) { this.definition = definition; metadata = new ProductMetadata(StandInStore.s_prices[definition.id]); }
         public ProductDefinition definition { get; private set; }
-        public ProductMetadata metadata { get; } = new ProductMetadata();
+        public ProductMetadata metadata { get; private set; }
         public bool availableToPurchase { get { return true; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
@@ -113,6 +116,16 @@ namespace UnityEngine.Purchasing
     /// <summary>The store's stand-in: no payment can be made; a purchase answers unpaid.</summary>
     public class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions
     {
+        /// <summary>The prices set in the store's console, in USD, by product id.</summary>
+        internal static readonly Dictionary<string, decimal> s_prices = new Dictionary<string, decimal>
+        {
+            { "com.ixlera.solitaire2018coins200", 1.99m }, { "com.ixlera.solitaire2018coins450", 3.99m }, { "com.ixlera.solitaire2018coins850", 6.99m },
+            { "com.ixlera.solitaire2018coins2500", 19.99m }, { "com.ixlera.solitaire2018coins6000", 39.99m },
+            { "com.ixlera.solitaire2018storeoffer1", 1.99m }, { "com.ixlera.solitaire2018storeoffer2", 1.99m }, { "com.ixlera.solitaire2018storeoffer3", 1.99m },
+            { "com.ixlera.solitaire2018storeoffer4", 1.99m }, { "com.ixlera.solitaire2018storeoffer5", 1.99m }, { "com.ixlera.solitaire2018storeoffer6", 1.99m },
+            { "com.ixlera.solitaire2018starter", 1.99m }, { "com.ixlera.solitaire2018coinsoffer1", 1.99m }, { "com.ixlera.solitaire2018coinsoffer2", 1.99m },
+            { "com.ixlera.solitaire2018coinsoffer3", 1.99m },
+        };
         static string s_nextPaidReceipt;
         static int s_transactions;
         readonly IStoreListener m_listener;
