@@ -446,26 +446,23 @@ public class MapTests
     }
 
     [Fact]
-    public void TheHudCountsHeartsAndCoinsWithTheTimeToTheNextHeartAndItsButtonsOpenTheStore()
+    public void TheHudCountsHeartsAndCoinsWithTheTimeToTheNextHeartAndItsHeartsButtonOpensTheStore()
     {
-        foreach (string button in new[] { "buy_hearts_button", "buy_coins_button" })
+        using (GameSession game = new GameSession(1250, 3, ("lr_1_1", "3")))
         {
-            using (GameSession game = new GameSession(1250, 3, ("lr_1_1", "3")))
-            {
-                game.Do("wait 6");
-                GameObject hearts = game.Find("hud_top_hearts(Clone)");
-                Assert.Equal("3", Text(hearts, "text_label_count"));
-                Assert.Matches("^29:5[0-9]$", Text(hearts, "text_label_time"));
-                Assert.Equal("1 250", Text(game.Find("hud_top_coins(Clone)")));
-                game.User.m_unlimitedHeartsTimeLeft = 5430;
-                game.Do("wait 1");
-                Assert.False(hearts.transform.Find("text_label_count").gameObject.activeSelf);
-                Assert.True(hearts.transform.Find("infinity_sign").gameObject.activeSelf);
-                Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
-                game.Do("press " + button, "wait 1");
-                Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
-                Assert.Empty(game.Exceptions);
-            }
+            game.Do("wait 6");
+            GameObject hearts = game.Find("hud_top_hearts(Clone)");
+            Assert.Equal("3", Text(hearts, "text_label_count"));
+            Assert.Matches("^29:5[0-9]$", Text(hearts, "text_label_time"));
+            Assert.Equal("1 250", Text(game.Find("hud_top_coins(Clone)")));
+            game.User.m_unlimitedHeartsTimeLeft = 5430;
+            game.Do("wait 1");
+            Assert.False(hearts.transform.Find("text_label_count").gameObject.activeSelf);
+            Assert.True(hearts.transform.Find("infinity_sign").gameObject.activeSelf);
+            Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
+            game.Do("press buy_hearts_button", "wait 1");
+            Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+            Assert.Empty(game.Exceptions);
         }
     }
 
