@@ -94,19 +94,6 @@ public class DialogTests
     }
 
     [Fact]
-    public void ChestWithTwentyStarsGivesItsPrize()
-    {
-        using (GameSession game = new GameSession(200, 5, ("lr_1_1", "3"), ("chest_stars", "20")))
-        {
-            game.Do("wait 5", "press map_chest(Clone)", "wait 2", "press button_ok", "wait 3");
-            Assert.True(game.User.m_coins > 200);
-            Assert.Equal(0, game.User.GetChestStarsCount());
-            Assert.Equal("0/20", game.Find("map_chest(Clone)").transform.Find("text_label").GetComponent<Text>().text);
-            Assert.Empty(game.Exceptions);
-        }
-    }
-
-    [Fact]
     public void BoosterWithNoneLeftOpensTheBuyItemDialog()
     {
         using (GameSession game = new GameSession(200, 5, s_inLevelFlags))

@@ -207,7 +207,7 @@ public class MapTests
     }
 
     [Fact]
-    public void TheChestBelowTwentyStarsSaysSoAndAtTwentyOpens()
+    public void TheChestBelowTwentyStarsSaysSoAndAtTwentyOpensAndGivesItsPrize()
     {
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("chest_stars", "19")))
         {
@@ -223,6 +223,10 @@ public class MapTests
             Assert.Equal("chest_charged", game.Find("chest_root").GetComponent<Animator>().CurrentClip);
             game.Do("press map_chest(Clone)", "wait 1");
             Assert.NotNull(OpenDialog(DialogTypes.CHEST_DIALOG));
+            game.Do("wait 1", "press button_ok", "wait 3");
+            Assert.True(game.User.m_coins > 50);
+            Assert.Equal(0, game.User.GetChestStarsCount());
+            Assert.Equal("0/20", Text(game.Find("map_chest(Clone)")));
             Assert.Empty(game.Exceptions);
         }
     }
