@@ -63,19 +63,3 @@ public class InputTests
         }
     }
 }
-
-public class DialogButtonTests
-{
-    [Fact]
-    public void LevelOptionsButtonOpensTheOptionsDialogAndItsCloseButtonClosesIt()
-    {
-        using (GameSession game = new GameSession(("last_tutor_marker", "1_1")))
-        {
-            game.Do("wait 10", "press options", "wait 2");
-            Assert.NotNull(Globals.gGameApp.GetDialog(DialogTypes.OPTIONS_DIALOG));
-            game.Do("press button_close", "wait 2");
-            Assert.Null(Globals.gGameApp.GetDialog(DialogTypes.OPTIONS_DIALOG));
-            Assert.Empty(game.Exceptions);
-        }
-    }
-}

@@ -315,9 +315,12 @@ public class LevelTests
 	{
 		using (GameSession game = LevelOne())
 		{
-			game.Do("press options", "wait 2", "press button_to_map", "wait 3");
+			game.Do("press options", "wait 2");
+			Assert.NotNull(Open(DialogTypes.OPTIONS_DIALOG));
+			game.Do("press button_to_map", "wait 3");
 			Assert.Null(Open(DialogTypes.OPTIONS_DIALOG));
 			Assert.NotNull(Open(DialogTypes.EXIT_DIALOG));
+			Assert.Equal(Globals.gGameApp.GetGameText(37), Open(DialogTypes.EXIT_DIALOG).transform.Find("bubble_root/bubble_text").GetComponent<Text>().text);
 			game.Do("back", "wait 2");
 			Assert.Equal(0, Globals.gGameApp.GetDialogsCount());
 			game.Do("press 8_spades", "wait 1");

@@ -485,19 +485,6 @@ public class MapTests
         }
     }
 
-    [Fact]
-    public void TheLevelsOptionsToMapAsksBeforeLeavingForTheMap()
-    {
-        using (GameSession game = new GameSession())
-        {
-            game.Do("wait 8", "back", "wait 2", "press button_to_map", "wait 3");
-            Assert.Equal(Globals.gGameApp.GetGameText(37), DialogText(DialogTypes.EXIT_DIALOG, "bubble_root/bubble_text"));
-            game.Do("press button_exit", "wait 6");
-            Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
-            Assert.Empty(game.Exceptions);
-        }
-    }
-
     // The rules the jobs rest on.
 
     [Fact]
