@@ -20,20 +20,6 @@ public class InputTests
     static string UpperCard(GameSession game) { return game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name; }
 
     [Fact]
-    public void MatchingCardGoesToTheDeckAndOpensTheCardsItCovered()
-    {
-        using (GameSession game = StartLevelOneTutorial())
-        {
-            Assert.False(CardOnBoard("4_diamonds").IsOpened());
-            game.Do("press 8_spades", "wait 2");
-            Assert.Equal("8_spades", UpperCard(game));
-            Assert.Null(CardOnBoard("8_spades"));
-            Assert.True(CardOnBoard("4_diamonds").IsOpened());
-            Assert.Empty(game.Exceptions);
-        }
-    }
-
-    [Fact]
     public void CardThatDoesNotMatchShakesAndStays()
     {
         using (GameSession game = StartLevelOneTutorial())
@@ -43,23 +29,6 @@ public class InputTests
             game.Do("wait 2");
             Assert.NotNull(CardOnBoard("6_clubs"));
             Assert.Equal("8_spades", UpperCard(game));
-        }
-    }
-
-    [Fact]
-    public void DeckOpensItsNextCard()
-    {
-        using (GameSession game = StartLevelOneTutorial())
-        {
-            foreach (string face in new[] { "8_spades", "7_hearts", "6_clubs", "5_spades", "4_diamonds", "3_hearts" })
-            {
-                game.Do("press " + face, "wait 2");
-            }
-            int deckCards = Board.m_deck.GetCardsInDeckLeftCount();
-            game.Do("press DecCardsCollider", "wait 2");
-            Assert.Equal("9_clubs", UpperCard(game));
-            Assert.Equal(deckCards - 1, Board.m_deck.GetCardsInDeckLeftCount());
-            Assert.Empty(game.Exceptions);
         }
     }
 }

@@ -102,9 +102,12 @@ public class LevelTests
 		using (GameSession game = LevelOne(10))
 		{
 			Card eight = CardNamed("8_spades"), four = CardNamed("4_diamonds");
+			Assert.False(four.IsOpened());
 			game.Do("press 8_spades", "wait 1.5");
+			Assert.DoesNotContain(eight, Board.m_cards);
 			Assert.True(four.IsOpened());
 			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal("8_spades", game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
 			game.Do("press Undo", "wait 1.5");
 			Assert.Contains(eight, Board.m_cards);
 			Assert.Equal(new Vector3(90, 142, 0), eight.transform.localPosition);
