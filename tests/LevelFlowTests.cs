@@ -22,6 +22,12 @@ public class LevelFlowTests
 		return tutorial == null ? null : tutorial.transform.Find("text_label").GetComponent<Text>().text;
 	}
 
+	static IEnumerable<string> DialogTexts()
+	{
+		return Engine.AllObjects(true).Where(o => o.activeInHierarchy && o.transform.root.name == "DialogsLayer")
+			.Select(o => o.GetComponent<Text>()).Where(t => t != null).Select(t => t.text);
+	}
+
 	// a tap on an object as the player's finger does it; the object must be on the screen
 	static void Press(GameSession game, string name, float wait = 1)
 	{
@@ -106,16 +112,23 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void SkipTutorialNoOpensTheFirstTutorialWhichLeadsThroughTheLevel()
+	public void SkipTutorialNoOpensTheFirstTutorialWhichLeadsThroughTheLevelShowingRealTexts()
 	{
 		using (GameSession game = new GameSession())
 		{
-			game.Do("wait 8", "tap 540 1200", "wait 1");
+			List<string> shown = new List<string>();
+			void Look() { shown.AddRange(DialogTexts()); } // the texts the dialogs show now
+			game.Do("wait 8");
+			Look();
+			game.Do("tap 540 1200", "wait 1");
+			Look();
 			Press(game, "button_no", 3);
 			Assert.Null(Open(DialogTypes.SKIP_TUTOR_AND_LEVELS_DIALOG));
 			Assert.Equal(Globals.gGameApp.GetGameText(300), TutorialText());
+			Look();
 			game.Do("tap 540 1200", "wait 1");
 			Assert.Equal(Globals.gGameApp.GetGameText(301), TutorialText());
+			Look();
 			game.Do("tap 540 1200", "wait 1");
 			Assert.Equal(Globals.gGameApp.GetGameText(302), TutorialText());
 
@@ -131,14 +144,20 @@ public class LevelFlowTests
 			Assert.Equal(cards - 1, Board.m_cards.Count);
 
 			// then every playable card, until none is left: it asks for the deck
-			for (int i = 0; i < 10 && Playable().Count > 0; i++) Press(game, Face(Playable()[0]), 2);
+			for (int i = 0; i < 10 && Playable().Count > 0; i++)
+			{
+				Look();
+				Press(game, Face(Playable()[0]), 2);
+			}
 			Assert.Equal(Globals.gGameApp.GetGameText(304), TutorialText());
+			Look();
 			Press(game, "DecCardsCollider", 2);
 			Assert.Equal(Globals.gGameApp.GetGameText(305), TutorialText());
 
 			// and the level is played to its end through the tutorial
 			for (int i = 0; i < 40 && Board.m_cards.Count > 0; i++)
 			{
+				Look();
 				Press(game, Playable().Count > 0 ? Face(Playable()[0]) : "DecCardsCollider", 2);
 			}
 			game.Do("wait 3");
@@ -146,6 +165,10 @@ public class LevelFlowTests
 			Assert.Null(Open(DialogTypes.TUTORIAL_DIALOG));
 			game.Do("wait 10");
 			Assert.NotNull(Open(DialogTypes.WIN_DIALOG));
+			Look();
+			Assert.DoesNotContain(game.Log, l => l.Contains("Text not found"));
+			Assert.DoesNotContain(shown, t => t == "");
+			Assert.Contains(Globals.gGameApp.GetGameText(814), shown);
 			Assert.Empty(game.Exceptions);
 		}
 	}
