@@ -71,6 +71,7 @@ public class LevelTests
 			}
 			Assert.Equal(new[] { "10_diamonds", "6_clubs", "7_hearts", "8_spades" }, cards.Where(c => c.IsOpened()).Select(Face).OrderBy(f => f));
 			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal("9_hearts", game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
 			Assert.Equal(new[] { "10_diamonds", "8_spades" }, Playable().Select(Face).OrderBy(f => f));
 			Assert.Empty(game.Exceptions);
 		}

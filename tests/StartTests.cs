@@ -11,14 +11,11 @@ public class StartTests
     {
         using (GameSession game = new GameSession())
         {
+            Assert.IsType<LoadingBoard>(Globals.gGameApp.m_board);
+            Assert.NotNull(game.Find("Splash"));
             game.Do("wait 10");
-            GameBoard board = Assert.IsType<GameBoard>(Globals.gGameApp.m_board);
-            int levelObjects = ((TextAsset)Resources.Load("data/game_boards/loc_1/level_1")).text.Split("<Object").Length - 1;
-            Card[] cards = GameObject.Find("CardsLayer").transform.Cast<Transform>().Select(t => t.GetComponent<Card>()).Where(c => c != null).ToArray();
-            Assert.Equal(levelObjects, cards.Length);
-            Assert.Contains(cards, c => c.IsOpened() && board.IsUpperCard(c));
-            Assert.DoesNotContain(cards, c => c.IsOpened() && !board.IsUpperCard(c));
-            Assert.NotEqual("card_closed", game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
+            Assert.IsType<GameBoard>(Globals.gGameApp.m_board);
+            Assert.Equal((1, 1), (Globals.gMapBackdId, Globals.gGameBoardId));
             Assert.NotNull(game.Find("star_panel(Clone)"));
             Assert.NotNull(game.Find("skip_tutor_and_levels(Clone)"));
             Assert.True(File.Exists(Path.Combine(game.DataDir, "profile.xml")));
