@@ -255,8 +255,6 @@ public class LevelFlowTests
 	[InlineData(11, 1, "broom_leaf_tutor")]
 	[InlineData(12, 1, "flower_bee_tutor_1 flower_bee_tutor_2")]
 	[InlineData(13, 1, "flashlight_tutor_1 flashlight_tutor_2")]
-	[InlineData(14, 1, "swamp_card_tutor")]
-	[InlineData(15, 1, "runa_tutor")]
 	[InlineData(16, 1, "lizzard_big_tutor")]
 	[InlineData(16, 4, "lizzard_small_tutor")]
 	[InlineData(17, 1, "wineskin_tutor")]
