@@ -71,6 +71,7 @@ public class LevelTests
 			}
 			Assert.Equal(new[] { "10_diamonds", "6_clubs", "7_hearts", "8_spades" }, cards.Where(c => c.IsOpened()).Select(Face).OrderBy(f => f));
 			Assert.Equal("9_hearts", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal("9_hearts", game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
 			Assert.Equal(new[] { "10_diamonds", "8_spades" }, Playable().Select(Face).OrderBy(f => f));
 			Assert.Empty(game.Exceptions);
 		}
@@ -102,9 +103,12 @@ public class LevelTests
 		using (GameSession game = LevelOne(10))
 		{
 			Card eight = CardNamed("8_spades"), four = CardNamed("4_diamonds");
+			Assert.False(four.IsOpened());
 			game.Do("press 8_spades", "wait 1.5");
+			Assert.DoesNotContain(eight, Board.m_cards);
 			Assert.True(four.IsOpened());
 			Assert.Equal("8_spades", Board.m_deck.m_upperCardNameAnSuit);
+			Assert.Equal("8_spades", game.Find("UpperCard").transform.Find("card_image").GetComponent<Image>().sprite.name);
 			game.Do("press Undo", "wait 1.5");
 			Assert.Contains(eight, Board.m_cards);
 			Assert.Equal(new Vector3(90, 142, 0), eight.transform.localPosition);
@@ -315,9 +319,12 @@ public class LevelTests
 	{
 		using (GameSession game = LevelOne())
 		{
-			game.Do("press options", "wait 2", "press button_to_map", "wait 3");
+			game.Do("press options", "wait 2");
+			Assert.NotNull(Open(DialogTypes.OPTIONS_DIALOG));
+			game.Do("press button_to_map", "wait 3");
 			Assert.Null(Open(DialogTypes.OPTIONS_DIALOG));
 			Assert.NotNull(Open(DialogTypes.EXIT_DIALOG));
+			Assert.Equal(Globals.gGameApp.GetGameText(37), Open(DialogTypes.EXIT_DIALOG).transform.Find("bubble_root/bubble_text").GetComponent<Text>().text);
 			game.Do("back", "wait 2");
 			Assert.Equal(0, Globals.gGameApp.GetDialogsCount());
 			game.Do("press 8_spades", "wait 1");

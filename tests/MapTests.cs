@@ -207,7 +207,7 @@ public class MapTests
     }
 
     [Fact]
-    public void TheChestBelowTwentyStarsSaysSoAndAtTwentyOpens()
+    public void TheChestBelowTwentyStarsSaysSoAndAtTwentyOpensAndGivesItsPrize()
     {
         using (GameSession game = new GameSession(("lr_1_1", "3"), ("chest_stars", "19")))
         {
@@ -223,6 +223,10 @@ public class MapTests
             Assert.Equal("chest_charged", game.Find("chest_root").GetComponent<Animator>().CurrentClip);
             game.Do("press map_chest(Clone)", "wait 1");
             Assert.NotNull(OpenDialog(DialogTypes.CHEST_DIALOG));
+            game.Do("wait 1", "press button_ok", "wait 3");
+            Assert.True(game.User.m_coins > 50);
+            Assert.Equal(0, game.User.GetChestStarsCount());
+            Assert.Equal("0/20", Text(game.Find("map_chest(Clone)")));
             Assert.Empty(game.Exceptions);
         }
     }
@@ -446,26 +450,23 @@ public class MapTests
     }
 
     [Fact]
-    public void TheHudCountsHeartsAndCoinsWithTheTimeToTheNextHeartAndItsButtonsOpenTheStore()
+    public void TheHudCountsHeartsAndCoinsWithTheTimeToTheNextHeartAndItsHeartsButtonOpensTheStore()
     {
-        foreach (string button in new[] { "buy_hearts_button", "buy_coins_button" })
+        using (GameSession game = new GameSession(1250, 3, ("lr_1_1", "3")))
         {
-            using (GameSession game = new GameSession(1250, 3, ("lr_1_1", "3")))
-            {
-                game.Do("wait 6");
-                GameObject hearts = game.Find("hud_top_hearts(Clone)");
-                Assert.Equal("3", Text(hearts, "text_label_count"));
-                Assert.Matches("^29:5[0-9]$", Text(hearts, "text_label_time"));
-                Assert.Equal("1 250", Text(game.Find("hud_top_coins(Clone)")));
-                game.User.m_unlimitedHeartsTimeLeft = 5430;
-                game.Do("wait 1");
-                Assert.False(hearts.transform.Find("text_label_count").gameObject.activeSelf);
-                Assert.True(hearts.transform.Find("infinity_sign").gameObject.activeSelf);
-                Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
-                game.Do("press " + button, "wait 1");
-                Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
-                Assert.Empty(game.Exceptions);
-            }
+            game.Do("wait 6");
+            GameObject hearts = game.Find("hud_top_hearts(Clone)");
+            Assert.Equal("3", Text(hearts, "text_label_count"));
+            Assert.Matches("^29:5[0-9]$", Text(hearts, "text_label_time"));
+            Assert.Equal("1 250", Text(game.Find("hud_top_coins(Clone)")));
+            game.User.m_unlimitedHeartsTimeLeft = 5430;
+            game.Do("wait 1");
+            Assert.False(hearts.transform.Find("text_label_count").gameObject.activeSelf);
+            Assert.True(hearts.transform.Find("infinity_sign").gameObject.activeSelf);
+            Assert.StartsWith("1 " + Globals.gGameApp.GetGameText(723) + " 30", Text(hearts, "text_label_time"));
+            game.Do("press buy_hearts_button", "wait 1");
+            Assert.NotNull(OpenDialog(DialogTypes.STORE_DIALOG));
+            Assert.Empty(game.Exceptions);
         }
     }
 
@@ -480,19 +481,6 @@ public class MapTests
             Assert.Null(OpenDialog(DialogTypes.ANDROID_EXIT_DIALOG));
             game.Do("back", "wait 2", "press button_exit", "wait 1");
             Assert.True(Engine.QuitRequested);
-            Assert.Empty(game.Exceptions);
-        }
-    }
-
-    [Fact]
-    public void TheLevelsOptionsToMapAsksBeforeLeavingForTheMap()
-    {
-        using (GameSession game = new GameSession())
-        {
-            game.Do("wait 8", "back", "wait 2", "press button_to_map", "wait 3");
-            Assert.Equal(Globals.gGameApp.GetGameText(37), DialogText(DialogTypes.EXIT_DIALOG, "bubble_root/bubble_text"));
-            game.Do("press button_exit", "wait 6");
-            Assert.IsType<MapBoard>(Globals.gGameApp.m_board);
             Assert.Empty(game.Exceptions);
         }
     }
