@@ -30,8 +30,8 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        internal ProductMetadata(decimal price) { localizedPrice = price; localizedPriceString = price.ToString(CultureInfo.InvariantCulture); }
-        public string localizedPriceString { get; private set; }
+        internal ProductMetadata(decimal price) { localizedPrice = price; }
+        public string localizedPriceString { get { return localizedPrice.ToString(CultureInfo.InvariantCulture); } }
         public string isoCurrencyCode { get { return "USD"; } }
         public decimal localizedPrice { get; private set; }
     }
@@ -40,7 +40,7 @@ namespace UnityEngine.Purchasing
     {
         internal Product(ProductDefinition definition) { this.definition = definition; metadata = new ProductMetadata(StandInStore.s_prices[definition.id]); }
         public ProductDefinition definition { get; private set; }
-        public ProductMetadata metadata { get; private set; }
+        public ProductMetadata metadata { get; }
         public bool availableToPurchase { get { return true; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
