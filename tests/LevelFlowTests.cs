@@ -557,6 +557,20 @@ public class LevelFlowTests
 		}
 	}
 
+	[Fact]
+	public void AnAdventureLevelWhoseSavedTaskIsEmptyGetsANewTaskOfTwoSymbols()
+	{
+		using (GameSession game = new GameSession(500, 5, OnAdventure(0, ("adventure_tasks", "_n23_sch_scd_n456_sdh"))))
+		{
+			game.Do("wait 8");
+			Press(game, "adventure_button(Clone)", 3);
+			PlayFromMap(game, "level_icon_button(Clone)");
+			Assert.NotNull(Open(DialogTypes.ADDITIONAL_LEVEL_TASK_DIALOG));
+			Assert.Equal(new[] { false, false }, Ticks());
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
 	// --- 14. The level tester (a tester's build: the cheat buttons are there) ---
 
 	static GameObject ButtonWithText(string text)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -205,6 +206,23 @@ public class LevelTests
 			Assert.Equal(3, Board.m_starsPanel.GetCollectedStarsCount(Board.m_scores));
 			Assert.Equal(deckCards + 3, Board.m_deck.GetCardsInDeckLeftCount());
 			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheProgressBarImageTakesItsPixelsFromTheSpritesPlacesInTheirAtlas()
+	{
+		using (GameSession game = new GameSession())
+		{
+			game.Do("wait 8");
+			Texture2D atlas = new Texture2D(64, 64);
+			atlas.SetPixel(10, 20, Color.white);
+			atlas.SetPixel(41, 30, Color.gray);
+			Sprite left = Sprite.Create(atlas, new Rect(10, 20, 4, 1), Vector2.zero);
+			Sprite right = Sprite.Create(atlas, new Rect(40, 30, 4, 1), Vector2.zero);
+			MethodInfo build = typeof(GameStarPanel).GetMethod("BuildProgressBarImage", BindingFlags.NonPublic | BindingFlags.Instance);
+			Texture2D bar = ((Sprite)build.Invoke(Board.m_starsPanel, new object[] { left, right, 10 })).texture;
+			Assert.Equal(new[] { Color.white, Color.white, Color.clear, Color.gray }, new[] { 0, 5, 6, 7 }.Select(x => bar.GetPixel(x, 0)));
 		}
 	}
 

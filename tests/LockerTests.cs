@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -9,7 +13,7 @@ using Xunit;
 public class LockerTests
 {
 	// a returning player whose furthest location is loc (its level 1 new, its tutorial seen) taps level 1 and plays
-	static GameSession PlayLevel(int loc, int bombs = 0, int rockets = 0)
+	static GameSession PlayLevel(int loc, int bombs = 0, int rockets = 0, string levelFile = null)
 	{
 		List<(string, string)> flags = new List<(string, string)> { ("last_tutor_marker", loc + "_1") };
 		foreach (string tutor in new[] { "adv", "task", "add_star", "bomb", "rocket", "buy_5_card", "combo", "mix_cards", "remove_cards", "replace_cards", "show_cards", "undo" })
@@ -22,6 +26,9 @@ public class LockerTests
 			flags.Add(("lr_" + k + "_" + CommonFunctions.GetLevelsInLocationCount(k), "3"));
 		}
 		GameSession game = new GameSession(500, 5, flags.ToArray());
+		if (levelFile != null) // the level's file as the game's Resources hold it
+			((Dictionary<string, UnityEngine.Object>)typeof(Resources).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+				["text:data/game_boards/loc_" + loc + "/level_1"] = new TextAsset(Encoding.UTF8.GetBytes(levelFile));
 		game.Do("wait 20", "press level_icon_button(Clone)", "wait 2");
 		Globals.gNeedBombCardsOnGameBoard = bombs;
 		Globals.gNeedRocketCardsOnGameBoard = rockets;
@@ -202,6 +209,26 @@ public class LockerTests
 			Assert.DoesNotContain(rocketCard, Board.m_cards);
 			Assert.Contains(other, Board.m_cards);
 			Assert.False(Lives("booster_rocket_fx"));
+			Assert.Empty(game.Exceptions);
+		}
+	}
+
+	[Fact]
+	public async Task LockersThatTheLevelFileSaysMustStayStayWhenTheyAreMoreThanTheirTargetsNeed()
+	{
+		// one leaf card for two brooms, a coral of one hit for two fish, a lizzard of one bite for two foods
+		string level = "<level force_opened_card=\"7_hearts\">"
+			+ "<Object image=\"random_card_leaf\" center_pos=\"270 450\"/><Object image=\"coral\" center_pos=\"540 450\"/>"
+			+ "<Object image=\"10_diamonds\" center_pos=\"810 450\" command_2=\"closed\"/><Object image=\"lizzard_big\" center_pos=\"810 450\"/>"
+			+ string.Concat(new[] { "broom_leaf_remover", "coral_fish", "lizzard_food" }.Select((name, i) =>
+				"<Object image=\"" + name + "_must\" center_pos=\"" + (200 + 300 * i) + " 900\"/><Object image=\"" + name + "_must\" center_pos=\"" + (350 + 300 * i) + " 900\"/>"))
+			+ "<Object image=\"8_spades\" center_pos=\"540 1200\"/></level>";
+		Task<GameSession> start = Task.Run(() => PlayLevel(16, levelFile: level));
+		Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromMinutes(3)))); // else the level's start hangs
+		using (GameSession game = await start)
+		{
+			foreach (string name in new[] { "broom_leaf_remover", "coral_fish", "lizzard_food" })
+				Assert.Equal(2, Board.m_cardLockers.Count(l => l.m_name == name));
 			Assert.Empty(game.Exceptions);
 		}
 	}

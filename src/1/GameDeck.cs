@@ -14,6 +14,7 @@ public class GameDeck : MonoBehaviour
 	public GameObject			m_endHandObj;
     LTDescr                     m_ednHadnAlphaImageTweenDesc;
     LTDescr                     m_undoHideTweenDesc;
+    LTDescr                     m_endComboHideTweenDesc;
 	public BoxCollider2D		m_boxColliderUndo;
 	public BoxCollider2D		m_boxColliderDeck;
 	Canvas						m_canvas;
@@ -508,7 +509,7 @@ public class GameDeck : MonoBehaviour
         }
 
         CanvasGroup comboAlphaCanvasGroup = m_endComboObj.GetComponent<CanvasGroup>();
-        LeanTween.alphaCanvas(comboAlphaCanvasGroup, 0, 0.5f).setOnComplete(OnHideEndComboImageFinished);
+        m_endComboHideTweenDesc = LeanTween.alphaCanvas(comboAlphaCanvasGroup, 0, 0.5f).setOnComplete(OnHideEndComboImageFinished);
 	}
 
     private void OnHideEndComboImageFinished()
@@ -518,6 +519,10 @@ public class GameDeck : MonoBehaviour
 
 	public void ShowEndComboImage()
 	{
+		if (m_endComboHideTweenDesc != null)
+		{
+			LeanTween.cancel(m_endComboHideTweenDesc.id);
+		}
 		m_endComboObj.SetActive(true);
 		CanvasGroup comboAlphaCanvasGroup = m_endComboObj.GetComponent<CanvasGroup>();
         LeanTween.alphaCanvas(comboAlphaCanvasGroup, 1, 0.5f);
@@ -607,7 +612,7 @@ public class GameDeck : MonoBehaviour
 
 				if(cardsCount == forceNeedCardIdx)
 				{
-					m_deckCardNames[m_deckCardNames.Count - 1] = m_gameBoard.GetForceNeedCardNameAndSuit();
+					m_deckCardNames[0] = m_gameBoard.GetForceNeedCardNameAndSuit();
 				}
 
 				GameObject lastRemovedFromDeckCardsObj = m_removedDeckCardObjects[m_removedDeckCardObjects.Count - 1];
@@ -806,7 +811,7 @@ public class GameDeck : MonoBehaviour
 				}
 				else if(m_gameBoard.GetPossibleTurnCards("ace_clubs").Count > 0)
 				{
-					newCardNameAndSuit = "jack_clubs";
+					newCardNameAndSuit = "ace_clubs";
 				}
 				else
 				{
@@ -1013,7 +1018,7 @@ public class GameDeck : MonoBehaviour
 
 		while(removedNames.Count > 0)
 		{
-			m_deckCardNames.Remove(removedNames[0]);
+			m_deckCardNames.RemoveAt(m_deckCardObjects.IndexOf(removedObjects[0]));
 			m_deckCardObjects.Remove(removedObjects[0]);
 
 			removedNames.RemoveAt(0);
@@ -1119,6 +1124,7 @@ public class GameDeck : MonoBehaviour
 
 					upperCardsArr.Add(m_gameBoard.m_cards[c]);
 
+					bool nearPeacock = false;
 					for(int d = 0; d < m_gameBoard.m_cardLockers.Count; d++)
 					{
 						if(m_gameBoard.m_cardLockers[d].m_name != "peacock")
@@ -1126,10 +1132,14 @@ public class GameDeck : MonoBehaviour
 							continue;
 						}
 						float dist = (m_gameBoard.m_cardLockers[d].transform.localPosition - m_gameBoard.m_cards[c].transform.localPosition).magnitude;
-						if(dist > 280) 
+						if(dist <= 280) 
 						{
-							avoidPeacockcards.Add(m_gameBoard.m_cards[c]);
+							nearPeacock = true;
 						}
+					}
+					if(!nearPeacock)
+					{
+						avoidPeacockcards.Add(m_gameBoard.m_cards[c]);
 					}
 				}
 				if(avoidPeacockcards.Count > 0)

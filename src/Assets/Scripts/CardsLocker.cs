@@ -363,7 +363,7 @@ public class CardsLocker : MonoBehaviour
 		foreach (Card card in m_gameBoard.m_cards)
 		{
 			CardsLocker locker = card.AttachedLocker;
-			if (locker && locker.m_name == name && !locker.m_lockerDeleteEffectStarted && !card.m_removeLockerProcessStarted)
+			if (locker && locker.m_name == name && !locker.m_lockerDeleteEffectStarted && !locker.m_lockerDeleteEffectShedulled && !card.m_removeLockerProcessStarted)
 				cards.Add(card);
 		}
 		return cards;

@@ -392,6 +392,7 @@ public partial class GameBoard : BaseBoard {
             .setOnComplete(
                 () => {
                     infoStringObj.transform.SetParent(null);
+                    Destroy(infoStringObj);
                 });
     }
 

@@ -158,6 +158,12 @@ public class LevelAdditionalTask
 				return;
 			}
 		}
+		else
+		{
+			CommonFunctions.myassert(false, string.Empty);
+			Init(2, -1);
+			return;
+		}
 		
 		saveString = saveString.Remove(0, 1);
 		

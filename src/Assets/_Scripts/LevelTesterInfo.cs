@@ -90,8 +90,8 @@ public class LevelTesterInfo
 
 	public string GetInfoString()
 	{
-		float cardsAverage = (float)m_cardsOnFinishCount / (m_winCount + m_loseCount);
-		float starsAverage = (float)m_starsCount / (m_winCount + m_loseCount);
+		float cardsAverage = (float)m_cardsOnFinishCount / Math.Max(1, m_winCount + m_loseCount);
+		float starsAverage = (float)m_starsCount / Math.Max(1, m_winCount + m_loseCount);
 		string str = "iteration - " + (m_loseCount + m_winCount).ToString()
 			+ " lose - " + m_loseCount.ToString() + " win - " + m_winCount.ToString() + " " + cardsAverage.ToString("N1") + " stars - " + starsAverage.ToString("N1");
 

@@ -55,6 +55,7 @@ public partial class GameBoard : BaseBoard {
 						
 						cards.RemoveAt(cardIndex);
 						cardNames.RemoveAt(i);
+						cardIndex -= 1;
 						
 						break;
 					}

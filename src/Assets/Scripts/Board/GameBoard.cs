@@ -678,7 +678,7 @@ public partial class GameBoard : BaseBoard
     void StartCardsFlyToField()
     {
         float addToSoundDelay = 0.0f;
-        if (m_levelChestId != -1 && m_levelChestId == 1)
+        if (m_levelChestId == 1 && m_levelChestPrevTimeId == -1)
         {
             addToSoundDelay = 2.5f;
         }

@@ -265,9 +265,9 @@ public class GameStarPanel : MonoBehaviour
 				{
 					m_progressBarComboModeShowHideTween = null;
 				});
-
-				CommonFunctions.StopParticleSystems(m_spiralParticleObj.GetComponent<ParticleSystem>(), 1.0f);
 			}
+
+			CommonFunctions.StopParticleSystems(m_spiralParticleObj.GetComponent<ParticleSystem>(), 1.0f);
 
 			for (int i = 0; i < m_particleLineObjVec.Count; i++)
 			{
@@ -336,12 +336,12 @@ public class GameStarPanel : MonoBehaviour
 				Color color;
 				if (x < needWidth - rctR.width)
 				{
-					color = leftSprite.texture.GetPixel(0, y);
+					color = leftSprite.texture.GetPixel((int)rct.x, (int)rct.y + y);
 				}
 				else
 				{
 					int rx = (int)(x - (needWidth - rctR.width));
-					color = rightSprite.texture.GetPixel(rx, y);
+					color = rightSprite.texture.GetPixel((int)rctR.x + rx, (int)rctR.y + y);
 				}
 				newTex.SetPixel(x, y, color);
 			}

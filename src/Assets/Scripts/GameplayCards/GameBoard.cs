@@ -44,8 +44,19 @@ public partial class GameBoard : BaseBoard
                     Globals.gLevelTesterInfo.m_starsCount += m_starsPanel.GetCollectedStarsCount(m_scores);
 
 
-                    Globals.gGameApp.KillAllDialogs();
-                    RecreateBoard();
+                    if (Globals.gLevelTesterInfo.IsNeedRestartBoard())
+                    {
+                        Globals.gGameApp.KillAllDialogs();
+                        RecreateBoard();
+                    }
+                    else if (!Globals.gLevelTesterInfo.StartNext())
+                    {
+                        Time.timeScale = 1.0f;
+                    }
+                    else
+                    {
+                        Globals.gGameApp.StartLoadScene("game");
+                    }
                     return true;
                 }
                 else

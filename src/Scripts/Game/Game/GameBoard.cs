@@ -146,6 +146,9 @@ public partial class GameBoard : BaseBoard {
                     int idx = Random.Range(0, cardLockers.Count);
                     CardsLocker cl = cardLockers[idx];
                     if (cl.m_notSkipableFromXml) {
+                        if (cardLockers.TrueForAll(l => l.m_notSkipableFromXml)) {
+                            break;
+                        }
                         continue;
                     }
 
@@ -164,6 +167,9 @@ public partial class GameBoard : BaseBoard {
                 int idx = Random.Range(0, peacocksHammers.Count);
                 CardsLocker cl = peacocksHammers[idx];
                 if (cl.m_notSkipableFromXml) {
+                    if (peacocksHammers.TrueForAll(l => l.m_notSkipableFromXml)) {
+                        break;
+                    }
                     continue;
                 }
 
@@ -185,6 +191,9 @@ public partial class GameBoard : BaseBoard {
                 int idx = Random.Range(0, coralFishes.Count);
                 CardsLocker cl = coralFishes[idx];
                 if (cl.m_notSkipableFromXml) {
+                    if (coralFishes.TrueForAll(l => l.m_notSkipableFromXml)) {
+                        break;
+                    }
                     continue;
                 }
 
@@ -206,6 +215,9 @@ public partial class GameBoard : BaseBoard {
                 int idx = Random.Range(0, lizzardsFoods.Count);
                 CardsLocker cl = lizzardsFoods[idx];
                 if (cl.m_notSkipableFromXml) {
+                    if (lizzardsFoods.TrueForAll(l => l.m_notSkipableFromXml)) {
+                        break;
+                    }
                     continue;
                 }
 
@@ -293,7 +305,7 @@ public partial class GameBoard : BaseBoard {
         EditorCheckGameBoard();
         DisableMotionBlur();
         m_cardsUnfoldfinished = true;
-		if (GetAllCardLockersByName("geyser", false) != null) {
+		if (GetAllCardLockersByName("geyser", false).Count > 0) {
 			OpenUpperCards(true, true);
 		}
         UnhidePhoenixOveredOneOpenedCard();

@@ -133,6 +133,9 @@ public class CoralFishVis : MonoBehaviour
 
         LeanTween.delayedCall(moveDelay, () =>
         {
+            if (this == null)
+                return;
+
             Vector3 startWorldPos = transform.localPosition;
 
             this.GetComponent<Animator>().SetTrigger("move");
