@@ -173,4 +173,16 @@ public class StoreTests
             Assert.Empty(game.Exceptions);
         }
     }
+
+    [Fact]
+    public void OlderVersionWithALongerSecondPartShowsNoUpdateDialog()
+    {
+        using (new LocalServer("4.123"))
+        using (GameSession game = new GameSession(("lr_1_1", "3")))
+        {
+            game.Do("wait 6");
+            Assert.Contains(game.Log, l => l.Contains("versionFromFile - 4.123"));
+            Assert.Null(Globals.gGameApp.GetDialog(DialogTypes.UPDATE_AVAILABLE_DIALOG));
+        }
+    }
 }

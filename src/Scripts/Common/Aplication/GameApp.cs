@@ -1350,11 +1350,8 @@ public class GameApp : MonoBehaviour
                 return 0;
             }
 
-            int multForSecondPart = 1;
-            for (int i = 0; i < appVersionParts[1].Length; i++)
-            {
-                multForSecondPart *= 10;
-            }
+            // the second part is a whole number (2.9 before 2.10), so one scale for every digit count
+            int multForSecondPart = 10000;
 
             int appVersionFirstPart = 0;
             int appVersionSecondPart = 0;
