@@ -1434,8 +1434,8 @@ public class GameApp : MonoBehaviour
             DateTime fillAllHearts = curTime.AddMinutes(notificationSeconds);
             if (fillAllHearts.Hour < 8 || fillAllHearts.Hour > 22)
             {
-                notificationSeconds += (24 - fillAllHearts.Hour + 10) * 60;
-                fillAllHearts = fillAllHearts.AddHours(24 - fillAllHearts.Hour + 10);
+                notificationSeconds += (24 - fillAllHearts.Hour + 10) % 24 * 60;
+                fillAllHearts = fillAllHearts.AddHours((24 - fillAllHearts.Hour + 10) % 24);
             }
 
             int notoffString = UnityEngine.Random.Range(580, 584);
@@ -1459,8 +1459,8 @@ public class GameApp : MonoBehaviour
             DateTime appearTime = curTime.AddMinutes(appearTimeMinutes);
             if (appearTime.Hour < 8 || appearTime.Hour > 22)
             {
-                notificationTime += (24 - appearTime.Hour + 10) * 60;
-                appearTime = appearTime.AddHours(24 - appearTime.Hour + 10);
+                notificationTime += (24 - appearTime.Hour + 10) % 24 * 60;
+                appearTime = appearTime.AddHours((24 - appearTime.Hour + 10) % 24);
             }
 
             int notofString = UnityEngine.Random.Range(600, 602);
