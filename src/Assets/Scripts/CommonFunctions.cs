@@ -1315,8 +1315,9 @@ public class CommonFunctions
 
     public static void SetAllChidrensParentNull(GameObject root)
     {
-        foreach (Transform child in root.transform)
+        while (root.transform.childCount > 0)
         {
+            Transform child = root.transform.GetChild(0);
             child.SetParent(null);
             CommonFunctions.SetAllChidrensParentNull(child.gameObject);
         }
