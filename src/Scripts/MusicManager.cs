@@ -80,7 +80,7 @@ public class MusicManager : MonoBehaviour
     string last_file_name = m_playedMusicFileName;
     m_playedMusicFileName = m_usedMusicFileNames[0];
     m_usedMusicFileNames.RemoveAt(0);
-    while (last_file_name == m_playedMusicFileName)
+    while (last_file_name == m_playedMusicFileName && m_usedMusicFileNames.Count > 0)
     {
       m_playedMusicFileName = m_usedMusicFileNames[0];
       m_usedMusicFileNames.RemoveAt(0);
@@ -89,7 +89,7 @@ public class MusicManager : MonoBehaviour
     m_audioSourse.clip = Resources.Load <AudioClip>(m_playedMusicFileName);
     m_audioClipTime = m_audioSourse.clip.length;
 
-    m_needMusicVolumeMult = 0.0f;
+    m_musicVolumeMult = 0.0f;
     UpdateMusicVolume();
     m_audioSourse.Play();
     FadeUpMusicVolume();
