@@ -494,10 +494,10 @@ public class Dialog : MonoBehaviour
             {
 				GameObject bubbleObj = transform.Find("bubble_root").gameObject;
 
-				LeanTween.scale(bubbleObj, new Vector3(0, 0, 0), Globals.gFairyPhraseBoobleHideScaleTime).setDelay(delay).setEase(LeanTweenType.easeInOutExpo);
+				LeanTween.scale(bubbleObj, new Vector3(0, 0, 0), Globals.gFairyPhraseBoobleHideScaleTime).setEase(LeanTweenType.easeInOutExpo);
 				
 				CanvasGroup bubbleCanvasGroup = bubbleObj.GetComponent<CanvasGroup>();
-				LeanTween.alphaCanvas(bubbleCanvasGroup, 0, Globals.gFairyPhraseBoobleHideAlphaTime).setDelay(delay);
+				LeanTween.alphaCanvas(bubbleCanvasGroup, 0, Globals.gFairyPhraseBoobleHideAlphaTime);
 			}
 		});
     }

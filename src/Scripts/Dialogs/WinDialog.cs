@@ -285,18 +285,21 @@ public class WinDialog : Dialog
 
         if (m_showStar1Tween != null)
         {
+            LeanTween.cancel(m_showStar1Tween.id);
             m_showStar1Tween.callOnCompletes();
             starsAccelerated = true;
         }
 
         if (m_showStar2Tween != null)
         {
+            LeanTween.cancel(m_showStar2Tween.id);
             m_showStar2Tween.callOnCompletes();
             starsAccelerated = true;
         }
 
         if (m_showStar3Tween != null)
         {
+            LeanTween.cancel(m_showStar3Tween.id);
             m_showStar3Tween.callOnCompletes();
             starsAccelerated = true;
         }
