@@ -72,7 +72,7 @@ public class GameTextManager
 			}
 			
 			string[] splitedLine = line.Split(' ');
-			if (splitedLine.Length < 2)
+			if (splitedLine.Length < 1)
 			{
 				continue;
 			}

@@ -771,10 +771,11 @@ public class User
 		{
 			string path = System.IO.Path.Combine( Application.persistentDataPath, fileToSaveName );
 			System.IO.File.Delete( path );
-			StreamWriter outStream = new StreamWriter( File.OpenWrite( path ) );
-			doc.Save( outStream );
-			outStream.Flush();
-			outStream.Dispose();
+			using ( StreamWriter outStream = new StreamWriter( File.OpenWrite( path ) ) )
+			{
+				doc.Save( outStream );
+				outStream.Flush();
+			}
 		}
 		catch ( System.Exception ex )
 		{
