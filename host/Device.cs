@@ -66,7 +66,7 @@ namespace Host
 
         static float Number(string[] words, int i)
         {
-            if (i >= words.Length) throw new ArgumentException("missing number");
+            if (i >= words.Length) throw new FormatException("missing number");
             return float.Parse(words[i], CultureInfo.InvariantCulture);
         }
 

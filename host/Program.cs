@@ -11,7 +11,9 @@ namespace Host
             string line;
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
             {
-                string output = Device.Execute(line);
+                string output;
+                try { output = Device.Execute(line); }
+                catch (FormatException e) { output = e.Message; }
                 if (output.Length > 0) Console.Write(output.EndsWith("\n") ? output : output + "\n");
             }
             return 0;
