@@ -1350,11 +1350,8 @@ public class GameApp : MonoBehaviour
                 return 0;
             }
 
-            int multForSecondPart = 1;
-            for (int i = 0; i < appVersionParts[1].Length; i++)
-            {
-                multForSecondPart *= 10;
-            }
+            // the second part is a whole number (2.9 before 2.10), so one scale for every digit count
+            int multForSecondPart = 10000;
 
             int appVersionFirstPart = 0;
             int appVersionSecondPart = 0;
@@ -1437,8 +1434,8 @@ public class GameApp : MonoBehaviour
             DateTime fillAllHearts = curTime.AddMinutes(notificationSeconds);
             if (fillAllHearts.Hour < 8 || fillAllHearts.Hour > 22)
             {
-                notificationSeconds += (24 - fillAllHearts.Hour + 10) * 60;
-                fillAllHearts = fillAllHearts.AddHours(24 - fillAllHearts.Hour + 10);
+                notificationSeconds += (24 - fillAllHearts.Hour + 10) % 24 * 60;
+                fillAllHearts = fillAllHearts.AddHours((24 - fillAllHearts.Hour + 10) % 24);
             }
 
             int notoffString = UnityEngine.Random.Range(580, 584);
@@ -1462,8 +1459,8 @@ public class GameApp : MonoBehaviour
             DateTime appearTime = curTime.AddMinutes(appearTimeMinutes);
             if (appearTime.Hour < 8 || appearTime.Hour > 22)
             {
-                notificationTime += (24 - appearTime.Hour + 10) * 60;
-                appearTime = appearTime.AddHours(24 - appearTime.Hour + 10);
+                notificationTime += (24 - appearTime.Hour + 10) % 24 * 60;
+                appearTime = appearTime.AddHours((24 - appearTime.Hour + 10) % 24);
             }
 
             int notofString = UnityEngine.Random.Range(600, 602);
