@@ -29,33 +29,32 @@ public partial class GameBoard : BaseBoard
 		{
 			CommonFunctions.myassert(false, string.Empty);
 		}
-		GameObject gameObject = GameObject.Find("BackLayerTransfered");
-		if (!gameObject)
+		GameObject backLayer = GameObject.Find("BackLayerTransfered");
+		if (!backLayer)
 		{
 			if (Globals.gMapBackdId != 1 || Globals.gGameBoardId != 1)
 			{
 				CommonFunctions.myassert(false, string.Empty);
 			}
-			gameObject = GameObject.Find("BackLayer");
-			Object.DontDestroyOnLoad(gameObject);
-			GameObject gameObject2 = Resources.Load("prefabs/map_back_01") as GameObject;
-			GameObject gameObject3 = Object.Instantiate(gameObject2);
-			gameObject3.transform.SetParent(gameObject.transform);
-			gameObject3.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject3.transform.localScale = new Vector3(1f, 1f, 1f);
-			CommonFunctions.ApplayScaleToPSObjects(gameObject3, Globals.gLowResolutionScale * Globals.gNeedBackScale);
-			gameObject3.name = gameObject2.name;
-			gameObject.name = "BackLayerTransfered";
-			gameObject.transform.localScale = new Vector3(Globals.gLowResolutionScale * Globals.gNeedBackScale, Globals.gLowResolutionScale * Globals.gNeedBackScale, 1f);
-			CommonFunctions.SetAllChildsSortingLayer("BackLayer", gameObject3);
-			CommonFunctions.InitMapBackObjectsInitPosition(1, gameObject3);
+			backLayer = GameObject.Find("BackLayer");
+			Object.DontDestroyOnLoad(backLayer);
+			GameObject mapBackPrefab = Resources.Load("prefabs/map_back_01") as GameObject;
+			GameObject mapBackObj = Object.Instantiate(mapBackPrefab);
+			mapBackObj.transform.SetParent(backLayer.transform);
+			mapBackObj.transform.localPosition = new Vector3(0f, 0f, 0f);
+			mapBackObj.transform.localScale = new Vector3(1f, 1f, 1f);
+			CommonFunctions.ApplayScaleToPSObjects(mapBackObj, Globals.gLowResolutionScale * Globals.gNeedBackScale);
+			mapBackObj.name = mapBackPrefab.name;
+			backLayer.name = "BackLayerTransfered";
+			backLayer.transform.localScale = new Vector3(Globals.gLowResolutionScale * Globals.gNeedBackScale, Globals.gLowResolutionScale * Globals.gNeedBackScale, 1f);
+			CommonFunctions.SetAllChildsSortingLayer("BackLayer", mapBackObj);
+			CommonFunctions.InitMapBackObjectsInitPosition(1, mapBackObj);
 		}
 		else
 		{
-			GameObject gameObject4 = GameObject.Find("BackLayer");
-			Object.Destroy(gameObject4);
+			Object.Destroy(GameObject.Find("BackLayer"));
 		}
-		m_mapBackObj = gameObject.transform.GetChild(0).gameObject;
+		m_mapBackObj = backLayer.transform.GetChild(0).gameObject;
 		m_mapBackObjId = CommonFunctions.GetMapBackIdByName(m_mapBackObj.name);
 		if (m_mapBackObjId == 1000)
 		{
@@ -89,12 +88,12 @@ public partial class GameBoard : BaseBoard
 	{
 		if (m_levelChestId != -1)
 		{
-			int num = m_mapBackObjId;
-			if (m_wasCreateLevelWinDialog && num + 1 <= Globals.gMapBacksCount)
+			int mapBackId = m_mapBackObjId;
+			if (m_wasCreateLevelWinDialog && mapBackId + 1 <= Globals.gMapBacksCount)
 			{
-				num++;
+				mapBackId++;
 			}
-			ChangeBackToOtherPrefab("map_back_" + num.ToString("D2"));
+			ChangeBackToOtherPrefab("map_back_" + mapBackId.ToString("D2"));
 		}
 		if (m_dragonLevel && m_dragon != null)
 		{
@@ -116,13 +115,13 @@ public partial class GameBoard : BaseBoard
 		Transform parent = m_mapBackObj.transform.parent;
 		parent.DetachChildren();
 		Object.Destroy(m_mapBackObj);
-		GameObject gameObject = Resources.Load("prefabs/" + prefabName) as GameObject;
-		m_mapBackObj = Object.Instantiate(gameObject);
+		GameObject prefab = Resources.Load("prefabs/" + prefabName) as GameObject;
+		m_mapBackObj = Object.Instantiate(prefab);
 		m_mapBackObj.transform.SetParent(parent);
 		m_mapBackObj.transform.localPosition = new Vector3(0f, 0f, 0f);
 		m_mapBackObj.transform.localScale = new Vector3(1f, 1f, 1f);
 		CommonFunctions.ApplayScaleToPSObjects(m_mapBackObj, Globals.gLowResolutionScale);
-		m_mapBackObj.name = gameObject.name;
+		m_mapBackObj.name = prefab.name;
 		CommonFunctions.SetAllChildsSortingLayer("BackLayer", m_mapBackObj);
 	}
 	private void SetBeforeCardsLayerDarkImageAlpha(float needAlpha = 0.5f)
@@ -153,8 +152,8 @@ public partial class GameBoard : BaseBoard
 	}
 	private void CreateMapBackDarkColorObj()
 	{
-		Transform transform = m_mapBackObj.transform.Find("map_dark_fade");
-		if (!transform)
+		Transform darkFadeTransform = m_mapBackObj.transform.Find("map_dark_fade");
+		if (!darkFadeTransform)
 		{
 			m_mapDarkFade = new GameObject("map_dark_fade");
 			m_mapDarkFade.AddComponent<Image>().sprite = Resources.Load<Sprite>("Images/fade");
@@ -168,8 +167,8 @@ public partial class GameBoard : BaseBoard
 		}
 		else if (m_mapDarkFade == null)
 		{
-			transform.SetParent(null);
-			Object.Destroy(transform.gameObject);
+			darkFadeTransform.SetParent(null);
+			Object.Destroy(darkFadeTransform.gameObject);
 			CreateMapBackDarkColorObj();
 		}
 	}
@@ -214,8 +213,8 @@ public partial class GameBoard : BaseBoard
 		{
 			return;
 		}
-		GameObject gameObject = Resources.Load("prefabs/GameBoard/dragon_adventure") as GameObject;
-		m_dragon = Object.Instantiate(gameObject);
+		GameObject dragonPrefab = Resources.Load("prefabs/GameBoard/dragon_adventure") as GameObject;
+		m_dragon = Object.Instantiate(dragonPrefab);
 		m_dragon.transform.SetParent(m_mapBackObj.transform.parent);
 		m_dragon.transform.localScale = new Vector3(1f, 1f, 1f);
 		m_dragon.transform.localPosition = new Vector3(40f, 176f, 0f);
@@ -225,14 +224,14 @@ public partial class GameBoard : BaseBoard
 		if (m_dragonLevel && !m_wasCreatedDragonHud)
 		{
 			m_wasCreatedDragonHud = true;
-			GameObject gameObject = new GameObject("hud_top_element");
-			Image image = gameObject.AddComponent<Image>();
+			GameObject dragonAvatar = new GameObject("hud_top_element");
+			Image image = dragonAvatar.AddComponent<Image>();
 			image.sprite = m_gameboardAtlasedImages["dragon_avatar"];
 			image.SetNativeSize();
-			gameObject.transform.SetParent(m_hudTopBack.transform);
-			gameObject.transform.localPosition = new Vector3(Globals.gGameWidth / (2f * Globals.gNeedHudScale) - 75f, 0f, 0f);
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			UnityEngine.Canvas canvas = gameObject.AddComponent<UnityEngine.Canvas>();
+			dragonAvatar.transform.SetParent(m_hudTopBack.transform);
+			dragonAvatar.transform.localPosition = new Vector3(Globals.gGameWidth / (2f * Globals.gNeedHudScale) - 75f, 0f, 0f);
+			dragonAvatar.transform.localScale = new Vector3(1f, 1f, 1f);
+			UnityEngine.Canvas canvas = dragonAvatar.AddComponent<UnityEngine.Canvas>();
 			canvas.overrideSorting = true;
 			canvas.sortingLayerName = "HudLayer";
 			canvas.sortingOrder = 4;
@@ -241,30 +240,30 @@ public partial class GameBoard : BaseBoard
 	private void ParseXml()
 	{
 		CreateRandomCardNamesList();
-		string text = "data/game_boards/loc_" + m_mapBackObjId + "/level_" + Globals.gGameBoardId;
+		string levelPath = "data/game_boards/loc_" + m_mapBackObjId + "/level_" + Globals.gGameBoardId;
 		if (m_mapBackObjId == 1000)
 		{
-			int key = 2;
-			int num = 10;
+			int locationId = 2;
+			int levelId = 10;
 			if (Globals.gActiveAdventure != null && Globals.gActiveAdventure.m_adventureLevels.Count > Globals.gGameBoardId - 1)
 			{
-				key = Globals.gActiveAdventure.m_adventureLevels[Globals.gGameBoardId - 1].Key;
-				num = Globals.gActiveAdventure.m_adventureLevels[Globals.gGameBoardId - 1].Value;
-				text = "data/game_boards/loc_" + key + "/level_" + num;
+				locationId = Globals.gActiveAdventure.m_adventureLevels[Globals.gGameBoardId - 1].Key;
+				levelId = Globals.gActiveAdventure.m_adventureLevels[Globals.gGameBoardId - 1].Value;
+				levelPath = "data/game_boards/loc_" + locationId + "/level_" + levelId;
 			}
 			else
 			{
-				int num2 = Random.Range(1, 5);
-				text = "data/game_boards/dragon_treasure/level_" + num2;
+				int treasureLevelId = Random.Range(1, 5);
+				levelPath = "data/game_boards/dragon_treasure/level_" + treasureLevelId;
 				m_dragonLevel = true;
 			}
 		}
 		else if (Globals.gGameBoardId == CommonFunctions.GetLevelsInLocationCount(m_mapBackObjId) + 1)
 		{
-			text = "data/game_boards/loc_" + m_mapBackObjId + "/level_chest_" + m_levelChestId;
+			levelPath = "data/game_boards/loc_" + m_mapBackObjId + "/level_chest_" + m_levelChestId;
 		}
 		MakeChangesOnHudOfNeed();
-		TextAsset textAsset = Resources.Load(text) as TextAsset;
+		TextAsset textAsset = Resources.Load(levelPath) as TextAsset;
 		System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
 		xmlDocument.LoadXml(textAsset.text);
 		System.Xml.XmlNode documentElement = xmlDocument.DocumentElement;
@@ -281,18 +280,18 @@ public partial class GameBoard : BaseBoard
 				DeleteCardNameAndSuitFromRandomList(attribute.Value);
 			}
 		}
-		List<CardFromXmlInfo> list = new List<CardFromXmlInfo>();
+		List<CardFromXmlInfo> cardsListFromXmlInfo = new List<CardFromXmlInfo>();
 		foreach (System.Xml.XmlNode childNode in documentElement.ChildNodes)
 		{
 			if (childNode.Name != "Object")
 			{
 				continue;
 			}
-			foreach (System.Xml.XmlAttribute attribute2 in childNode.Attributes)
+			foreach (System.Xml.XmlAttribute attribute in childNode.Attributes)
 			{
-				if (attribute2.Name == "image")
+				if (attribute.Name == "image")
 				{
-					string fileNameFromPath = CommonFunctions.GetFileNameFromPath(attribute2.Value);
+					string fileNameFromPath = CommonFunctions.GetFileNameFromPath(attribute.Value);
 					if (IsCardNameAndSuit(fileNameFromPath))
 					{
 						RemoveCardNameAndSuitFromPossibleRandom(fileNameFromPath);
@@ -300,69 +299,69 @@ public partial class GameBoard : BaseBoard
 				}
 			}
 		}
-		foreach (System.Xml.XmlNode childNode2 in documentElement.ChildNodes)
+		foreach (System.Xml.XmlNode childNode in documentElement.ChildNodes)
 		{
-			if (childNode2.Name != "Object")
+			if (childNode.Name != "Object")
 			{
 				continue;
 			}
 			CardFromXmlInfo cardFromXmlInfo = new CardFromXmlInfo();
-			foreach (System.Xml.XmlAttribute attribute3 in childNode2.Attributes)
+			foreach (System.Xml.XmlAttribute attribute in childNode.Attributes)
 			{
-				if (attribute3.Name == "image")
+				if (attribute.Name == "image")
 				{
-					cardFromXmlInfo.SetName(CommonFunctions.GetFileNameFromPath(attribute3.Value));
+					cardFromXmlInfo.SetName(CommonFunctions.GetFileNameFromPath(attribute.Value));
 				}
-				else if (attribute3.Name == "render_queue")
+				else if (attribute.Name == "render_queue")
 				{
 					int parsedNumberRQ = 0;
-					CommonFunctions.myassert(int.TryParse(attribute3.Value, out parsedNumberRQ), string.Empty);
+					CommonFunctions.myassert(int.TryParse(attribute.Value, out parsedNumberRQ), string.Empty);
 					cardFromXmlInfo.SetRQ(parsedNumberRQ);
 				}
-				else if (attribute3.Name == "angle")
+				else if (attribute.Name == "angle")
 				{
-					float parsedValue = 0f;
-					CommonFunctions.myassert(float.TryParse(attribute3.Value, Globals.gTryParseNumberStyle, Globals.gTryParseCulture, out parsedValue), string.Empty);
-					cardFromXmlInfo.SetAngle((int)parsedValue);
+					float parsedAngle = 0f;
+					CommonFunctions.myassert(float.TryParse(attribute.Value, Globals.gTryParseNumberStyle, Globals.gTryParseCulture, out parsedAngle), string.Empty);
+					cardFromXmlInfo.SetAngle((int)parsedAngle);
 				}
-				else if (attribute3.Name == "scale")
+				else if (attribute.Name == "scale")
 				{
-					string[] array = attribute3.Value.Split(' ');
-					if (array.Length == 2)
+					string[] scale = attribute.Value.Split(' ');
+					if (scale.Length == 2)
 					{
-						float parsedValue2 = 0f;
-						float parsedValue3 = 0f;
-						CommonFunctions.myassert(float.TryParse(array[0], Globals.gTryParseNumberStyle, Globals.gTryParseCulture, out parsedValue2), string.Empty);
-						CommonFunctions.myassert(float.TryParse(array[1], Globals.gTryParseNumberStyle, Globals.gTryParseCulture, out parsedValue3), string.Empty);
-						cardFromXmlInfo.SetScale(new Vector2(parsedValue2, parsedValue3));
+						float parsedScaleX = 0f;
+						float parsedScaleY = 0f;
+						CommonFunctions.myassert(float.TryParse(scale[0], Globals.gTryParseNumberStyle, Globals.gTryParseCulture, out parsedScaleX), string.Empty);
+						CommonFunctions.myassert(float.TryParse(scale[1], Globals.gTryParseNumberStyle, Globals.gTryParseCulture, out parsedScaleY), string.Empty);
+						cardFromXmlInfo.SetScale(new Vector2(parsedScaleX, parsedScaleY));
 					}
 					else
 					{
 						CommonFunctions.myassert(false, string.Empty);
 					}
 				}
-				else if (attribute3.Name == "command_2")
+				else if (attribute.Name == "command_2")
 				{
 					cardFromXmlInfo.m_commands = new List<string>();
-					string[] array = attribute3.Value.Split(' ');
-					for (int i = 0; i < array.Length; i++)
+					string[] commands = attribute.Value.Split(' ');
+					for (int i = 0; i < commands.Length; i++)
 					{
-						cardFromXmlInfo.m_commands.Add(array[i]);
+						cardFromXmlInfo.m_commands.Add(commands[i]);
 					}
 				}
 				else
 				{
-					if (!(attribute3.Name == "center_pos"))
+					if (!(attribute.Name == "center_pos"))
 					{
 						continue;
 					}
-					string[] array2 = attribute3.Value.Split(' ');
-					if (array2.Length == 2)
+					string[] centerPos = attribute.Value.Split(' ');
+					if (centerPos.Length == 2)
 					{
 						int parsedX = 0;
 						int parsedY = 0;
-						CommonFunctions.myassert(int.TryParse(array2[0], out parsedX), string.Empty);
-						CommonFunctions.myassert(int.TryParse(array2[1], out parsedY), string.Empty);
+						CommonFunctions.myassert(int.TryParse(centerPos[0], out parsedX), string.Empty);
+						CommonFunctions.myassert(int.TryParse(centerPos[1], out parsedY), string.Empty);
 						int x = -(Globals.gDefaultGameWidth / 2 - parsedX);
 						int y = -(Globals.gDefaultGameHeight / 2 - (Globals.gDefaultGameHeight - parsedY));
 						Vector3 pos = new Vector3(x, y, 0f);
@@ -374,10 +373,10 @@ public partial class GameBoard : BaseBoard
 					}
 				}
 			}
-			list.Add(cardFromXmlInfo);
+			cardsListFromXmlInfo.Add(cardFromXmlInfo);
 		}
-		FilterCardsInfoList(list);
-		CreateCardsFromInfoList(list);
+		FilterCardsInfoList(cardsListFromXmlInfo);
+		CreateCardsFromInfoList(cardsListFromXmlInfo);
 	}
 	public void StartFlyStoneToDragon()
 	{
@@ -385,8 +384,8 @@ public partial class GameBoard : BaseBoard
 		{
 			return;
 		}
-		GameObject gameObject = Resources.Load("prefabs/GameBoard/dragon_hit") as GameObject;
-		GameObject stoneToDamage = Object.Instantiate(gameObject);
+		GameObject stonePrefab = Resources.Load("prefabs/GameBoard/dragon_hit") as GameObject;
+		GameObject stoneToDamage = Object.Instantiate(stonePrefab);
 		stoneToDamage.transform.SetParent(m_overCardsAndHudLayer.transform);
 		stoneToDamage.transform.position = new Vector3(20f * Globals.gNeedHudScale, -Globals.gGameHeight / 2 + 350f * Globals.gNeedHudScale);
 		stoneToDamage.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1f);
@@ -394,48 +393,48 @@ public partial class GameBoard : BaseBoard
 		Vector3 posToFly = m_dragon.transform.position - new Vector3(0f, Globals.gLowResolutionScale * Globals.gNeedBackScale * 250f, 0f);
 		Vector3 direction = m_boosterRemoveCardsButton.transform.position - posToFly;
 		direction.z = 0f;
-		Vector3 from = new Vector3(-1f, 1f, 0f);
-		float to = Vector3.Angle(direction, from);
-		float num = 1f;
-		LeanTween.rotateLocal(stoneToDamage.gameObject, new Vector3(0f, 0f, to), num / 3f);
-		float magnitude = (stoneToDamage.transform.position - posToFly).magnitude;
-		num = 1.5f * magnitude / Globals.gGameHeight;
-		if (num < 0.7f)
+		Vector3 vectorZeroAngle = new Vector3(-1f, 1f, 0f);
+		float angle = Vector3.Angle(direction, vectorZeroAngle);
+		float flyTime = 1f;
+		LeanTween.rotateLocal(stoneToDamage.gameObject, new Vector3(0f, 0f, angle), flyTime / 3f);
+		float distToFlyPos = (stoneToDamage.transform.position - posToFly).magnitude;
+		flyTime = 1.5f * distToFlyPos / Globals.gGameHeight;
+		if (flyTime < 0.7f)
 		{
-			num = 0.7f;
+			flyTime = 0.7f;
 		}
-		Transform transform = stoneToDamage.transform.Find("blu_meteor");
-		if ((bool)transform)
+		Transform meteorTransform = stoneToDamage.transform.Find("blu_meteor");
+		if ((bool)meteorTransform)
 		{
-			LeanTween.alphaCanvas(transform.GetComponent<CanvasGroup>(), 0f, 0.3f).setDelay(num);
+			LeanTween.alphaCanvas(meteorTransform.GetComponent<CanvasGroup>(), 0f, 0.3f).setDelay(flyTime);
 		}
 		else
 		{
 			CommonFunctions.myassert(false, string.Empty);
 		}
-		LeanTween.delayedCall(num - 0.7f, delegate
+		LeanTween.delayedCall(flyTime - 0.7f, delegate
 		{
-			GameObject gameObject2 = Resources.Load<GameObject>("Prefabs/GameBoard/dragon_hit_explosion");
-			GameObject removeCardExplosionObj = Object.Instantiate(gameObject2);
-			removeCardExplosionObj.transform.SetParent(m_overCardsAndHudLayer.transform);
-			removeCardExplosionObj.transform.localScale = new Vector3(1f, 1f, 1f);
-			removeCardExplosionObj.transform.localPosition = posToFly;
-			CommonFunctions.ApplayScaleToPSObjects(removeCardExplosionObj, m_cardsLayerScale);
+			GameObject explosionPrefab = Resources.Load<GameObject>("Prefabs/GameBoard/dragon_hit_explosion");
+			GameObject hitExplosionObj = Object.Instantiate(explosionPrefab);
+			hitExplosionObj.transform.SetParent(m_overCardsAndHudLayer.transform);
+			hitExplosionObj.transform.localScale = new Vector3(1f, 1f, 1f);
+			hitExplosionObj.transform.localPosition = posToFly;
+			CommonFunctions.ApplayScaleToPSObjects(hitExplosionObj, m_cardsLayerScale);
 			LeanTween.delayedCall(3f, delegate
 			{
-				Object.Destroy(removeCardExplosionObj);
+				Object.Destroy(hitExplosionObj);
 			});
 		});
 		string damageTriggerName = "damage_right";
-		int num2 = -1;
+		int flyCurveDirection = -1;
 		if (Random.Range(0f, 100f) > 50f)
 		{
 			damageTriggerName = "damage_left";
-			num2 = 1;
+			flyCurveDirection = 1;
 		}
 		SoundsManager.Instance.PlaySound("dragon_damage", 0f, false);
-		Vector3[] pathVector = CommonFunctions.BuildFlyCurve(stoneToDamage.transform.position, posToFly, num2 * 90f, 0.3f, 2f);
-		LeanTween.move(stoneToDamage.gameObject, pathVector, num).setEase(LeanTweenType.easeInCubic).setOnComplete(delegate
+		Vector3[] pathVector = CommonFunctions.BuildFlyCurve(stoneToDamage.transform.position, posToFly, flyCurveDirection * 90f, 0.3f, 2f);
+		LeanTween.move(stoneToDamage.gameObject, pathVector, flyTime).setEase(LeanTweenType.easeInCubic).setOnComplete(delegate
 		{
 			CommonFunctions.StopAllParticleSystems(stoneToDamage.gameObject, 1f, false);
 			if (m_gameplayFinsihed)
@@ -444,7 +443,7 @@ public partial class GameBoard : BaseBoard
 			}
 			m_dragon.GetComponent<Animator>().SetTrigger(damageTriggerName);
 		});
-		LeanTween.delayedCall(num + 2f, delegate
+		LeanTween.delayedCall(flyTime + 2f, delegate
 		{
 			Object.Destroy(stoneToDamage.gameObject);
 		});
@@ -558,48 +557,46 @@ public partial class GameBoard : BaseBoard
 	}
 	private void FilterCardsInfoList(List<CardFromXmlInfo> cardsListFromXmlInfo)
 	{
-		List<string> list = new List<string>
+		List<string> oneRandomLockerNames = new List<string>
 		{
 			"phoenix_snowcard_remover",
 			"crystal_hammer"
 		};
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> lockersCountByName = new Dictionary<string, int>();
 		for (int i = 0; i < cardsListFromXmlInfo.Count; i++)
 		{
-			if (!list.Contains(cardsListFromXmlInfo[i].m_name))
+			if (!oneRandomLockerNames.Contains(cardsListFromXmlInfo[i].m_name))
 			{
 				continue;
 			}
-			if (!dictionary.ContainsKey(cardsListFromXmlInfo[i].m_name))
+			if (!lockersCountByName.ContainsKey(cardsListFromXmlInfo[i].m_name))
 			{
-				dictionary[cardsListFromXmlInfo[i].m_name] = 1;
+				lockersCountByName[cardsListFromXmlInfo[i].m_name] = 1;
 			}
 			else
 			{
-				dictionary[cardsListFromXmlInfo[i].m_name]++;
+				lockersCountByName[cardsListFromXmlInfo[i].m_name]++;
 			}
 		}
-		if (dictionary.Count <= 0)
+		if (lockersCountByName.Count <= 0)
 		{
 			return;
 		}
-		Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
-		Dictionary<string, int> dictionary3 = new Dictionary<string, int>();
-		foreach (KeyValuePair<string, int> item in dictionary)
+		Dictionary<string, int> keptIndexByName = new Dictionary<string, int>();
+		Dictionary<string, int> foundCountByName = new Dictionary<string, int>();
+		foreach (KeyValuePair<string, int> item in lockersCountByName)
 		{
-			int num = item.Value;
-			int value = Random.Range(0, num);
-			dictionary2[item.Key] = value;
-			dictionary3[item.Key] = 0;
+			keptIndexByName[item.Key] = Random.Range(0, item.Value);
+			foundCountByName[item.Key] = 0;
 		}
 		for (int j = 0; j < cardsListFromXmlInfo.Count; j++)
 		{
-			if (!dictionary.ContainsKey(cardsListFromXmlInfo[j].m_name))
+			if (!lockersCountByName.ContainsKey(cardsListFromXmlInfo[j].m_name))
 			{
 				continue;
 			}
-			int num2 = dictionary3[cardsListFromXmlInfo[j].m_name]++;
-			if (num2 != dictionary2[cardsListFromXmlInfo[j].m_name])
+			int foundIndex = foundCountByName[cardsListFromXmlInfo[j].m_name]++;
+			if (foundIndex != keptIndexByName[cardsListFromXmlInfo[j].m_name])
 			{
 				cardsListFromXmlInfo.RemoveAt(j);
 				j--;
@@ -611,35 +608,35 @@ public partial class GameBoard : BaseBoard
 	}
 	private void CreateCardsFromInfoList(List<CardFromXmlInfo> cardsListFromXmlInfo)
 	{
-		List<CardFromXmlInfo> list2 = (cardsListFromXmlInfo = CommonFunctions.SortCardsFromXmlInfo(cardsListFromXmlInfo));
-		GameObject gameObject = Resources.Load("prefabs/cards/card") as GameObject;
+		cardsListFromXmlInfo = CommonFunctions.SortCardsFromXmlInfo(cardsListFromXmlInfo);
+		GameObject cardPrefab = Resources.Load("prefabs/cards/card") as GameObject;
 		for (int i = 0; i < cardsListFromXmlInfo.Count; i++)
 		{
-			GameObject gameObject2 = null;
-			GameObject gameObject3 = null;
-			bool flag = false;
+			GameObject cardObj = null;
+			GameObject lockerObj = null;
+			bool needLocker = false;
 			bool forceCantBeSkiped = false;
-			string text = string.Empty;
+			string lockerPrefabName = string.Empty;
 			int newHealthForGameplayOnly = -1;
 			bool forceClosedOnStartBoard = false;
 			if (!IsLockerObjFromXml(cardsListFromXmlInfo[i].m_name))
 			{
-				gameObject2 = Object.Instantiate(gameObject);
-				Card component = gameObject2.GetComponent<Card>();
-				component.Init(this);
-				m_cards.Add(component);
-				component.SetSuitAndNameFromXml(cardsListFromXmlInfo[i].m_name, cardsListFromXmlInfo[i].m_commands);
-				component.m_posFromXml = cardsListFromXmlInfo[i].m_pos;
-				component.m_anglesFromXml = new Vector3(0f, 0f, cardsListFromXmlInfo[i].m_angle);
+				cardObj = Object.Instantiate(cardPrefab);
+				Card card = cardObj.GetComponent<Card>();
+				card.Init(this);
+				m_cards.Add(card);
+				card.SetSuitAndNameFromXml(cardsListFromXmlInfo[i].m_name, cardsListFromXmlInfo[i].m_commands);
+				card.m_posFromXml = cardsListFromXmlInfo[i].m_pos;
+				card.m_anglesFromXml = new Vector3(0f, 0f, cardsListFromXmlInfo[i].m_angle);
 				if (cardsListFromXmlInfo[i].m_name == "random_card_swamp")
 				{
-					flag = true;
-					text = "swamp_card";
+					needLocker = true;
+					lockerPrefabName = "swamp_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_waterfall")
 				{
-					flag = true;
-					text = "waterfall_card";
+					needLocker = true;
+					lockerPrefabName = "waterfall_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_forge" || cardsListFromXmlInfo[i].m_name == "random_card_forge_closed")
 				{
@@ -647,68 +644,68 @@ public partial class GameBoard : BaseBoard
 					{
 						forceClosedOnStartBoard = true;
 					}
-					flag = true;
-					text = "forge_card";
+					needLocker = true;
+					lockerPrefabName = "forge_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_key")
 				{
-					flag = true;
-					text = "key_card";
+					needLocker = true;
+					lockerPrefabName = "key_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_stone")
 				{
-					flag = true;
-					text = "stone_card";
+					needLocker = true;
+					lockerPrefabName = "stone_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_exploding_barrel")
 				{
-					flag = true;
-					text = "exploding_barrel";
+					needLocker = true;
+					lockerPrefabName = "exploding_barrel";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_crab")
 				{
-					flag = true;
-					text = "crab";
+					needLocker = true;
+					lockerPrefabName = "crab";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_flower_bee")
 				{
-					flag = true;
-					text = "flower_bee_card";
+					needLocker = true;
+					lockerPrefabName = "flower_bee_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_leaf")
 				{
-					flag = true;
-					text = "leaf_card";
+					needLocker = true;
+					lockerPrefabName = "leaf_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_snow")
 				{
-					flag = true;
-					text = "snow_card";
+					needLocker = true;
+					lockerPrefabName = "snow_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_lava")
 				{
-					flag = true;
-					text = "lava_card";
+					needLocker = true;
+					lockerPrefabName = "lava_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_flashlight")
 				{
-					flag = true;
-					text = "flashlight_card";
+					needLocker = true;
+					lockerPrefabName = "flashlight_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_candle")
 				{
-					flag = true;
-					text = "candle_card";
+					needLocker = true;
+					lockerPrefabName = "candle_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_spices")
 				{
-					flag = true;
-					text = "spices_card";
+					needLocker = true;
+					lockerPrefabName = "spices_card";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "random_card_wineskin")
 				{
-					flag = true;
-					text = "wineskin_card";
+					needLocker = true;
+					lockerPrefabName = "wineskin_card";
 				}
 			}
 			else
@@ -717,84 +714,84 @@ public partial class GameBoard : BaseBoard
 				{
 					cardsListFromXmlInfo[i].m_pos.y -= 546f;
 				}
-				flag = true;
+				needLocker = true;
 				if (cardsListFromXmlInfo[i].m_name == "runa_1")
 				{
-					text = "runa";
+					lockerPrefabName = "runa";
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "lizzard_big")
 				{
-					text = "lizzard";
+					lockerPrefabName = "lizzard";
 					newHealthForGameplayOnly = 1;
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "broom_leaf_remover_must")
 				{
-					text = "broom_leaf_remover";
+					lockerPrefabName = "broom_leaf_remover";
 					forceCantBeSkiped = true;
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "lizzard_food_must")
 				{
-					text = "lizzard_food";
+					lockerPrefabName = "lizzard_food";
 					forceCantBeSkiped = true;
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "coral_fish_must")
 				{
-					text = "coral_fish";
+					lockerPrefabName = "coral_fish";
 					forceCantBeSkiped = true;
 				}
 				else if (cardsListFromXmlInfo[i].m_name == "coral_big")
 				{
-					text = "coral";
+					lockerPrefabName = "coral";
 					newHealthForGameplayOnly = 2;
 				}
 			}
-			if (flag)
+			if (needLocker)
 			{
-				GameObject gameObject4 = null;
-				if (text.Length == 0)
+				GameObject lockerPrefab = null;
+				if (lockerPrefabName.Length == 0)
 				{
-					gameObject4 = Resources.Load("prefabs/cards/" + cardsListFromXmlInfo[i].m_name) as GameObject;
+					lockerPrefab = Resources.Load("prefabs/cards/" + cardsListFromXmlInfo[i].m_name) as GameObject;
 				}
 				else
 				{
-					gameObject4 = Resources.Load("prefabs/cards/" + text) as GameObject;
+					lockerPrefab = Resources.Load("prefabs/cards/" + lockerPrefabName) as GameObject;
 				}
-				gameObject3 = Object.Instantiate(gameObject4);
-				gameObject3.name = gameObject4.name;
-				CardsLocker component2 = gameObject3.GetComponent<CardsLocker>();
-				component2.Init(this);
-				component2.m_notSkipableFromXml = forceCantBeSkiped;
-				m_cardLockers.Add(component2);
+				lockerObj = Object.Instantiate(lockerPrefab);
+				lockerObj.name = lockerPrefab.name;
+				CardsLocker locker = lockerObj.GetComponent<CardsLocker>();
+				locker.Init(this);
+				locker.m_notSkipableFromXml = forceCantBeSkiped;
+				m_cardLockers.Add(locker);
 				if (newHealthForGameplayOnly != -1)
 				{
-					component2.m_health = newHealthForGameplayOnly;
+					locker.m_health = newHealthForGameplayOnly;
 				}
 			}
-			if ((bool)gameObject2)
+			if ((bool)cardObj)
 			{
-				gameObject2.transform.SetParent(m_cardsLayer.transform);
-				gameObject2.transform.localPosition = cardsListFromXmlInfo[i].m_pos;
-				gameObject2.transform.localScale = new Vector3(1f, 1f, 1f);
-				Vector3 localEulerAngles = gameObject2.transform.localEulerAngles;
+				cardObj.transform.SetParent(m_cardsLayer.transform);
+				cardObj.transform.localPosition = cardsListFromXmlInfo[i].m_pos;
+				cardObj.transform.localScale = new Vector3(1f, 1f, 1f);
+				Vector3 localEulerAngles = cardObj.transform.localEulerAngles;
 				localEulerAngles.z = cardsListFromXmlInfo[i].m_angle;
-				gameObject2.transform.localEulerAngles = localEulerAngles;
-				gameObject2.GetComponent<Card>().m_forceClosedOnStartBoard = forceClosedOnStartBoard;
+				cardObj.transform.localEulerAngles = localEulerAngles;
+				cardObj.GetComponent<Card>().m_forceClosedOnStartBoard = forceClosedOnStartBoard;
 			}
-			if ((bool)gameObject3)
+			if ((bool)lockerObj)
 			{
-				gameObject3.transform.SetParent(m_cardsLayer.transform);
-				gameObject3.transform.localPosition = cardsListFromXmlInfo[i].m_pos;
-				gameObject3.transform.localScale = new Vector3(cardsListFromXmlInfo[i].m_scale.x, cardsListFromXmlInfo[i].m_scale.y, 1f);
-				CommonFunctions.ApplayScaleToPSObjects(gameObject3, m_cardsLayerScale);
-				Vector3 localEulerAngles2 = gameObject3.transform.localEulerAngles;
-				localEulerAngles2.z = cardsListFromXmlInfo[i].m_angle;
-				gameObject3.transform.localEulerAngles = localEulerAngles2;
-				CardsLocker component3 = gameObject3.GetComponent<CardsLocker>();
-				component3.m_scaleFromXml.x = cardsListFromXmlInfo[i].m_scale.x;
-				component3.m_scaleFromXml.y = cardsListFromXmlInfo[i].m_scale.y;
-				if ((bool)gameObject2)
+				lockerObj.transform.SetParent(m_cardsLayer.transform);
+				lockerObj.transform.localPosition = cardsListFromXmlInfo[i].m_pos;
+				lockerObj.transform.localScale = new Vector3(cardsListFromXmlInfo[i].m_scale.x, cardsListFromXmlInfo[i].m_scale.y, 1f);
+				CommonFunctions.ApplayScaleToPSObjects(lockerObj, m_cardsLayerScale);
+				Vector3 localEulerAngles = lockerObj.transform.localEulerAngles;
+				localEulerAngles.z = cardsListFromXmlInfo[i].m_angle;
+				lockerObj.transform.localEulerAngles = localEulerAngles;
+				CardsLocker locker = lockerObj.GetComponent<CardsLocker>();
+				locker.m_scaleFromXml.x = cardsListFromXmlInfo[i].m_scale.x;
+				locker.m_scaleFromXml.y = cardsListFromXmlInfo[i].m_scale.y;
+				if ((bool)cardObj)
 				{
-					gameObject2.GetComponent<Card>().AttachLocker(component3);
+					cardObj.GetComponent<Card>().AttachLocker(locker);
 				}
 			}
 		}
