@@ -128,7 +128,7 @@ public partial class GameBoard : BaseBoard {
 		var needPlayHolderArrowAnim = locker.UnhideByShowCardsBooster(playSound);
 		if (needPlayHolderArrowAnim && !Globals.gLevelTesterInfo.m_active) {
 			var starPrefab = Resources.Load<GameObject>("Prefabs/GameBoard/star_for_show_cards_fx");
-			var starForShowCard = GameObject.Instantiate(starPrefab) as GameObject;
+			var starForShowCard = GameObject.Instantiate(starPrefab);
 			starForShowCard.transform.SetParent(m_cardsLayer.transform);
 			starForShowCard.transform.localPosition = locker.transform.localPosition;
 			starForShowCard.transform.localScale = new Vector3(1, 1, 1);
@@ -293,11 +293,11 @@ public partial class GameBoard : BaseBoard {
 
 	private void ChangeForgeCardOpenClosedState() {
 		for(int i=0; i<m_cards.Count; i+=1) {
-			var forceCardlocker = m_cards[i].AttachedLocker;
-			if(forceCardlocker == null) {
+			var forgeCardLocker = m_cards[i].AttachedLocker;
+			if(forgeCardLocker == null) {
 				continue;
 			}
-			if(forceCardlocker.m_name != "forge_card") {
+			if(forgeCardLocker.m_name != "forge_card") {
 				continue;
 			}
 			if(!IsUpperCard(m_cards[i], null)) {
@@ -316,8 +316,8 @@ public partial class GameBoard : BaseBoard {
 		int index = 0;
 		for (int i=0; i<m_cards.Count; i++) {
 			if(!onStartBoard) {
-				var forceCardlocker = m_cards[i].AttachedLocker;
-				if(forceCardlocker && forceCardlocker.m_name == "forge_card") {
+				var forgeCardLocker = m_cards[i].AttachedLocker;
+				if(forgeCardLocker && forgeCardLocker.m_name == "forge_card") {
 					continue;
 				}
 			} else {
@@ -400,15 +400,15 @@ public partial class GameBoard : BaseBoard {
 			float dist = diff.magnitude;
 			float delay = (dist / (1000f * m_cardsLayerScale)) + Random.Range(0f, 0.1f);
 			
-			var iCard = m_cards[i];
+			var card = m_cards[i];
 			LeanTween.delayedCall(delay,()=>{
-				if(m_cards.Contains(iCard) && !iCard.IsInOpendProccess()) {
+				if(m_cards.Contains(card) && !card.IsInOpendProccess()) {
 					string triggerName = "removeSnowTrigger";
-					if(iCard.IsOpened()) {
+					if(card.IsOpened()) {
 						triggerName = "removeSnowOpenedTrigger";
 					}
 					
-					iCard.GetComponent<Animator>().SetTrigger(triggerName);
+					card.GetComponent<Animator>().SetTrigger(triggerName);
 				}
 			});
 		}
@@ -423,14 +423,14 @@ public partial class GameBoard : BaseBoard {
 	{
 		m_needWaitMakeTestTurnTime = 10f;
 		
-		for(int card=0; card<lavaCardsColumn.Count; card+=1) {
+		for(int i=0; i<lavaCardsColumn.Count; i+=1) {
 
 			float rDelay = Random.Range(-0.6f, 0.6f);
 
-			var card1 = lavaCardsColumn[card];
-			card1.m_removeLockerProcessStarted = true;
+			var card = lavaCardsColumn[i];
+			card.m_removeLockerProcessStarted = true;
 
-			var locker = card1.AttachedLocker;
+			var locker = card.AttachedLocker;
 			if(locker != null) {
 				LeanTween.delayedCall((removeLavaDelay + rDelay - 0.5f - 0.4f)/ Globals.gGamePlaySpeedMult, ()=>{
 					CommonFunctions.StopAllParticleSystems(locker.gameObject, 1.0f);
@@ -443,7 +443,7 @@ public partial class GameBoard : BaseBoard {
 			}
 				
 			LeanTween.delayedCall((removeLavaDelay + rDelay - 0.4f)/ Globals.gGamePlaySpeedMult, ()=>{
-				card1.RemoveLavaFromCard();
+				card.RemoveLavaFromCard();
 			});
 
 			LeanTween.delayedCall((removeLavaDelay + rDelay + 0.5f - 0.4f)/ Globals.gGamePlaySpeedMult, ()=>{
@@ -471,15 +471,15 @@ public partial class GameBoard : BaseBoard {
 			float dist = diff.magnitude;
 			float delay = (dist / (2000f * m_cardsLayerScale)) + Random.Range(0f, 0.1f);
 			
-			var iCard = m_cards[i];
+			var card = m_cards[i];
 			LeanTween.delayedCall(delay / Globals.gGamePlaySpeedMult,()=>{
-				if(m_cards.Contains(iCard) && !iCard.IsInOpendProccess()) {
+				if(m_cards.Contains(card) && !card.IsInOpendProccess()) {
 					string triggerName = "removeStoneTrigger";
-					if(iCard.IsOpened()) {
+					if(card.IsOpened()) {
 						triggerName = "removeStoneOpenedTrigger";
 					}
 					
-					iCard.GetComponent<Animator>().SetTrigger(triggerName);
+					card.GetComponent<Animator>().SetTrigger(triggerName);
 				}
 			});
 		}

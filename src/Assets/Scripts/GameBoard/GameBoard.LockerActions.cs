@@ -48,7 +48,7 @@ public partial class GameBoard : BaseBoard
 
         if (allLockersOnOneSide && allPortalLockers.Count > 0)
         {
-            CardsLocker randomLocker = allPortalLockers[(int)UnityEngine.Random.Range(0, allPortalLockers.Count)];
+            CardsLocker randomLocker = allPortalLockers[UnityEngine.Random.Range(0, allPortalLockers.Count)];
 
             randomLocker.m_scaleFromXml.x = -randomLocker.m_scaleFromXml.x;
             randomLocker.transform.localScale = new UnityEngine.Vector3(randomLocker.m_scaleFromXml.x, randomLocker.m_scaleFromXml.y, 1.0f);

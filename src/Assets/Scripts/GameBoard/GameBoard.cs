@@ -464,8 +464,7 @@ public partial class GameBoard : BaseBoard {
                     Card cardOnLoker = m_cardLockers[0].AttachedCard;
                     if (cardOnLoker) {
                         // card has type X_Y, where X - rang, Y - suit
-                        string forceCardPath = CommonFunctions.GetForceNearCard(cardOnLoker.m_name) + "_" + GetRandomCardSuit();
-                        return forceCardPath;
+                        return CommonFunctions.GetForceNearCard(cardOnLoker.m_name) + "_" + GetRandomCardSuit();
                     } else {
                         CommonFunctions.myassert(false);
                     }
