@@ -183,7 +183,7 @@ public class Card : MonoBehaviour
 				m_gameBoard.RemoveLockerFromCard (this);
 			});
 
-			GameObject snowCardParticles = (GameObject)Instantiate (snowCardParticlesPrefab);
+			GameObject snowCardParticles = Instantiate (snowCardParticlesPrefab);
 			snowCardParticles.transform.SetParent (transform);
 			snowCardParticles.transform.localPosition = new Vector3 (0.0f, 0.0f, 0.0f);
 			snowCardParticles.transform.localScale = new Vector3 (1.0f, 1.0f, 1.0f);
@@ -242,7 +242,7 @@ public class Card : MonoBehaviour
 				m_gameBoard.RemoveLockerFromCard (this);
 			});
 
-			GameObject stoneCardParticles = (GameObject)Instantiate (stoneCardParticlesPrefab);
+			GameObject stoneCardParticles = Instantiate (stoneCardParticlesPrefab);
 			stoneCardParticles.transform.SetParent (transform);
 			stoneCardParticles.transform.localPosition = new Vector3 (0.0f, 0.0f, 0.0f);
 			stoneCardParticles.transform.localScale = new Vector3 (1.0f, 1.0f, 1.0f);
@@ -684,8 +684,7 @@ public class Card : MonoBehaviour
 
 	public bool IsCardsIntersect(Card otherCard)
 	{
-		bool retVal = m_boxCollider.IsTouching(otherCard.m_boxCollider);
-		return retVal;
+		return m_boxCollider.IsTouching(otherCard.m_boxCollider);
 	}
 }
 

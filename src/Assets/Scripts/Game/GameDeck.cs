@@ -135,7 +135,7 @@ public class GameDeck : MonoBehaviour
 
 		for(int c = 0; c < cardsCount - 1 + forceAdditionalCardCount; c++)
 		{
-			GameObject deckCardGameObj = (GameObject)Instantiate(deckCardPrefabTransform.gameObject);
+			GameObject deckCardGameObj = Instantiate(deckCardPrefabTransform.gameObject);
 			deckCardGameObj.GetComponent<Animator>().SetTrigger("deckCardStayClosedTrigger");
 			Image deckCardImage = deckCardGameObj.transform.Find("card_image").gameObject.GetComponent<Image>();
 			deckCardImage.sprite = Globals.gGameApp.GetCarImageByNameAndSuit("card_closed");
@@ -689,7 +689,7 @@ public class GameDeck : MonoBehaviour
 	{
 		//create temp card for animate 
 
-		GameObject tempDeckCardObj = (GameObject)Instantiate(m_upperCardObj);
+		GameObject tempDeckCardObj = Instantiate(m_upperCardObj);
 		tempDeckCardObj.name = "undo_card";
 		tempDeckCardObj.transform.SetParent(this.gameObject.transform.parent);
 		tempDeckCardObj.transform.position = m_upperCardObj.transform.position;
@@ -885,7 +885,7 @@ public class GameDeck : MonoBehaviour
 		float pathLen = (ownerCardPos - attachedCardPos).magnitude;
 		float moveTime = pathLen / 1400;
 
-		GameObject objToFly = (GameObject)Instantiate(m_upperCardObj);
+		GameObject objToFly = Instantiate(m_upperCardObj);
 		objToFly.transform.SetParent(m_gameBoard.m_cardsLayer.transform);
 		objToFly.transform.position = m_upperCardObj.transform.position;
 		objToFly.transform.localScale = new Vector3(1,1,1);

@@ -50,7 +50,7 @@ public class GameStarPanel : MonoBehaviour
 			if (i == 1) { m_starsObjects.Add(firstStar); }
 			else
 			{
-				GameObject newStarObj = GameObject.Instantiate(firstStar) as GameObject;
+				GameObject newStarObj = GameObject.Instantiate(firstStar);
 				newStarObj.name = "star_" + i;
 				newStarObj.transform.SetParent(firstStar.transform.parent);
 				newStarObj.transform.localPosition = firstStar.transform.localPosition;
@@ -348,8 +348,7 @@ public class GameStarPanel : MonoBehaviour
 		}
 		newTex.Apply();
 		Vector2 pivot = new Vector2(0.5f, 0.5f);
-		Sprite newSprite = Sprite.Create(newTex, new Rect(0, 0, needWidth, rctR.height), pivot, 100.0f, 0, SpriteMeshType.FullRect);
-		return newSprite;
+		return Sprite.Create(newTex, new Rect(0, 0, needWidth, rctR.height), pivot, 100.0f, 0, SpriteMeshType.FullRect);
 	}
 
 	private void InitStarObjects(GameObject startObj, float widthProcents)
