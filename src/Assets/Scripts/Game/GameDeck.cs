@@ -69,11 +69,11 @@ public class GameDeck : MonoBehaviour
 		if(m_gameBoard.m_dragonLevel)
 		{
 			m_endComboObj.GetComponent<Image>().sprite = m_gameBoard.m_gameboardAtlasedImages["end_combo_dragon"];
-			m_endComboObj.transform.Find("bubble_text").GetComponent<Text>().text = Globals.gGameApp.GetGameText(GameText.GT_CreateMultipliedTaskAction);
+			m_endComboObj.transform.Find("bubble_text").GetComponent<Text>().text = Globals.gGameApp.GetGameText(GameText.GT_EndComboDragonBubble);
 		}
 		else
 		{
-			m_endComboObj.transform.Find("bubble_text").GetComponent<Text>().text = Globals.gGameApp.GetGameText(GameText.GT_CreateMultipliedTaskActionFor20);
+			m_endComboObj.transform.Find("bubble_text").GetComponent<Text>().text = Globals.gGameApp.GetGameText(GameText.GT_EndComboBubble);
 		}
 
 		m_undoObj = transform.Find("Undo").gameObject;
@@ -84,7 +84,7 @@ public class GameDeck : MonoBehaviour
 		m_endHandObj = transform.Find("EndHand").gameObject;
 		m_endHandObj.GetComponent<CanvasGroup>().alpha = 0;
 		m_endHandObj.SetActive(false);
-		m_endHandObj.transform.Find("bubble_text").GetComponent<Text>().text = Globals.gGameApp.GetGameText(GameText.GT_CreateTaskAction);
+		m_endHandObj.transform.Find("bubble_text").GetComponent<Text>().text = Globals.gGameApp.GetGameText(GameText.GT_EndHandBubble);
 
 		m_deckCardsColliderObj = transform.Find("DecCardsCollider").gameObject;
 		m_boxColliderDeck = m_deckCardsColliderObj.GetComponent<BoxCollider2D>();
