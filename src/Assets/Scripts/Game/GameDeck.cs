@@ -12,7 +12,7 @@ public class GameDeck : MonoBehaviour
 	Text						m_undoCostText;
     public int					m_undoMakedCount;
 	public GameObject			m_endHandObj;
-    LTDescr                     m_ednHadnAlphaImageTweenDesc;
+    LTDescr                     m_endHandAlphaImageTweenDesc;
     LTDescr                     m_undoHideTweenDesc;
     LTDescr                     m_endComboHideTweenDesc;
 	public BoxCollider2D		m_boxColliderUndo;
@@ -27,7 +27,7 @@ public class GameDeck : MonoBehaviour
 	List<Card>					m_flayedToDeckCards = new List<Card>();
 	public List<string>			m_underUpperCardNames = new List<string>();
 	public DeckCard m_activeDeckCardOnOpenProcces;
-	private int m_updatesFromDeckCardOnOpenPorcces;
+	private int m_updatesFromDeckCardOnOpenProcces;
 	private Vector3 m_upperCardInitialPos = new Vector3();
 	List<GameObject>			m_flyedToCardsWithAttachedLockers = new List<GameObject>();
 	public List<GameObject> 	m_deckCardObjects = new List<GameObject>();
@@ -230,11 +230,11 @@ public class GameDeck : MonoBehaviour
 
 	void SetCardsPositionsAndAnimOnStart()
 	{
-		Vector3 nPos = m_upperCardObj.transform.localPosition;
+		Vector3 upperCardPos = m_upperCardObj.transform.localPosition;
 		for(int c = 0; c < m_deckCardObjects.Count; c++)
 		{
-			m_deckCardObjects[c].transform.localPosition = nPos;
-			Vector3 destPos = nPos;
+			m_deckCardObjects[c].transform.localPosition = upperCardPos;
+			Vector3 destPos = upperCardPos;
 			destPos.y += 40 - 0.85f * c;
 			destPos.x += 40 - 0.85f * c;
 
@@ -465,40 +465,40 @@ public class GameDeck : MonoBehaviour
 
     public void HideEndHandImage()
     {
-        if (m_ednHadnAlphaImageTweenDesc != null)
+        if (m_endHandAlphaImageTweenDesc != null)
         {
-            LeanTween.cancel(m_ednHadnAlphaImageTweenDesc.id);
+            LeanTween.cancel(m_endHandAlphaImageTweenDesc.id);
         }
 
 		CanvasGroup endHandCanvasGroup = m_endHandObj.GetComponent<CanvasGroup>();
 
-		m_ednHadnAlphaImageTweenDesc = LeanTween.alphaCanvas(endHandCanvasGroup, 0, 0.5f).setOnComplete(OnHideEndHandImageFinished);
+		m_endHandAlphaImageTweenDesc = LeanTween.alphaCanvas(endHandCanvasGroup, 0, 0.5f).setOnComplete(OnHideEndHandImageFinished);
     }
 
     private void OnHideEndHandImageFinished()
     {
         m_endHandObj.SetActive(false);
-        m_ednHadnAlphaImageTweenDesc = null;
+        m_endHandAlphaImageTweenDesc = null;
     }
 
 	public void ShowEndHandImage()
 	{
-        if (m_ednHadnAlphaImageTweenDesc != null)
+        if (m_endHandAlphaImageTweenDesc != null)
         {
-            LeanTween.cancel(m_ednHadnAlphaImageTweenDesc.id);
+            LeanTween.cancel(m_endHandAlphaImageTweenDesc.id);
         }
 
         m_endHandObj.SetActive(true);
 		CanvasGroup endHandCanvasGroup = m_endHandObj.GetComponent<CanvasGroup>();
 
-        m_ednHadnAlphaImageTweenDesc = LeanTween.alphaCanvas(endHandCanvasGroup, 1, 0.5f).setDelay(0.5f).setOnComplete(OnShowEndHandImageFinished);
+        m_endHandAlphaImageTweenDesc = LeanTween.alphaCanvas(endHandCanvasGroup, 1, 0.5f).setDelay(0.5f).setOnComplete(OnShowEndHandImageFinished);
         LeanTween.scale(m_endHandObj, new Vector3(1.1f,1.1f,1.0f), 0.2f).setDelay(0.65f);
         LeanTween.scale(m_endHandObj, new Vector3(1.0f,1.0f,1.0f), 0.2f).setDelay(0.85f);
 	}
 
     private void OnShowEndHandImageFinished()
     {
-        m_ednHadnAlphaImageTweenDesc = null;
+        m_endHandAlphaImageTweenDesc = null;
     }
 
 	public void HideEndComboImage(bool needOnclickAnim = false)
@@ -566,13 +566,13 @@ public class GameDeck : MonoBehaviour
 	{
         if(m_activeDeckCardOnOpenProcces == null)
         {
-            m_updatesFromDeckCardOnOpenPorcces++;
+            m_updatesFromDeckCardOnOpenProcces++;
         }
         else
         {
-            m_updatesFromDeckCardOnOpenPorcces = 0;
+            m_updatesFromDeckCardOnOpenProcces = 0;
         }
-        if((m_needAddFlyedFromStarCardIds.Count > 0) && (m_updatesFromDeckCardOnOpenPorcces > 10))
+        if((m_needAddFlyedFromStarCardIds.Count > 0) && (m_updatesFromDeckCardOnOpenProcces > 10))
         {
             bool needJocker = m_gameBoard.IsNeedJockerForStarCard(m_needAddFlyedFromStarCardIds[0]);
 			m_needAddFlyedFromStarCardIds.RemoveAt(0);
@@ -991,18 +991,18 @@ public class GameDeck : MonoBehaviour
 			selectedCardsIdxs.Add(centralCardIdx);
 		}
 
-		int worker = 0;
+		int explodedCount = 0;
 		List<string> removedNames = new List<string>();
 		List<GameObject> removedObjects = new List<GameObject>();
-		while(selectedCardsIdxs.Count > worker)
+		while(selectedCardsIdxs.Count > explodedCount)
 		{
-			int idx = selectedCardsIdxs[worker];
-			worker++;
+			int idx = selectedCardsIdxs[explodedCount];
+			explodedCount++;
 			GameObject deckCardObj = m_deckCardObjects[idx];
 
-			string animName = "deckCardBarrelExplosion" + worker;
+			string animName = "deckCardBarrelExplosion" + explodedCount;
 
-			LeanTween.delayedCall(worker * 0.15f, delegate()
+			LeanTween.delayedCall(explodedCount * 0.15f, delegate()
 				{
 					deckCardObj.GetComponent<Animator>().SetTrigger(animName);
 				});
@@ -1025,7 +1025,7 @@ public class GameDeck : MonoBehaviour
 			removedObjects.RemoveAt(0);
 		}
 
-		LeanTween.delayedCall(worker * 0.15f, delegate()
+		LeanTween.delayedCall(explodedCount * 0.15f, delegate()
 			{
 				UpdateDeckCardsColor();
 				SetDeckCardsPositions(true);
