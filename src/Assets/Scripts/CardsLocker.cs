@@ -246,11 +246,11 @@ public class CardsLocker : MonoBehaviour
 		DisablePhisicsForRaycast();
 		UnhideByShowCardsBooster(false);
 
-		Vector3 path = other.transform.localPosition - transform.localPosition;
-		float moveTime = Mathf.Max(path.magnitude / 600.0f, 0.5f);
+		Vector3 moveDir = other.transform.localPosition - transform.localPosition;
+		float moveTime = Mathf.Max(moveDir.magnitude / 600.0f, 0.5f);
 		CoralFishVis fish = GetComponentInChildren<CoralFishVis>();
 		if (fish)
-			fish.StartMoveToCoral(path, 0.1f * m_gameBoard.GetCardLockerIndexInList(this, m_name), moveTime);
+			fish.StartMoveToCoral(moveDir, 0.1f * m_gameBoard.GetCardLockerIndexInList(this, m_name), moveTime);
 
 		LeanTween.moveLocal(gameObject, other.transform.localPosition, moveTime).setOnComplete(() =>
 		{

@@ -132,23 +132,23 @@ public class BaseBoard : MonoBehaviour
         Transform tipsImage = fadeObj.transform.Find("tips_image");
         if (tipsImage == null)
         {
-            GameObject tipsTextGO = new GameObject("tips_image");
-            tipsTextGO.transform.SetParent(fadeObj.transform);
-            tipsTextGO.transform.localPosition = new Vector3(0, -410, 0);
-            tipsTextGO.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-            var image = tipsTextGO.AddComponent<Image>();
-            tipsImage = tipsTextGO.transform;
+            GameObject tipsImageGO = new GameObject("tips_image");
+            tipsImageGO.transform.SetParent(fadeObj.transform);
+            tipsImageGO.transform.localPosition = new Vector3(0, -410, 0);
+            tipsImageGO.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+            var image = tipsImageGO.AddComponent<Image>();
+            tipsImage = tipsImageGO.transform;
         }
 
         Transform tipsImage2 = fadeObj.transform.Find("tips_image2");
         if (tipsImage2 == null)
         {
-            GameObject tipsTextGO = new GameObject("tips_image2");
-            tipsTextGO.transform.SetParent(fadeObj.transform);
-            tipsTextGO.transform.localPosition = new Vector3(0, -410, 0);
-            tipsTextGO.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-            var image = tipsTextGO.AddComponent<Image>();
-            tipsImage2 = tipsTextGO.transform;
+            GameObject tipsImageGO = new GameObject("tips_image2");
+            tipsImageGO.transform.SetParent(fadeObj.transform);
+            tipsImageGO.transform.localPosition = new Vector3(0, -410, 0);
+            tipsImageGO.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+            var image = tipsImageGO.AddComponent<Image>();
+            tipsImage2 = tipsImageGO.transform;
         }
         tipsImage2.localPosition = new Vector3(0, -Globals.gGameHeight * 2.0f, 0);
         if (GetBoardType() == BoardType.GAME_BOARD)

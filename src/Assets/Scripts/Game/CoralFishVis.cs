@@ -136,14 +136,14 @@ public class CoralFishVis : MonoBehaviour
             if (this == null)
                 return;
 
-            Vector3 startWorldPos = transform.localPosition;
+            Vector3 startLocalPos = transform.localPosition;
 
             this.GetComponent<Animator>().SetTrigger("move");
 
             Vector3 upDest = this.transform.localPosition + new Vector3(Random.Range(-50.0f, 50.0f), Random.Range(-50.0f, 50.0f), 0);
 
             LeanTween.moveLocal(this.gameObject, upDest, moveTime / 2.0f).setEase(LeanTweenType.easeOutSine);
-            LeanTween.moveLocal(this.gameObject, startWorldPos, moveTime / 2.0f).setEase(LeanTweenType.easeOutSine).setDelay(moveTime / 2.0f);
+            LeanTween.moveLocal(this.gameObject, startLocalPos, moveTime / 2.0f).setEase(LeanTweenType.easeOutSine).setDelay(moveTime / 2.0f);
             LeanTween.rotate(this.gameObject, fromToEuler, moveTime / 2.0f).setEase(LeanTweenType.easeInOutSine);
         });
     }

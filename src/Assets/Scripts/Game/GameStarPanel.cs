@@ -530,13 +530,13 @@ public class GameStarPanel : MonoBehaviour
 	{
 		for (int i = 0; i < m_addCardObjects.Count; i++)
 		{
-			GameObject obj = m_addCardObjects[i];
-			LeanTween.scale(obj,
+			GameObject cardMarkerObj = m_addCardObjects[i];
+			LeanTween.scale(cardMarkerObj,
 				new Vector3(1.2f, 1.2f, 1.0f),
 				0.35f).setDelay((float)i * 0.25f)
 					.setOnComplete(delegate () 
 			{ 
-				LeanTween.scale(obj,
+				LeanTween.scale(cardMarkerObj,
 					new Vector3(1.0f, 1.0f, 1.0f),
 					0.15f); 
 			});
@@ -736,7 +736,7 @@ public class GameStarPanel : MonoBehaviour
 			toPos.x = 0.0f;
 		}
 
-		Vector3[] arr = new Vector3[] 
+		Vector3[] path = new Vector3[] 
 		{
 			fromPos,
 			toPos,
@@ -745,7 +745,7 @@ public class GameStarPanel : MonoBehaviour
 		};
 
 
-		LeanTween.move(obj, arr, moveTime).setEase(LeanTweenType.easeInSine).setOnComplete(delegate ()
+		LeanTween.move(obj, path, moveTime).setEase(LeanTweenType.easeInSine).setOnComplete(delegate ()
 			{
 				CrownCardEndFlyToDeck(obj, starId);
 			});
