@@ -54,25 +54,25 @@ public class LevelAdditionalTask
 		{
 			obj.transform.Find("suit_image").gameObject.SetActive(false);
 
-			string str = m_values[id];
-			if (str == "jack")
+			string labelText = m_values[id];
+			if (labelText == "jack")
 			{
-				str = "J";
+				labelText = "J";
 			}
-			else if (str == "queen")
+			else if (labelText == "queen")
 			{
-				str = "Q";
+				labelText = "Q";
 			}
-			else if (str == "king")
+			else if (labelText == "king")
 			{
-				str = "K";
+				labelText = "K";
 			}
-			else if (str == "ace")
+			else if (labelText == "ace")
 			{
-				str = "A";
+				labelText = "A";
 			}
 
-			obj.transform.Find("text_label").gameObject.GetComponent<Text>().text = str;
+			obj.transform.Find("text_label").gameObject.GetComponent<Text>().text = labelText;
 		}
 	}
 
@@ -238,15 +238,15 @@ public class LevelAdditionalTask
 
 	public string BuildSaveString()
 	{
-		string str = string.Empty;
+		string saveString = string.Empty;
 
 		if (m_type == AdditionalTaskType.COLLECT_SUITS)
 		{
-			str += "s";
+			saveString += "s";
 		}
 		else if (m_type == AdditionalTaskType.COLLECT_NAMES)
 		{
-			str += "n";
+			saveString += "n";
 		}
 		else
 		{
@@ -255,10 +255,10 @@ public class LevelAdditionalTask
 
 		for (int i = 0; i < m_values.Count; ++i)
 		{
-			str += m_values[i][0];
+			saveString += m_values[i][0];
 		}
 
-		return str;
+		return saveString;
 	}
 
 	void GenerateValues(int length)

@@ -41,16 +41,16 @@ public class LevelTesterInfo
 			float cardsAverage = (float)m_cardsOnFinishCount / (m_winCount + m_loseCount);
 			float starsAverage = (float)m_starsCount / (m_winCount + m_loseCount);
 
-			string str = "Level - " + Globals.gMapBackdId.ToString() + " " + Globals.gGameBoardId.ToString()
+			string resultLine = "Level - " + Globals.gMapBackdId.ToString() + " " + Globals.gGameBoardId.ToString()
 				+ " lose - " + m_loseCount.ToString() + " win - " + m_winCount.ToString()
 					+ " " + cardsAverage.ToString("N1") + " stars - " + starsAverage.ToString("N1");
 
-			m_testResultsInfo.Add(str);
+			m_testResultsInfo.Add(resultLine);
 			SaveResults();
 
 			if (m_iterationsCount != 1)
 			{
-				Debug.Log(str);
+				Debug.Log(resultLine);
 			}
 			else if (m_loseCount > 0)
 			{
@@ -78,24 +78,22 @@ public class LevelTesterInfo
 
 	void SaveResults()
 	{
-		StreamWriter sr = File.CreateText(m_fileName);
+		StreamWriter writer = File.CreateText(m_fileName);
 
 		for (int i = 0; i < m_testResultsInfo.Count; ++i)
 		{
-			sr.WriteLine(m_testResultsInfo[i]);
+			writer.WriteLine(m_testResultsInfo[i]);
 		}
 
-		sr.Close();
+		writer.Close();
 	}
 
 	public string GetInfoString()
 	{
 		float cardsAverage = (float)m_cardsOnFinishCount / Math.Max(1, m_winCount + m_loseCount);
 		float starsAverage = (float)m_starsCount / Math.Max(1, m_winCount + m_loseCount);
-		string str = "iteration - " + (m_loseCount + m_winCount).ToString()
+		return "iteration - " + (m_loseCount + m_winCount).ToString()
 			+ " lose - " + m_loseCount.ToString() + " win - " + m_winCount.ToString() + " " + cardsAverage.ToString("N1") + " stars - " + starsAverage.ToString("N1");
-
-		return str;
 	}
 
 	public bool StartNext()
