@@ -50,7 +50,7 @@ public class GameStarPanel : MonoBehaviour
 			if (i == 1) { m_starsObjects.Add(firstStar); }
 			else
 			{
-				GameObject newStarObj = GameObject.Instantiate(firstStar) as GameObject;
+				GameObject newStarObj = GameObject.Instantiate(firstStar);
 				newStarObj.name = "star_" + i;
 				newStarObj.transform.SetParent(firstStar.transform.parent);
 				newStarObj.transform.localPosition = firstStar.transform.localPosition;
@@ -348,8 +348,7 @@ public class GameStarPanel : MonoBehaviour
 		}
 		newTex.Apply();
 		Vector2 pivot = new Vector2(0.5f, 0.5f);
-		Sprite newSprite = Sprite.Create(newTex, new Rect(0, 0, needWidth, rctR.height), pivot, 100.0f, 0, SpriteMeshType.FullRect);
-		return newSprite;
+		return Sprite.Create(newTex, new Rect(0, 0, needWidth, rctR.height), pivot, 100.0f, 0, SpriteMeshType.FullRect);
 	}
 
 	private void InitStarObjects(GameObject startObj, float widthProcents)
@@ -531,13 +530,13 @@ public class GameStarPanel : MonoBehaviour
 	{
 		for (int i = 0; i < m_addCardObjects.Count; i++)
 		{
-			GameObject obj = m_addCardObjects[i];
-			LeanTween.scale(obj,
+			GameObject cardMarkerObj = m_addCardObjects[i];
+			LeanTween.scale(cardMarkerObj,
 				new Vector3(1.2f, 1.2f, 1.0f),
 				0.35f).setDelay((float)i * 0.25f)
 					.setOnComplete(delegate () 
 			{ 
-				LeanTween.scale(obj,
+				LeanTween.scale(cardMarkerObj,
 					new Vector3(1.0f, 1.0f, 1.0f),
 					0.15f); 
 			});
@@ -737,7 +736,7 @@ public class GameStarPanel : MonoBehaviour
 			toPos.x = 0.0f;
 		}
 
-		Vector3[] arr = new Vector3[] 
+		Vector3[] path = new Vector3[] 
 		{
 			fromPos,
 			toPos,
@@ -746,7 +745,7 @@ public class GameStarPanel : MonoBehaviour
 		};
 
 
-		LeanTween.move(obj, arr, moveTime).setEase(LeanTweenType.easeInSine).setOnComplete(delegate ()
+		LeanTween.move(obj, path, moveTime).setEase(LeanTweenType.easeInSine).setOnComplete(delegate ()
 			{
 				CrownCardEndFlyToDeck(obj, starId);
 			});
