@@ -290,12 +290,12 @@ public class TutorialDialog : Dialog
 
   void ShowNextPhrase()
   {
-    bool fPossibleMoveObjectsMustBeTheSame = false;
+    bool needMoveHighlitedObjectsToNextPhrase = false;
     m_timeToBlinkHighliteObjects = 0.5f;
     if (m_phraseId >= 0 && m_phraseId < m_phrases.Count)
     {
-      fPossibleMoveObjectsMustBeTheSame = m_phrases[m_phraseId].m_needMoveHighlitedObjectsToNextPhrase;
-      if(!fPossibleMoveObjectsMustBeTheSame)
+      needMoveHighlitedObjectsToNextPhrase = m_phrases[m_phraseId].m_needMoveHighlitedObjectsToNextPhrase;
+      if(!needMoveHighlitedObjectsToNextPhrase)
       {
         ReturnHighlitedObjects(m_phrases[m_phraseId].m_highlitedObjects, m_phrases[m_phraseId].m_smoothMoveUpDownHightlitedObjects, m_phrases[m_phraseId].m_specialMarker);
       }
@@ -425,8 +425,8 @@ public class TutorialDialog : Dialog
       if (gameBoard)
       {
         m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(gameBoard.m_starsPanel.gameObject));
-        GameObject score = GameObject.Find("hud_top");
-        m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(score));
+        GameObject hudTopObj = GameObject.Find("hud_top");
+        m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(hudTopObj));
       }
       else
       {
@@ -471,27 +471,27 @@ public class TutorialDialog : Dialog
       GameBoard gameBoard = Globals.gGameApp.m_board as GameBoard;
       if (gameBoard)
       {
-        string needLockerName = "swamp_mushroom";
-        bool needLocekedOnly = true;
-        int needCardSuit = 1;
+        string skipLockerName = "swamp_mushroom";
+        bool skipAttachedLockers = true;
+        int lockersCount = 1;
 
         if (m_phrases[m_phraseId].m_specialMarker == "flower_bee_tutor_1")
         {
-          needLockerName = "flower_bee_card";
+          skipLockerName = "flower_bee_card";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "flashlight_tutor_1")
         {
-          needLocekedOnly = false;
-          needLockerName = "candle_card";
-          needCardSuit = 100;
+          skipAttachedLockers = false;
+          skipLockerName = "candle_card";
+          lockersCount = 100;
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "flashlight_tutor_2")
         {
-          needLocekedOnly = false;
-          needLockerName = "flashlight_card";
-          needCardSuit = 100;
+          skipAttachedLockers = false;
+          skipLockerName = "flashlight_card";
+          lockersCount = 100;
         }
-        List<GameObject> matchedElements = gameBoard.GetLockerAndOverlapedCardObjectsForTutor(needCardSuit, needLockerName, needLocekedOnly);
+        List<GameObject> matchedElements = gameBoard.GetLockerAndOverlapedCardObjectsForTutor(lockersCount, skipLockerName, skipAttachedLockers);
         for (int i = 0; i < matchedElements.Count; ++i)
         {
           m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(matchedElements[i]));
@@ -514,25 +514,25 @@ public class TutorialDialog : Dialog
       GameBoard gameBoard = Globals.gGameApp.m_board as GameBoard;
       if (gameBoard)
       {
-        bool needNotDwelOnCards = false;
+        bool addOverlappedCards = false;
         if (m_phrases[m_phraseId].m_specialMarker == "flower_bee_tutor_2")
         {
-          needNotDwelOnCards = true;
+          addOverlappedCards = true;
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "stone_card_tutor_1")
         {
-          needNotDwelOnCards = true;
+          addOverlappedCards = true;
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "crab_tutor")
         {
-          needNotDwelOnCards = true;
+          addOverlappedCards = true;
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "key_card_tutor")
         {
-          needNotDwelOnCards = false;
+          addOverlappedCards = false;
         }
 
-        List<GameObject> matchedElements = gameBoard.GetLockedAllCardObjectForTutor(needNotDwelOnCards);
+        List<GameObject> matchedElements = gameBoard.GetLockedAllCardObjectForTutor(addOverlappedCards);
         for (int i = 0; i < matchedElements.Count; ++i)
         {
           m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(matchedElements[i]));
@@ -550,13 +550,13 @@ public class TutorialDialog : Dialog
       GameBoard gameBoard = Globals.gGameApp.m_board as GameBoard;
       if (gameBoard)
       {
-        bool lockedOnly = true;
+        bool skipAttachedLockers = true;
         if (m_phrases[m_phraseId].m_specialMarker == "wineskin_tutor")
         {
-          lockedOnly = false;
+          skipAttachedLockers = false;
           m_phrases[m_phraseId].m_objectsForBlink = new List<GameObject>();
         }
-        List<GameObject> matchedElements = gameBoard.GetLockerAndOverlapedCardObjectsForTutor(10, string.Empty, lockedOnly);
+        List<GameObject> matchedElements = gameBoard.GetLockerAndOverlapedCardObjectsForTutor(10, string.Empty, skipAttachedLockers);
         for (int i = 0; i < matchedElements.Count; ++i)
         {
           m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(matchedElements[i]));
@@ -586,47 +586,47 @@ public class TutorialDialog : Dialog
       GameBoard gameBoard = Globals.gGameApp.m_board as GameBoard;
       if (gameBoard)
       {
-        string objRealName = string.Empty;
-        string objRealName2 = string.Empty;
+        string skipLockerName = string.Empty;
+        string skipLockerName2 = string.Empty;
         if (m_phrases[m_phraseId].m_specialMarker == "liana_tutor_1")
         {
-          objRealName = "liana_sword";
+          skipLockerName = "liana_sword";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "liana_tutor_2")
         {
-          objRealName = "liana";
+          skipLockerName = "liana";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "swamp_slug_tutor_2")
         {
-          objRealName = "swamp_slug";
+          skipLockerName = "swamp_slug";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "lizzard_big_tutor")
         {
-          objRealName = "lizzard_food";
+          skipLockerName = "lizzard_food";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "crystal_tutor")
         {
-          objRealName = "crystal_hammer";
+          skipLockerName = "crystal_hammer";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "coral_tutor")
         {
-          objRealName = "coral_fish";
+          skipLockerName = "coral_fish";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "geyser_tutor")
         {
-          objRealName = "geyser";
+          skipLockerName = "geyser";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "lizzard_small_tutor")
         {
-          objRealName = "lizzard_food";
-          objRealName2 = "hammer";
+          skipLockerName = "lizzard_food";
+          skipLockerName2 = "hammer";
         }
         else if (m_phrases[m_phraseId].m_specialMarker == "peacock_tutor")
         {
-          objRealName = "peacock_hammer";
+          skipLockerName = "peacock_hammer";
         }
 
-        List<GameObject> matchedElements = gameBoard.GetAllNotAttachedToCardLockers(true, false, objRealName, objRealName2);
+        List<GameObject> matchedElements = gameBoard.GetAllNotAttachedToCardLockers(true, false, skipLockerName, skipLockerName2);
         for (int i = 0; i < matchedElements.Count; ++i)
         {
           m_phrases[m_phraseId].m_highlitedObjects.Add(new HighlitedObjectsInfo(matchedElements[i]));
@@ -803,7 +803,7 @@ public class TutorialDialog : Dialog
     MoveUpHighlitedObjects(m_phrases[m_phraseId].m_highlitedObjects, m_phrases[m_phraseId].m_smoothMoveUpDownHightlitedObjects, 
       m_phrases[m_phraseId].m_needCloneObjectsForHighlite, m_phrases[m_phraseId].m_setAnimFrames);
 
-    if (fPossibleMoveObjectsMustBeTheSame)
+    if (needMoveHighlitedObjectsToNextPhrase)
     {
       if (m_phrases[m_phraseId].m_highlitedObjects.Count > 0)
       {
@@ -916,10 +916,10 @@ public class TutorialDialog : Dialog
           curPSRender.sortingLayerName = needLayerName;
         }
       }
-      Canvas select = trans.gameObject.GetComponent<Canvas>();
-      if (select)
+      Canvas canvas = trans.gameObject.GetComponent<Canvas>();
+      if (canvas)
       {
-        select.sortingLayerName = needLayerName;
+        canvas.sortingLayerName = needLayerName;
       }
 
       MakeUnicalActionOnClonedStarPanel(trans.gameObject, needLayerName);
@@ -950,9 +950,9 @@ public class TutorialDialog : Dialog
 
         float xScale = 1;
         float yScale = 1;
-        Vector3 prentLossyScale = objectsInfo[i].m_gameObject.transform.lossyScale;
-        xScale = prentLossyScale.x / Globals.gNeedDlgLayerScale;
-        yScale = prentLossyScale.y / Globals.gNeedDlgLayerScale;
+        Vector3 lossyScale = objectsInfo[i].m_gameObject.transform.lossyScale;
+        xScale = lossyScale.x / Globals.gNeedDlgLayerScale;
+        yScale = lossyScale.y / Globals.gNeedDlgLayerScale;
         objectsInfo[i].m_clonedObject.transform.localScale = new Vector3(xScale, yScale, 1);
 
         objectsInfo[i].m_clonedObjectInitialScale = objectsInfo[i].m_clonedObject.transform.localScale;
@@ -1072,16 +1072,15 @@ public class TutorialDialog : Dialog
       if (curSkinnedMesh != null)
       {
         int initialOrder = curSkinnedMesh.sortingOrder;
-        if (m_initialFayriSortingOrder.ContainsKey(curSkinnedMesh))
+        if (m_initialFairySortingOrder.ContainsKey(curSkinnedMesh))
         {
-          initialOrder = m_initialFayriSortingOrder[curSkinnedMesh];
+          initialOrder = m_initialFairySortingOrder[curSkinnedMesh];
         }
         else
         {
-          m_initialFayriSortingOrder.Add(curSkinnedMesh, initialOrder);
+          m_initialFairySortingOrder.Add(curSkinnedMesh, initialOrder);
         }
-        int needRobotOrder = needOrder + initialOrder;
-        curSkinnedMesh.sortingOrder = needRobotOrder;
+        curSkinnedMesh.sortingOrder = needOrder + initialOrder;
       }
     }
 
@@ -1622,7 +1621,7 @@ public class TutorialDialog : Dialog
 
   private float m_timeFromChangePhrase = 0;
 
-  private Dictionary<SkinnedMeshRenderer, int> m_initialFayriSortingOrder = new Dictionary<SkinnedMeshRenderer, int>();
+  private Dictionary<SkinnedMeshRenderer, int> m_initialFairySortingOrder = new Dictionary<SkinnedMeshRenderer, int>();
   private float m_timeToBlinkHighliteObjects = 0;
   private float m_timeToBlinkTapText = 3;
 
