@@ -26,9 +26,7 @@ public class RateDialog : Dialog
         m_bubbleText = transform.Find("bubble_root").Find("bubble_text").gameObject.GetComponent<Text>();
         m_bubbleText.text = CommonFunctions.AddSpacesForJapanesLangStr(Globals.gGameApp.GetGameText(43), 2, -1);
 
-        GameObject fairyObj = null;
-        fairyObj = Resources.Load<GameObject>("Prefabs/Dialogs/fairy_win");
-        m_fairyObj = GameObject.Instantiate(fairyObj);
+        m_fairyObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Dialogs/fairy_win"));
         m_fairyObj.transform.SetParent(gameObject.transform, false);
         m_fairyObj.transform.localPosition = new Vector3(3.0f, 92.0f, 50.0f);
         m_fairyObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);

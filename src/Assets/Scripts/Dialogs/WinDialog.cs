@@ -24,11 +24,7 @@ public class WinDialog : Dialog
 
         InitButtons();
 
-        GameObject dlgObj = null;
-        
-        dlgObj = Resources.Load<GameObject>("Prefabs/Dialogs/fairy_win");
-
-        m_fairyObj = GameObject.Instantiate(dlgObj) as GameObject;
+        m_fairyObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Dialogs/fairy_win"));
         m_fairyObj.transform.SetParent(gameObject.transform, false);
         m_fairyObj.transform.localPosition = new Vector3(35, 115, 0);
         m_fairyObj.transform.localScale = new Vector3(1, 1, 1);
@@ -36,12 +32,12 @@ public class WinDialog : Dialog
 
         if (Globals.gHalloweenEffects)
         {
-            Dictionary<string, Sprite> images = Globals.gGameApp.GetAtlasedImagesFromPrefab("halloween_dialog_images");
-            if (images.ContainsKey("hat"))
+            Dictionary<string, Sprite> halloweenImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("halloween_dialog_images");
+            if (halloweenImages.ContainsKey("hat"))
             {
                 GameObject hatObj = new GameObject("halloween_hat");
                 Image image = hatObj.AddComponent<Image>();
-                image.sprite = images["hat"];
+                image.sprite = halloweenImages["hat"];
                 image.SetNativeSize();
                 hatObj.transform.SetParent(m_fairyObj.transform.Find("BoneMain").Find("BoneBody").Find("BoneNeck").Find("BoneHead").Find("BoneFace"));
                 hatObj.transform.localPosition = new Vector3(52, 134, 0);
@@ -60,12 +56,12 @@ public class WinDialog : Dialog
                 hatBottomObj.transform.SetParent(hatObj.transform);
                 hatBottomObj.transform.localPosition = new Vector3(157, 15, 0);
                 Image imageBottom = hatBottomObj.AddComponent<Image>();
-                imageBottom.sprite = images["hat_bottom"];
+                imageBottom.sprite = halloweenImages["hat_bottom"];
                 imageBottom.SetNativeSize();
-                Canvas canvas2 = hatBottomObj.AddComponent<Canvas>();
-                canvas2.overrideSorting = true;
-                canvas2.sortingLayerName = "DialogsLayer";
-                canvas2.sortingOrder = 4;
+                Canvas canvasBottom = hatBottomObj.AddComponent<Canvas>();
+                canvasBottom.overrideSorting = true;
+                canvasBottom.sortingLayerName = "DialogsLayer";
+                canvasBottom.sortingOrder = 4;
 
                 hatBottomObj.transform.localEulerAngles = new Vector3(0, 0, 0);
             }
@@ -95,10 +91,10 @@ public class WinDialog : Dialog
             {
                 m_fairyObj.GetComponent<Animator>().SetTrigger("fairy_stay");
 
-                WinDialogFairy comp = m_fairyObj.GetComponent<WinDialogFairy>();
-                if (comp != null)
+                WinDialogFairy winDialogFairy = m_fairyObj.GetComponent<WinDialogFairy>();
+                if (winDialogFairy != null)
                 {
-                    comp.m_canStartRandomStay = true;
+                    winDialogFairy.m_canStartRandomStay = true;
                 }
             }
         });
@@ -115,39 +111,39 @@ public class WinDialog : Dialog
         }
 
         float starAnimDelay = 2.0f;
-        float starAnimAlpha = 0.35f;
+        float starAnimInterval = 0.35f;
 
         var starResource = Resources.Load("prefabs/Dialogs/win_dialog_star") as GameObject;
 
-        var starObj1 = GameObject.Instantiate(starResource) as GameObject;
-        starObj1.transform.SetParent(transform);
-        var starObj2 = GameObject.Instantiate(starResource) as GameObject;
-        starObj2.transform.SetParent(transform);
-        var starObj3 = GameObject.Instantiate(starResource) as GameObject;
-        starObj3.transform.SetParent(transform);
+        var leftStarObj = GameObject.Instantiate(starResource);
+        leftStarObj.transform.SetParent(transform);
+        var rightStarObj = GameObject.Instantiate(starResource);
+        rightStarObj.transform.SetParent(transform);
+        var middleStarObj = GameObject.Instantiate(starResource);
+        middleStarObj.transform.SetParent(transform);
 
-        starObj3.SetActive(false);
-        starObj1.SetActive(false);
-        starObj2.SetActive(false);
+        middleStarObj.SetActive(false);
+        leftStarObj.SetActive(false);
+        rightStarObj.SetActive(false);
 
         float bubbleAndCrownShowTime = 0;
 
-        Dictionary<string, Sprite> images2 = Globals.gGameApp.GetAtlasedImagesFromPrefab("win_dialog_atlased_images");
+        Dictionary<string, Sprite> winDialogImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("win_dialog_atlased_images");
 
         for (int starNum = 1; starNum <= starsCount; ++starNum)
         {
             GameObject starObj = null;
             if (starNum == 1)
             {
-                starObj = starObj3;
+                starObj = middleStarObj;
             }
             else if (starNum == 2)
             {
-                starObj = starObj1;
+                starObj = leftStarObj;
             }
             else if (starNum == 3)
             {
-                starObj = starObj2;
+                starObj = rightStarObj;
             }
 
             starObj.SetActive(false);
@@ -157,17 +153,17 @@ public class WinDialog : Dialog
 
             if (starNum == 1)
             {
-                image.sprite = images2["star"];
+                image.sprite = winDialogImages["star"];
                 starObj.transform.Find("particle_star").gameObject.SetActive(true);
             }
             else if (starNum == 2)
             {
-                image.sprite = images2["star_left"];
+                image.sprite = winDialogImages["star_left"];
                 starObj.transform.Find("particle_star_left").gameObject.SetActive(true);
             }
             else if (starNum == 3)
             {
-                image.sprite = images2["star_right"];
+                image.sprite = winDialogImages["star_right"];
                 starObj.transform.Find("particle_star").localEulerAngles = new Vector3(0, 0, 20);
                 starObj.transform.Find("particle_star_right").gameObject.SetActive(true);
             }
@@ -175,7 +171,7 @@ public class WinDialog : Dialog
             image.SetNativeSize();
             CommonFunctions.ApplayScaleToPSObjects(starObj, Globals.gNeedDlgLayerScale);
 
-            float showStarTime = starAnimDelay + (starNum - 1) * starAnimAlpha;
+            float showStarTime = starAnimDelay + (starNum - 1) * starAnimInterval;
             if (starNum == 1)
             {
                 m_showStar1Tween = LeanTween.delayedCall(showStarTime, () =>
@@ -224,9 +220,9 @@ public class WinDialog : Dialog
 
             if (starNum == starsCount)
             {
-                bubbleAndCrownShowTime = showStarTime + starAnimAlpha;
+                bubbleAndCrownShowTime = showStarTime + starAnimInterval;
 
-                LeanTween.delayedCall(showStarTime + starAnimAlpha + 2.5f, () =>
+                LeanTween.delayedCall(showStarTime + starAnimInterval + 2.5f, () =>
                 {
                     MusicManager.Instance.m_needMusicVolumeMult2 = 1.0f;
                 });
@@ -236,7 +232,7 @@ public class WinDialog : Dialog
                 LeanTween.scale(bubbleObj, new Vector3(1, 1, 1), 0.8f).setDelay(showStarTime).setEase(LeanTweenType.easeInOutExpo);
                 CanvasGroup canvasGroup = bubbleObj.GetComponent<CanvasGroup>();
                 canvasGroup.alpha = 0.0f;
-                LeanTween.alphaCanvas(canvasGroup, 1.0f, 0.8f).setDelay(showStarTime + starAnimAlpha);
+                LeanTween.alphaCanvas(canvasGroup, 1.0f, 0.8f).setDelay(showStarTime + starAnimInterval);
             }
         }
 
