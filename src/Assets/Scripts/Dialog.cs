@@ -618,8 +618,8 @@ public class Dialog : MonoBehaviour
 			return;
 		}
 		
-		GameObject tmpObj = m_delayedButtonPressObject;
+		GameObject pressedObj = m_delayedButtonPressObject;
 		m_delayedButtonPressObject = null;
-		HandleButtonPress(tmpObj);
+		HandleButtonPress(pressedObj);
 	}
 }

@@ -65,14 +65,14 @@ public class ExitDialog : Dialog
 	void InitButtons()
 	{
 		m_continueButton = transform.Find("button_continue").gameObject;
-		Button continueButtonButton = m_continueButton.GetComponent<Button>();
-		continueButtonButton.onClick.AddListener(() => { base.ButtonPress(); } );
-		CommonFunctions.DisableButtonOverDownColors(continueButtonButton);
+		Button continueButton = m_continueButton.GetComponent<Button>();
+		continueButton.onClick.AddListener(() => { base.ButtonPress(); } );
+		CommonFunctions.DisableButtonOverDownColors(continueButton);
 
 		m_exitButton = transform.Find("button_exit").gameObject;
-		Button exitButtonButton = m_exitButton.GetComponent<Button>();
-		exitButtonButton.onClick.AddListener(() => { base.ButtonPress(); } );
-		CommonFunctions.DisableButtonOverDownColors(exitButtonButton);
+		Button exitButton = m_exitButton.GetComponent<Button>();
+		exitButton.onClick.AddListener(() => { base.ButtonPress(); } );
+		CommonFunctions.DisableButtonOverDownColors(exitButton);
 
 		CommonFunctions.SetButtonText(m_exitButton, Globals.gGameApp.GetGameText(35));
 

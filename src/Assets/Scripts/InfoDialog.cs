@@ -29,9 +29,9 @@ public class InfoDialog : Dialog
 	void InitButtons()
 	{
 		m_continueButton = transform.Find("button_ok").gameObject;
-		Button continueButtonButton = m_continueButton.GetComponent<Button>();
-		continueButtonButton.onClick.AddListener(() => { base.ButtonPress(); } );
-		CommonFunctions.DisableButtonOverDownColors(continueButtonButton);
+		Button continueButton = m_continueButton.GetComponent<Button>();
+		continueButton.onClick.AddListener(() => { base.ButtonPress(); } );
+		CommonFunctions.DisableButtonOverDownColors(continueButton);
 		CommonFunctions.SetButtonText(m_continueButton, Globals.gGameApp.GetGameText(8));
 	}
 	

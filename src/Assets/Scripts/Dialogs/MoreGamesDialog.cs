@@ -22,8 +22,8 @@ public class MoreGamesDialog : Dialog
         
         InitButtons();
 
-        Text textObj = transform.Find("ribbon").Find("ribbon_text").gameObject.GetComponent<Text>();
-        textObj.text = CommonFunctions.AddSpacesForJapanesLangStr(Globals.gGameApp.GetGameText(20), 2, -1);
+        Text textLabel = transform.Find("ribbon").Find("ribbon_text").gameObject.GetComponent<Text>();
+        textLabel.text = CommonFunctions.AddSpacesForJapanesLangStr(Globals.gGameApp.GetGameText(20), 2, -1);
 
         if (Globals.gAmazonBuild)
         {

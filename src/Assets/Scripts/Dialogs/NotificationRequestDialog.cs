@@ -12,8 +12,8 @@ public class NotificationRequestDialog : Dialog
     {
         InitButtons();
 
-        Text textObj = transform.Find("text_label").gameObject.GetComponent<Text>();
-        textObj.text = Globals.gGameApp.GetGameText(46);
+        Text textLabel = transform.Find("text_label").gameObject.GetComponent<Text>();
+        textLabel.text = Globals.gGameApp.GetGameText(46);
     }
 
     void Awake()

@@ -108,9 +108,9 @@ public class RouletteDialog : Dialog {
         {
             Transform textTrans = m_spinButton.transform.Find("text_label_2");
             textTrans.localPosition = new Vector3(-30f, -31f, 0);
-            string str = "" + Globals.gRouletteSpinCost;
+            string spinCostText = "" + Globals.gRouletteSpinCost;
             
-            if (str != textTrans.GetComponent<Text>().text)
+            if (spinCostText != textTrans.GetComponent<Text>().text)
             {
                 if (smooth)
                 {
@@ -121,7 +121,7 @@ public class RouletteDialog : Dialog {
                     oldTextObj.transform.localScale = textTrans.localScale;
                 }
 
-                textTrans.GetComponent<Text>().text = str;
+                textTrans.GetComponent<Text>().text = spinCostText;
             }
 
             Transform coinTrans = m_spinButton.transform.Find("coin");
@@ -164,14 +164,14 @@ public class RouletteDialog : Dialog {
 
     private void InitButtons() {
         m_closeButton = transform.Find("button_close").gameObject;
-        Button btn = m_closeButton.GetComponent<Button>();
-		btn.onClick.AddListener (ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors (btn);
+        Button closeButton = m_closeButton.GetComponent<Button>();
+		closeButton.onClick.AddListener (ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors (closeButton);
 
         m_spinButton = transform.Find("button_spin").gameObject;
-        Button btn2 = m_spinButton.GetComponent<Button>();
-		btn2.onClick.AddListener (ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors (btn2);
+        Button spinButton = m_spinButton.GetComponent<Button>();
+		spinButton.onClick.AddListener (ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors (spinButton);
     }
 
     public override void Update()
@@ -184,7 +184,7 @@ public class RouletteDialog : Dialog {
         }
     }
 
-    private void RouletteRotatrComplete(int itemId)
+    private void RouletteRotateComplete(int itemId)
     {
         SoundsManager.Instance.PlaySound("roulette_win");
 
@@ -359,7 +359,7 @@ public class RouletteDialog : Dialog {
         gameObject.GetComponent<Animator>().SetTrigger("start_all_in_one"); 
         LeanTween.rotateLocal(m_rouletteObj, new Vector3(0,0,dstAngle), 3.0f).setEase(LeanTweenType.easeInOutSine).setDelay(2f);
         LeanTween.delayedCall(6.5f, ()=>{
-            RouletteRotatrComplete(needItemId);
+            RouletteRotateComplete(needItemId);
         });
 
         m_lockMouseInputTime = 6.6f;

@@ -28,13 +28,13 @@ public class SkipTutorAndLevelsDialog : Dialog {
 
         if (Globals.gHalloweenEffects)
         {
-            Dictionary<string,Sprite> pubImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("halloween_dialog_images");
+            Dictionary<string,Sprite> halloweenImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("halloween_dialog_images");
 
-            if (pubImages.ContainsKey("hat"))
+            if (halloweenImages.ContainsKey("hat"))
             {
                 GameObject hatObj = new GameObject("halloween_hat");
                 Image hatImage = hatObj.AddComponent<Image>();
-                hatImage.sprite = pubImages["hat"];
+                hatImage.sprite = halloweenImages["hat"];
                 hatImage.SetNativeSize();
 
                 hatObj.transform.SetParent(m_fairyStartObj.transform.Find("BoneMain").Find("BoneBody").Find("BoneNeck").Find("BoneHead").Find("BoneFace"));
@@ -44,10 +44,10 @@ public class SkipTutorAndLevelsDialog : Dialog {
                 angle.z = -15f;
                 hatObj.transform.localEulerAngles = angle; 
 
-                Canvas c = hatObj.AddComponent<Canvas>();
-                c.overrideSorting = true;
-                c.sortingLayerName = "DialogsLayer";
-                c.sortingOrder = 14;
+                Canvas hatCanvas = hatObj.AddComponent<Canvas>();
+                hatCanvas.overrideSorting = true;
+                hatCanvas.sortingLayerName = "DialogsLayer";
+                hatCanvas.sortingOrder = 14;
 
                 hatObj.layer = m_fairyStartObj.layer;
                 
@@ -56,13 +56,13 @@ public class SkipTutorAndLevelsDialog : Dialog {
                 hatBottomObj.transform.SetParent(hatObj.transform);
                 hatBottomObj.transform.localPosition = new Vector3(157f,15f,0);
                 Image hatBottomImage = hatBottomObj.AddComponent<Image>();
-                hatBottomImage.sprite = pubImages["hat_bottom"];
+                hatBottomImage.sprite = halloweenImages["hat_bottom"];
                 hatBottomImage.SetNativeSize();
                 
-                Canvas c2 = hatBottomObj.AddComponent<Canvas>();
-                c2.overrideSorting = true;
-                c2.sortingLayerName = "DialogsLayer";
-                c2.sortingOrder = 4;
+                Canvas hatBottomCanvas = hatBottomObj.AddComponent<Canvas>();
+                hatBottomCanvas.overrideSorting = true;
+                hatBottomCanvas.sortingLayerName = "DialogsLayer";
+                hatBottomCanvas.sortingOrder = 4;
 
                 hatBottomObj.transform.localEulerAngles = new Vector3(0, 0, 0);
             }

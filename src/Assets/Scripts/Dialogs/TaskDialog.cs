@@ -126,9 +126,9 @@ public class TaskDialog : Dialog
     void InitButtons()
     {
         m_continueButton = transform.Find("button_ok").gameObject;
-        Button cont_var = m_continueButton.GetComponent<Button>();
-        cont_var.onClick.AddListener(() => ButtonPress());
-        CommonFunctions.DisableButtonOverDownColors(cont_var);
+        Button continueButton = m_continueButton.GetComponent<Button>();
+        continueButton.onClick.AddListener(() => ButtonPress());
+        CommonFunctions.DisableButtonOverDownColors(continueButton);
         CommonFunctions.SetButtonText(m_continueButton, Globals.gGameApp.GetGameText(8), 0);
         if (Globals.gActiveTask != null && Globals.gActiveTask.IsTaskComplete())
         {
@@ -166,12 +166,12 @@ public class TaskDialog : Dialog
         {
             int days_left = hours_left / 24;
             int hours_left_new = hours_left - days_left * 24;
-            this.m_headerText.text = days_left.ToString() + " " + Globals.gGameApp.GetGameText(720) + hours_left_new.ToString("D2") + " " + Globals.gGameApp.GetGameText(723);
+            this.m_headerText.text = days_left.ToString() + " " + Globals.gGameApp.GetGameText(720) + hours_left_new.ToString("D2") + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT);
         }
         else if (hours_left >= 1)
         {
             int minutes_left = (int)(seconds_left / 60.0f) - hours_left * 60;
-            this.m_headerText.text = hours_left.ToString() + " " + Globals.gGameApp.GetGameText(723) + minutes_left.ToString("D2") + " " + Globals.gGameApp.GetGameText(724);
+            this.m_headerText.text = hours_left.ToString() + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT) + minutes_left.ToString("D2") + " " + Globals.gGameApp.GetGameText(724);
         }
         else
         {
