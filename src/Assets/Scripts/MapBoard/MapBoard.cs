@@ -159,8 +159,8 @@ public class MapBoard : BaseBoard {
         });
         if (m_activeBackId == 1000) {
             m_lockMouseInputTime = 1.0f;
-            float tran = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
-            LeanTween.delayedCall(tran, () => {
+            float fadeTime = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
+            LeanTween.delayedCall(fadeTime, () => {
                 SetActiveBackId(CommonFunctions.GetMaxAvailableBackId());
                 Globals.gGameApp.StartFadeDlgDarkColorTo(0.0f);
             });
@@ -179,10 +179,10 @@ public class MapBoard : BaseBoard {
         if (hourCnt >= 24) {
             int daysCnt = (hourCnt / 24);
             int hourToSetOnDay = hourCnt - (daysCnt * 24);
-            CommonFunctions.SetButtonText(m_taskButton, daysCnt + " " + Globals.gGameApp.GetGameText(720) + hourToSetOnDay.ToString("D2") + " " + Globals.gGameApp.GetGameText(723));
+            CommonFunctions.SetButtonText(m_taskButton, daysCnt + " " + Globals.gGameApp.GetGameText(720) + hourToSetOnDay.ToString("D2") + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT));
         } else if (hourCnt >= 1) {
             int mitsLeft = ((int)(timeLeft / (float)60)) - hourCnt * 60;
-            CommonFunctions.SetButtonText(m_taskButton, hourCnt + " " + Globals.gGameApp.GetGameText(723) + mitsLeft.ToString("D2") + " " + Globals.gGameApp.GetGameText(724));
+            CommonFunctions.SetButtonText(m_taskButton, hourCnt + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT) + mitsLeft.ToString("D2") + " " + Globals.gGameApp.GetGameText(724));
         } else {
             CommonFunctions.SetButtonText(m_taskButton, CommonFunctions.ConvertFloatToTimeStr(timeLeft));
         }
@@ -200,7 +200,7 @@ public class MapBoard : BaseBoard {
         if (hourCnt >= 24) {
             int daysCnt = (hourCnt / 24);
             int hourToSetOnDay = hourCnt - (daysCnt * 24);
-            CommonFunctions.SetButtonText(m_adventureButton, daysCnt + " " + Globals.gGameApp.GetGameText(720) + hourToSetOnDay.ToString("D2") + " " + Globals.gGameApp.GetGameText(723));
+            CommonFunctions.SetButtonText(m_adventureButton, daysCnt + " " + Globals.gGameApp.GetGameText(720) + hourToSetOnDay.ToString("D2") + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT));
         } else if (hourCnt >= 1) {
             CommonFunctions.SetButtonText(m_adventureButton, CommonFunctions.ConvertFloatToTimeHourMinitsSecondsStr(timeLeft));
         } else {
@@ -220,7 +220,7 @@ public class MapBoard : BaseBoard {
         } else {
             int hourLeft = (int)(timeLeft / 3600.0f);
             int mitsLeft = ((int)(timeLeft / (float)60)) - hourLeft * 60;
-            CommonFunctions.SetButtonText(m_rouletteButton, hourLeft + " " + Globals.gGameApp.GetGameText(723) + mitsLeft.ToString("D2") + " " + Globals.gGameApp.GetGameText(724));
+            CommonFunctions.SetButtonText(m_rouletteButton, hourLeft + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT) + mitsLeft.ToString("D2") + " " + Globals.gGameApp.GetGameText(724));
         }
     }
 
@@ -240,10 +240,10 @@ public class MapBoard : BaseBoard {
         if (hourCnt >= 24) {
             int daysCnt = (hourCnt / 24);
             int hourToSetOnDay = hourCnt - (daysCnt * 24);
-            CommonFunctions.SetButtonText(m_activeOfferButton, daysCnt + " " + Globals.gGameApp.GetGameText(720) + hourToSetOnDay.ToString("D2") + " " + Globals.gGameApp.GetGameText(723));
+            CommonFunctions.SetButtonText(m_activeOfferButton, daysCnt + " " + Globals.gGameApp.GetGameText(720) + hourToSetOnDay.ToString("D2") + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT));
         } else if (hourCnt >= 1) {
             int mitsLeft = ((int)(timeLeft / (float)60)) - hourCnt * 60;
-            CommonFunctions.SetButtonText(m_activeOfferButton, hourCnt + " " + Globals.gGameApp.GetGameText(723) + mitsLeft.ToString("D2") + " " + Globals.gGameApp.GetGameText(724));
+            CommonFunctions.SetButtonText(m_activeOfferButton, hourCnt + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT) + mitsLeft.ToString("D2") + " " + Globals.gGameApp.GetGameText(724));
         } else {
             CommonFunctions.SetButtonText(m_activeOfferButton, CommonFunctions.ConvertFloatToTimeStr(timeLeft));
         }
@@ -291,7 +291,7 @@ public class MapBoard : BaseBoard {
             } else {
                 needDiff--;
             }
-            needDiff = (int)CommonFunctions.Clamp(needDiff, (int)1, (int)3);
+            needDiff = CommonFunctions.Clamp(needDiff, 1, 3);
         }
         LeanTween.moveLocal(buttonObj, posWhenHidde, 1.0f).setEase(LeanTweenType.easeInOutCirc).setOnComplete(() => {
             Globals.gActiveTask = null;
@@ -387,7 +387,7 @@ public class MapBoard : BaseBoard {
     public void AdventureChestPrizeTaken() {
         int maxBackIdAfterChestPrize = CommonFunctions.GetMaxAvailableBackId();
         m_lockMouseInputTime = 1.0f;
-        float tran = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
+        float fadeTime = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
         if (m_adventureButton != null) {
             LeanTween.alphaCanvas(m_adventureButton.GetComponent<CanvasGroup>(), 0.0f, 0.5f).setOnComplete(() => {
                 GameObject.Destroy(m_adventureButton);
@@ -396,7 +396,7 @@ public class MapBoard : BaseBoard {
                 m_adventureButtonDragon = null;
             });
         }
-        LeanTween.delayedCall(tran, () => {
+        LeanTween.delayedCall(fadeTime, () => {
             SetActiveBackId(maxBackIdAfterChestPrize);
             Globals.gGameApp.StartFadeDlgDarkColorTo(0.0f);
         });
@@ -416,8 +416,8 @@ public class MapBoard : BaseBoard {
             transfertToBackId = CommonFunctions.GetMaxAvailableBackId();
         }
         m_lockMouseInputTime = 1.0f;
-        float tran = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
-        LeanTween.delayedCall(tran, () => {
+        float fadeTime = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
+        LeanTween.delayedCall(fadeTime, () => {
             SetActiveBackId(transfertToBackId);
             Globals.gGameApp.StartFadeDlgDarkColorTo(0.0f);
         });
@@ -426,9 +426,9 @@ public class MapBoard : BaseBoard {
     public bool CheckClickOnTaskButtonForTutor() {
         Vector3 mworldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         Vector3 taskPoint = m_taskButton.transform.position;
-        Vector3 taskBtnSizeHalf = (Vector3)(m_taskButton.GetComponent<RectTransform>().sizeDelta);
-        if ((mworldPoint.x > taskPoint.x - taskBtnSizeHalf.x / 2.0f) && (mworldPoint.x < taskPoint.x + taskBtnSizeHalf.x / 2.0f)
-            && (mworldPoint.y > taskPoint.y - taskBtnSizeHalf.y / 2.0f) && (mworldPoint.y < taskPoint.y + taskBtnSizeHalf.y / 2.0f)) {
+        Vector3 taskBtnSize = (Vector3)(m_taskButton.GetComponent<RectTransform>().sizeDelta);
+        if ((mworldPoint.x > taskPoint.x - taskBtnSize.x / 2.0f) && (mworldPoint.x < taskPoint.x + taskBtnSize.x / 2.0f)
+            && (mworldPoint.y > taskPoint.y - taskBtnSize.y / 2.0f) && (mworldPoint.y < taskPoint.y + taskBtnSize.y / 2.0f)) {
             m_timeToHandleDelayedButtonPress = 1.01f; //nasty code, should be able to handle this with new dialog flow
             m_delayedButtonPressObject = m_taskButton;
             return true;
@@ -439,9 +439,9 @@ public class MapBoard : BaseBoard {
     public bool CheckClickOnAdventureButtonForTutor() {
         Vector3 mworldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         Vector3 advPoint = m_adventureButton.transform.position;
-        Vector3 advBtnSizeHalf = (Vector3)(m_adventureButton.GetComponent<RectTransform>().sizeDelta);
-        if ((mworldPoint.x > advPoint.x - advBtnSizeHalf.x / 2.0f) && (mworldPoint.x < advPoint.x + advBtnSizeHalf.x / 2.0f)
-            && (mworldPoint.y > advPoint.y - advBtnSizeHalf.y / 2.0f) && (mworldPoint.y < advPoint.y + advBtnSizeHalf.y / 2.0f)) {
+        Vector3 advBtnSize = (Vector3)(m_adventureButton.GetComponent<RectTransform>().sizeDelta);
+        if ((mworldPoint.x > advPoint.x - advBtnSize.x / 2.0f) && (mworldPoint.x < advPoint.x + advBtnSize.x / 2.0f)
+            && (mworldPoint.y > advPoint.y - advBtnSize.y / 2.0f) && (mworldPoint.y < advPoint.y + advBtnSize.y / 2.0f)) {
             m_timeToHandleDelayedButtonPress = 1.01f; //nasty code, should be able to handle this with new dialog flow
             m_delayedButtonPressObject = m_adventureButton;
             return true;
@@ -507,8 +507,8 @@ public class MapBoard : BaseBoard {
             if (m_nextLocationButton == pressedButton) {
                 if (m_activeBackId + 1 <= CommonFunctions.GetMaxAvailableBackId()) {
                     m_lockMouseInputTime = 1.0f;
-                    float tran = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
-                    LeanTween.delayedCall(tran, () => {
+                    float fadeTime = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
+                    LeanTween.delayedCall(fadeTime, () => {
                         SetActiveBackId(m_activeBackId + 1);
                         Globals.gGameApp.StartFadeDlgDarkColorTo(0.0f);
                     });
@@ -519,8 +519,8 @@ public class MapBoard : BaseBoard {
             } else if (m_prevLocationButton == pressedButton) {
                 if (m_activeBackId > 1) {
                     m_lockMouseInputTime = 1.0f;
-                    float tran = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
-                    LeanTween.delayedCall(tran, () => {
+                    float fadeTime = Globals.gGameApp.StartFadeDlgDarkColorTo(1.0f);
+                    LeanTween.delayedCall(fadeTime, () => {
                         SetActiveBackId(m_activeBackId - 1);
                         Globals.gGameApp.StartFadeDlgDarkColorTo(0.0f);
                     });
@@ -976,8 +976,8 @@ public class MapBoard : BaseBoard {
             }
             GameObject.DontDestroyOnLoad(m_backLayer);
             string mapBackPrefabName = "map_back_" + (m_activeBackId).ToString("D2");
-            GameObject m_mapBackPrefab = Resources.Load("prefabs/" + mapBackPrefabName) as GameObject;
-            m_mapBackObj = GameObject.Instantiate(m_mapBackPrefab);
+            GameObject mapBackPrefab = Resources.Load("prefabs/" + mapBackPrefabName) as GameObject;
+            m_mapBackObj = GameObject.Instantiate(mapBackPrefab);
             m_mapBackObj.transform.SetParent(m_backLayer.transform);
             m_mapBackObj.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
             m_mapBackObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -1015,14 +1015,14 @@ public class MapBoard : BaseBoard {
         GameObject hudTopLeftRightParent = Globals.gGameApp.CreatePanelFromLeftMiddlRightParts(m_mapAtlasedImages, "hud_top_left_part", "hud_top_middle_part", "hud_top_right_part", (int)Math.Ceiling(Globals.gGameWidth / Globals.gNeedHudScale));
         hudTopLeftRightParent.name = "hud_top_panel";
         hudTopLeftRightParent.transform.SetParent(m_hudLayer.transform);
-        Vector2 hudTopPanelSize = (Vector2)hudTopLeftRightParent.GetComponent<RectTransform>().sizeDelta;
+        Vector2 hudTopPanelSize = hudTopLeftRightParent.GetComponent<RectTransform>().sizeDelta;
         hudTopLeftRightParent.transform.localPosition = new Vector3(0.0f, (Globals.gGameHeight / 2) - hudTopPanelSize.y * Globals.gNeedHudScale / 2.0f, 0.0f);
         hudTopLeftRightParent.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1.0f);
 
         GameObject hudTopElement = new GameObject("hud_top_element");
-        Image lohudTopElementImg = hudTopElement.AddComponent<Image>();
-        lohudTopElementImg.sprite = m_gameboardAtlasedImages["hud_top_element"];
-        lohudTopElementImg.SetNativeSize();
+        Image hudTopElementImg = hudTopElement.AddComponent<Image>();
+        hudTopElementImg.sprite = m_gameboardAtlasedImages["hud_top_element"];
+        hudTopElementImg.SetNativeSize();
         hudTopElement.transform.SetParent(hudTopLeftRightParent.transform);
         hudTopElement.transform.localPosition = new Vector3(0.0f, -(hudTopPanelSize.y / 2.0f) + 10.0f, 0.0f);
         hudTopElement.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -1085,14 +1085,14 @@ public class MapBoard : BaseBoard {
         GameObject hudBottomLeftRightParent = Globals.gGameApp.CreatePanelFromLeftMiddlRightParts(m_mapAtlasedImages, "hud_bottom_left_part", "hud_bottom_middle_part", "hud_bottom_right_part", (int)Math.Ceiling(Globals.gGameWidth / Globals.gNeedHudScale));
         hudBottomLeftRightParent.name = "hud_bottom_panel";
         hudBottomLeftRightParent.transform.SetParent(m_hudLayer.transform);
-        Vector2 hudBottomPanelSize = (Vector2)hudBottomLeftRightParent.GetComponent<RectTransform>().sizeDelta;
+        Vector2 hudBottomPanelSize = hudBottomLeftRightParent.GetComponent<RectTransform>().sizeDelta;
         hudBottomLeftRightParent.transform.localPosition = new Vector3(0.0f, -(Globals.gGameHeight / 2) + hudBottomPanelSize.y * Globals.gNeedHudScale / 2.0f, 0.0f);
         hudBottomLeftRightParent.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1.0f);
 
         GameObject hudBottomElement = new GameObject("hud_bottom_element");
-        Image hudupBottomElementImg = hudBottomElement.AddComponent<Image>();
-        hudupBottomElementImg.sprite = m_mapAtlasedImages["hud_bottom_element"];
-        hudupBottomElementImg.SetNativeSize();
+        Image hudBottomElementImg = hudBottomElement.AddComponent<Image>();
+        hudBottomElementImg.sprite = m_mapAtlasedImages["hud_bottom_element"];
+        hudBottomElementImg.SetNativeSize();
         hudBottomElement.transform.SetParent(hudBottomLeftRightParent.transform);
         hudBottomElement.transform.localPosition = new Vector3(0.0f, hudBottomPanelSize.y / 2.0f - 10.0f, 0.0f);
         hudBottomElement.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
@@ -1174,12 +1174,12 @@ public class MapBoard : BaseBoard {
         }
 
         GameObject hudTopHearts = Resources.Load("prefabs/MapBoard/hud_top_hearts") as GameObject;
-        GameObject giftTimeLeftCounter = GameObject.Instantiate(hudTopHearts);
-        giftTimeLeftCounter.transform.SetParent(m_hudLayer.transform);
-        giftTimeLeftCounter.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1.0f);
-        giftTimeLeftCounter.transform.localPosition = new Vector3((int)(-0.9f * Globals.gGameWidth / 4), (int)(Globals.gGameHeight / 2 - 78 * Globals.gNeedHudScale), 0.0f);
+        GameObject hudTopHeartsCounter = GameObject.Instantiate(hudTopHearts);
+        hudTopHeartsCounter.transform.SetParent(m_hudLayer.transform);
+        hudTopHeartsCounter.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1.0f);
+        hudTopHeartsCounter.transform.localPosition = new Vector3((int)(-0.9f * Globals.gGameWidth / 4), (int)(Globals.gGameHeight / 2 - 78 * Globals.gNeedHudScale), 0.0f);
 
-        m_hudTopHearts = giftTimeLeftCounter.GetComponent<HudTopHearts>();
+        m_hudTopHearts = hudTopHeartsCounter.GetComponent<HudTopHearts>();
         if (!m_hudTopHearts) {
             CommonFunctions.myassert(false);
         }
@@ -2148,8 +2148,8 @@ public class MapBoard : BaseBoard {
         }
 
         if ((levelsCountInCurLocation >= 7) && (levelsCountInCurLocation <= 13)) {
-            int dksh = levelsCountInCurLocation - 7;
-            m_selectLevelButtonsMinShift = (-1158.0f - dksh * 240.0f) * Globals.gNeedHudScale;
+            int extraLevelsCount = levelsCountInCurLocation - 7;
+            m_selectLevelButtonsMinShift = (-1158.0f - extraLevelsCount * 240.0f) * Globals.gNeedHudScale;
         } else if (levelsCountInCurLocation == 20) {
             m_selectLevelButtonsMinShift = -4350.0f * Globals.gNeedHudScale;
         } else if (levelsCountInCurLocation == 21) {
@@ -2171,8 +2171,8 @@ public class MapBoard : BaseBoard {
         }
 
         for (int i = 1; i <= levelsCountInCurLocation; ++i) { //define max active level
-            int prevResult2 = Globals.gGameApp.User.GetLevelResult(m_activeBackId, i);
-            if (prevResult2 < 0) {
+            int levelResult = Globals.gGameApp.User.GetLevelResult(m_activeBackId, i);
+            if (levelResult < 0) {
                 m_maxAvailableLevel = i;
                 break;
             } else {
@@ -2182,8 +2182,8 @@ public class MapBoard : BaseBoard {
 
         if (m_activeBackId > 1 && (m_activeBackId != 1000)) {//check location was passed but not stars were collected in prev one
             int prevBackMaxLevelsCount = CommonFunctions.GetLevelsInLocationCount(m_activeBackId - 1);
-            int prevResult3 = Globals.gGameApp.User.GetLevelResult(m_activeBackId - 1, prevBackMaxLevelsCount);
-            if (prevResult3 < 0) {
+            int prevBackLastLevelResult = Globals.gGameApp.User.GetLevelResult(m_activeBackId - 1, prevBackMaxLevelsCount);
+            if (prevBackLastLevelResult < 0) {
                 m_maxAvailableLevel = 0;
             }
         }
@@ -2197,9 +2197,9 @@ public class MapBoard : BaseBoard {
             m_prevLocationButton.transform.localScale = new Vector3(-1.0f * Globals.gNeedHudScale, 1.0f * Globals.gNeedHudScale, 1.0f);
             m_prevLocationButton.GetComponent<CanvasGroup>().alpha = 0.0f;
             m_prevLocationButtonNeedAlpha = 0.0f;
-            Button nextLocationButtonComp = m_prevLocationButton.GetComponent<Button>();
-            nextLocationButtonComp.onClick.AddListener(ButtonPress);
-            CommonFunctions.DisableButtonOverDownColors(nextLocationButtonComp);
+            Button prevLocationButtonComp = m_prevLocationButton.GetComponent<Button>();
+            prevLocationButtonComp.onClick.AddListener(ButtonPress);
+            CommonFunctions.DisableButtonOverDownColors(prevLocationButtonComp);
             CommonFunctions.SetButtonText(m_prevLocationButton, string.Empty);
             if (m_prevLocaitionBtnAlphaTween != null) {
                 LeanTween.cancel(m_prevLocaitionBtnAlphaTween.id);
@@ -2275,16 +2275,16 @@ public class MapBoard : BaseBoard {
                 dropShadowImage.transform.SetParent(go.transform);
                 dropShadowImage.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
                 dropShadowImage.transform.SetSiblingIndex(0);
-                GameObject ribbonImage2 = new GameObject("ribbon");
-                Image ribbonImageImg2 = ribbonImage2.AddComponent<Image>();
-                ribbonImageImg2.sprite = m_mapAtlasedImages["level_icon_ribbon"];
-                ribbonImageImg2.SetNativeSize();
-                ribbonImageImg2.transform.SetParent(go.transform);
-                ribbonImageImg2.transform.localPosition = new Vector3(0.0f, 104.0f, 0.0f);
+                GameObject ribbonImage = new GameObject("ribbon");
+                Image ribbonImageImg = ribbonImage.AddComponent<Image>();
+                ribbonImageImg.sprite = m_mapAtlasedImages["level_icon_ribbon"];
+                ribbonImageImg.SetNativeSize();
+                ribbonImageImg.transform.SetParent(go.transform);
+                ribbonImageImg.transform.localPosition = new Vector3(0.0f, 104.0f, 0.0f);
                 if (Globals.gHalloweenEffects) {
-                    ribbonImageImg2.transform.localPosition = new Vector3(0.0f, 150.0f, 0.0f);
+                    ribbonImageImg.transform.localPosition = new Vector3(0.0f, 150.0f, 0.0f);
                 } else {
-                    ribbonImageImg2.transform.SetSiblingIndex(0);
+                    ribbonImageImg.transform.SetSiblingIndex(0);
                 }
                 go.GetComponent<Image>().enabled = false;
             }
@@ -2426,9 +2426,9 @@ public class MapBoard : BaseBoard {
             UpdateChestButtonText(false);
             UpdateChestButtonAnim();
         }
-        float mdt1 = 0.5f;
-        float mdt2 = 0.25f;
-        m_lockMouseInputTime = mdt1 + mdt2 * (nowResult - prevResult) + 2.5f; //2.5 - buffer
+        float starsBaseDelay = 0.5f;
+        float delayPerStar = 0.25f;
+        m_lockMouseInputTime = starsBaseDelay + delayPerStar * (nowResult - prevResult) + 2.5f; //2.5 - buffer
         if (levelId > m_selectLevelButtons.Count) {
             CommonFunctions.myassert(false);
             return;
@@ -2438,7 +2438,7 @@ public class MapBoard : BaseBoard {
             Transform crownImage = levelIcon.transform.Find("crown");
             if (crownImage != null) {
                 crownImage.localScale = new Vector3(0.0f, 0.0f, 1.0f);
-                LeanTween.scale(crownImage.gameObject, new Vector3(1.0f, 1.0f, 1.0f), 0.4f).setDelay(mdt1 + mdt2 * (nowResult - prevResult) + 1.0f);
+                LeanTween.scale(crownImage.gameObject, new Vector3(1.0f, 1.0f, 1.0f), 0.4f).setDelay(starsBaseDelay + delayPerStar * (nowResult - prevResult) + 1.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
@@ -2449,7 +2449,7 @@ public class MapBoard : BaseBoard {
                 CommonFunctions.myassert(false);
                 break;
             }
-            float delayTime = mdt1 + mdt2 * (i - prevResult);
+            float delayTime = starsBaseDelay + delayPerStar * (i - prevResult);
             LeanTween.rotateLocal(star.gameObject, GetStarOnLevelIconAngles(i, nowResult), 1.0f).setDelay(delayTime);
             LeanTween.scale(star.gameObject, GetStarOnLevelIconScale(i, nowResult), 1.0f).setDelay(delayTime);
             LeanTween.moveLocal(star.gameObject, GetStarOnLevelIconPos(i, nowResult), 1.0f).setDelay(delayTime);
@@ -2462,7 +2462,7 @@ public class MapBoard : BaseBoard {
             star.transform.SetParent(levelIcon.transform);
             star.transform.localPosition = GetStarOnLevelIconPos(i, nowResult);
             star.transform.localScale = new Vector3(0.0f, 0.0f, 0.0f);
-            float delayTime = mdt2 + mdt2 * (i - prevResult);
+            float delayTime = delayPerStar + delayPerStar * (i - prevResult);
             LeanTween.rotateLocal(star, GetStarOnLevelIconAngles(i, nowResult), 1.0f).setDelay(delayTime);
             LeanTween.scale(star, GetStarOnLevelIconScale(i, nowResult), 1.0f).setDelay(delayTime).setEase(LeanTweenType.easeInOutBounce).setOnComplete(() => {
                 StartFlyStartToChest(star);
@@ -2683,8 +2683,8 @@ public class MapBoard : BaseBoard {
             LeanTween.delayedCall(0.1f, () => {
                 if (!Globals.gGameApp.GetDialog(DialogTypes.BUY_CARDS_DIALOG)) {
                     if ((!IsChestFull()) && (!IsNeedRateDialog()) && (!IsNeedNotificationRequestDialog()) && (!IsNeedOfferDialog()) && (!IsAdventureChestOnLocationShouldBeOpened(m_activeBackId)) && !IsAdventureTimeLeft() && !IsNeedAdventureTutorial() && (!CommonFunctions.IsRouletteAvailable() || (Globals.gGameApp.User.m_timeToFreeSpin > 0.0f)) && (!IsNeedUpdateInfoDialog()) && (!Globals.gNeedUpdateAvailableDialog) && !IsNeedGameTaskDialog() && !IsNeedTaskTutorial() && (!Globals.gGameApp.GetDialog(DialogTypes.RAIT_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.STORE_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.NOTIFICATION_REQUEST_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.INFO_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.ROULETTE_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.TUTORIAL_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.UPDATE_INFO_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.UPDATE_AVAILABLE_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.CHEST_DIALOG)) && (!Globals.gGameApp.GetDialog(DialogTypes.TASK_DIALOG))) {
-                        int prevResult2 = Globals.gGameApp.User.GetLevelResult(m_activeBackId, m_maxAvailableLevel);
-                        if (prevResult2 <= 0) {
+                        int maxAvailableLevelResult = Globals.gGameApp.User.GetLevelResult(m_activeBackId, m_maxAvailableLevel);
+                        if (maxAvailableLevelResult <= 0) {
                             CreateLevelStartDialog(m_activeBackId, m_maxAvailableLevel);
                         }
                     } else {
