@@ -1218,7 +1218,7 @@ public class GameApp : MonoBehaviour
             prefab = Resources.Load("prefabs/dialogs/" + dialogName) as GameObject;
         }
 
-        newDialogObj = (GameObject)Instantiate(prefab);
+        newDialogObj = Instantiate(prefab);
 
         newDialogObj.transform.SetParent(m_dialogsLayer.transform, false);
         newDialogObj.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
@@ -1369,7 +1369,7 @@ public class GameApp : MonoBehaviour
                 return 0;
             }
 
-            return (int)(appVersionFirstPart * multForSecondPart + appVersionSecondPart);
+            return appVersionFirstPart * multForSecondPart + appVersionSecondPart;
         }
         else
         {
@@ -1398,17 +1398,17 @@ public class GameApp : MonoBehaviour
             DateTime dayFire = new DateTime(curTime.Year, curTime.Month, curTime.Day, 12, 00, 00);
 
             dayFire = dayFire.AddDays(days);
-            int notoffString = UnityEngine.Random.Range(560, 566);
+            int notificationTextId = UnityEngine.Random.Range(560, 566);
 
             float notificationTime = (float)days * (float)(24 - dayFire.Hour + 10) * 60.0f;
 
             Assets.SimpleAndroidNotifications.NotificationManager.SendWithAppIcon(
                 TimeSpan.FromSeconds(notificationTime * 60.0f),
                 Globals.gGameApp.GetGameText(0),
-                Globals.gGameApp.GetGameText(notoffString),
+                Globals.gGameApp.GetGameText(notificationTextId),
                 new Color(0, 0.6f, 1),
                 Assets.SimpleAndroidNotifications.NotificationIcon.Message);
-            Debug.Log("FireLocalNotifications " + Globals.gGameApp.GetGameText(notoffString) + " " + (notificationTime * 60.0f).ToString());
+            Debug.Log("FireLocalNotifications " + Globals.gGameApp.GetGameText(notificationTextId) + " " + (notificationTime * 60.0f).ToString());
         }
         if (this.User.m_hearts <= 0)
         {
@@ -1416,36 +1416,36 @@ public class GameApp : MonoBehaviour
             DateTime fillHeart = curTime.AddMinutes(this.User.m_timeToChargeHeart / 60.0f + 1.0f);
             if (fillHeart.Hour > 8 && fillHeart.Hour < 22)
             {
-                int notoffString = UnityEngine.Random.Range(570, 574);
+                int notificationTextId = UnityEngine.Random.Range(570, 574);
                 Assets.SimpleAndroidNotifications.NotificationManager.SendWithAppIcon(
                     TimeSpan.FromSeconds(this.User.m_timeToChargeHeart + 60.0f),
                     Globals.gGameApp.GetGameText(0),
-                    Globals.gGameApp.GetGameText(notoffString),
+                    Globals.gGameApp.GetGameText(notificationTextId),
                     new Color(0, 0.6f, 1),
                     Assets.SimpleAndroidNotifications.NotificationIcon.Message);
-                Debug.Log("FireLocalNotifications " + Globals.gGameApp.GetGameText(notoffString) + " " + (this.User.m_timeToChargeHeart + 60.0f).ToString());
+                Debug.Log("FireLocalNotifications " + Globals.gGameApp.GetGameText(notificationTextId) + " " + (this.User.m_timeToChargeHeart + 60.0f).ToString());
             }
         }
 
         if (this.User.m_hearts < Globals.gMaxHeartsCount)
         {
             DateTime curTime = System.DateTime.Now;
-            float notificationSeconds = this.User.m_timeToChargeHeart / 60.0f + 1.0f + Globals.gHeartChargeTime * (Globals.gMaxHeartsCount - this.User.m_hearts - 1) / 60.0f;
-            DateTime fillAllHearts = curTime.AddMinutes(notificationSeconds);
+            float notificationMinutes = this.User.m_timeToChargeHeart / 60.0f + 1.0f + Globals.gHeartChargeTime * (Globals.gMaxHeartsCount - this.User.m_hearts - 1) / 60.0f;
+            DateTime fillAllHearts = curTime.AddMinutes(notificationMinutes);
             if (fillAllHearts.Hour < 8 || fillAllHearts.Hour > 22)
             {
-                notificationSeconds += (24 - fillAllHearts.Hour + 10) % 24 * 60;
+                notificationMinutes += (24 - fillAllHearts.Hour + 10) % 24 * 60;
                 fillAllHearts = fillAllHearts.AddHours((24 - fillAllHearts.Hour + 10) % 24);
             }
 
-            int notoffString = UnityEngine.Random.Range(580, 584);
+            int notificationTextId = UnityEngine.Random.Range(580, 584);
             Assets.SimpleAndroidNotifications.NotificationManager.SendWithAppIcon(
-                TimeSpan.FromSeconds(notificationSeconds * 60.0f + 60.0f),
+                TimeSpan.FromSeconds(notificationMinutes * 60.0f + 60.0f),
                 Globals.gGameApp.GetGameText(0),
-                Globals.gGameApp.GetGameText(notoffString),
+                Globals.gGameApp.GetGameText(notificationTextId),
                 new Color(0, 0.6f, 1),
                 Assets.SimpleAndroidNotifications.NotificationIcon.Message);
-            Debug.Log("FireLocalNotifications " + Globals.gGameApp.GetGameText(notoffString) + " " + (notificationSeconds * 60.0f + 60.0f).ToString());
+            Debug.Log("FireLocalNotifications " + Globals.gGameApp.GetGameText(notificationTextId) + " " + (notificationMinutes * 60.0f + 60.0f).ToString());
         }
 
         if (CommonFunctions.IsRouletteAvailable())
@@ -1463,14 +1463,14 @@ public class GameApp : MonoBehaviour
                 appearTime = appearTime.AddHours((24 - appearTime.Hour + 10) % 24);
             }
 
-            int notofString = UnityEngine.Random.Range(600, 602);
+            int notificationTextId = UnityEngine.Random.Range(600, 602);
             Assets.SimpleAndroidNotifications.NotificationManager.SendWithAppIcon(
                 TimeSpan.FromSeconds(notificationTime * 60.0f + 60.0f),
                 Globals.gGameApp.GetGameText(0),
-                Globals.gGameApp.GetGameText(notofString),
+                Globals.gGameApp.GetGameText(notificationTextId),
                 new Color(0, 0.6f, 1),
                 Assets.SimpleAndroidNotifications.NotificationIcon.Message);
-            Debug.Log("FireLocalNotifications2 " + Globals.gGameApp.GetGameText(notofString) + " " + (notificationTime * 60.0f + 60.0f).ToString());
+            Debug.Log("FireLocalNotifications2 " + Globals.gGameApp.GetGameText(notificationTextId) + " " + (notificationTime * 60.0f + 60.0f).ToString());
         }
     }
 
@@ -1869,28 +1869,28 @@ public class GameApp : MonoBehaviour
         spawnPos = m_dialogsLayer.transform.InverseTransformPoint(spawnPos);
         spawnPos.z = 0;
 
-        GameObject prefabNotEnoughtHearts = Resources.Load("Prefabs/free_spin_text") as GameObject;
-        GameObject notEnoughtHeartsObj = (GameObject)Instantiate(prefabNotEnoughtHearts);
+        GameObject prefabFreeSpinText = Resources.Load("Prefabs/free_spin_text") as GameObject;
+        GameObject freeSpinTextObj = Instantiate(prefabFreeSpinText);
 
-        notEnoughtHeartsObj.transform.SetParent(m_dialogsLayer.transform);
-        notEnoughtHeartsObj.transform.localPosition = new Vector3(spawnPos.x, spawnPos.y - Globals.gGameHeight / 10.0f, 0.0f);
-        notEnoughtHeartsObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+        freeSpinTextObj.transform.SetParent(m_dialogsLayer.transform);
+        freeSpinTextObj.transform.localPosition = new Vector3(spawnPos.x, spawnPos.y - Globals.gGameHeight / 10.0f, 0.0f);
+        freeSpinTextObj.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 
-        Text text = notEnoughtHeartsObj.transform.Find("text").GetComponent<Text>();
+        Text text = freeSpinTextObj.transform.Find("text").GetComponent<Text>();
         text.text = GetGameText(21);
 
-        Text text2 = notEnoughtHeartsObj.transform.Find("text2").GetComponent<Text>();
+        Text text2 = freeSpinTextObj.transform.Find("text2").GetComponent<Text>();
         text2.text = string.Format(GetGameText(22), Globals.gFreeSpinChargeTime / 3600);
 
-        CanvasGroup canvasGroup = notEnoughtHeartsObj.GetComponent<CanvasGroup>();
+        CanvasGroup canvasGroup = freeSpinTextObj.GetComponent<CanvasGroup>();
         canvasGroup.alpha = 0;
 
         LeanTween.alphaCanvas(canvasGroup, 1.0f, 0.6f);
         LeanTween.alphaCanvas(canvasGroup, 0.0f, 0.6f).setDelay(1.6f).setOnComplete(() =>
         {
-            Destroy(notEnoughtHeartsObj);
+            Destroy(freeSpinTextObj);
         });
-        LeanTween.moveLocal(notEnoughtHeartsObj, new Vector3(spawnPos.x, spawnPos.y, 0.0f), 1.2f).setEase(LeanTweenType.easeInOutCubic);
+        LeanTween.moveLocal(freeSpinTextObj, new Vector3(spawnPos.x, spawnPos.y, 0.0f), 1.2f).setEase(LeanTweenType.easeInOutCubic);
     }
 
     public void SpawnNotEnoughtText(int textId, float startPositionX = 0.0f, float startPositionY = 0.0f, string text = null, float scale = 1.0f, float speedMult = 1.0f)
@@ -1914,7 +1914,7 @@ public class GameApp : MonoBehaviour
         }
 
         GameObject prefabNotEnoughtHearts = Resources.Load("Prefabs/not_enought_text") as GameObject;
-        GameObject notEnoughtHeartsObj = (GameObject)Instantiate(prefabNotEnoughtHearts);
+        GameObject notEnoughtHeartsObj = Instantiate(prefabNotEnoughtHearts);
 
         notEnoughtHeartsObj.transform.SetParent(m_dialogsLayer.transform);
         notEnoughtHeartsObj.transform.localPosition = new Vector3(startPositionX, startPositionY, 0.0f);
