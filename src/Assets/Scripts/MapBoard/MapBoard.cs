@@ -1029,54 +1029,54 @@ public class MapBoard : BaseBoard {
         if (Globals.gEasterEffects) {
             Dictionary<string, Sprite> easterMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("easter_map_images");
             if (easterMapAtlasedImages.ContainsKey("hud_top_left_part_easter") && easterMapAtlasedImages.ContainsKey("hud_top_right_part_easter") && easterMapAtlasedImages.ContainsKey("hud_top_middle_part_easter")) {
-                GameObject leftTopNewYear = new GameObject("new_year_bottom_left");
-                Image leftTopNewYearImage = leftTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = easterMapAtlasedImages["hud_top_left_part_easter"];
-                leftTopNewYearImage.SetNativeSize();
-                leftTopNewYear.transform.SetParent(hudTopElement.transform);
-                leftTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                leftTopNewYear.transform.localPosition = new Vector3(-hudTopPanelSize.x / 2 + 77.5f, 45.0f, 0.0f);
-                GameObject rightTopNewYear = new GameObject("new_year_bottom_right");
-                leftTopNewYearImage = rightTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = easterMapAtlasedImages["hud_top_right_part_easter"];
-                leftTopNewYearImage.SetNativeSize();
-                rightTopNewYear.transform.SetParent(hudTopElement.transform);
-                rightTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                rightTopNewYear.transform.localPosition = new Vector3((hudTopPanelSize.x / 2) - 66.0f, 24.0f, 0.0f);
-                GameObject middleTopNewYear = new GameObject("new_year_bottom_middle");
-                leftTopNewYearImage = middleTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = easterMapAtlasedImages["hud_top_middle_part_easter"];
-                leftTopNewYearImage.SetNativeSize();
-                middleTopNewYear.transform.SetParent(hudTopElement.transform);
-                middleTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                middleTopNewYear.transform.localPosition = new Vector3(11.0f, 0.0f, 0.0f);
+                GameObject leftPart = new GameObject("new_year_bottom_left");
+                Image partImage = leftPart.AddComponent<Image>();
+                partImage.sprite = easterMapAtlasedImages["hud_top_left_part_easter"];
+                partImage.SetNativeSize();
+                leftPart.transform.SetParent(hudTopElement.transform);
+                leftPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                leftPart.transform.localPosition = new Vector3(-hudTopPanelSize.x / 2 + 77.5f, 45.0f, 0.0f);
+                GameObject rightPart = new GameObject("new_year_bottom_right");
+                partImage = rightPart.AddComponent<Image>();
+                partImage.sprite = easterMapAtlasedImages["hud_top_right_part_easter"];
+                partImage.SetNativeSize();
+                rightPart.transform.SetParent(hudTopElement.transform);
+                rightPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                rightPart.transform.localPosition = new Vector3((hudTopPanelSize.x / 2) - 66.0f, 24.0f, 0.0f);
+                GameObject middlePart = new GameObject("new_year_bottom_middle");
+                partImage = middlePart.AddComponent<Image>();
+                partImage.sprite = easterMapAtlasedImages["hud_top_middle_part_easter"];
+                partImage.SetNativeSize();
+                middlePart.transform.SetParent(hudTopElement.transform);
+                middlePart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                middlePart.transform.localPosition = new Vector3(11.0f, 0.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
         } else if (Globals.gNewYearEffects) {
             Dictionary<string, Sprite> newYearMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("new_year_map_images");
             if (newYearMapAtlasedImages.ContainsKey("hud_top_left_part_new_year") && newYearMapAtlasedImages.ContainsKey("hud_top_right_part_new_year") && newYearMapAtlasedImages.ContainsKey("hud_top_middle_part_new_year")) {
-                GameObject leftTopNewYear = new GameObject("new_year_bottom_left");
-                Image leftTopNewYearImage = leftTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = newYearMapAtlasedImages["hud_top_left_part_new_year"];
-                leftTopNewYearImage.SetNativeSize();
-                leftTopNewYear.transform.SetParent(hudTopElement.transform);
-                leftTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                leftTopNewYear.transform.localPosition = new Vector3(-hudTopPanelSize.x / 2 + 70.0f, 41.0f, 0.0f);
-                GameObject rightTopNewYear = new GameObject("new_year_bottom_right");
-                leftTopNewYearImage = rightTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = newYearMapAtlasedImages["hud_top_right_part_new_year"];
-                leftTopNewYearImage.SetNativeSize();
-                rightTopNewYear.transform.SetParent(hudTopElement.transform);
-                rightTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                rightTopNewYear.transform.localPosition = new Vector3((hudTopPanelSize.x / 2) - 62.5f, 55.0f, 0.0f);
-                GameObject middleTopNewYear = new GameObject("new_year_bottom_middle");
-                leftTopNewYearImage = middleTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = newYearMapAtlasedImages["hud_top_middle_part_new_year"];
-                leftTopNewYearImage.SetNativeSize();
-                middleTopNewYear.transform.SetParent(hudTopElement.transform);
-                middleTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                middleTopNewYear.transform.localPosition = new Vector3(4.0f, -10.0f, 0.0f);
+                GameObject leftPart = new GameObject("new_year_bottom_left");
+                Image partImage = leftPart.AddComponent<Image>();
+                partImage.sprite = newYearMapAtlasedImages["hud_top_left_part_new_year"];
+                partImage.SetNativeSize();
+                leftPart.transform.SetParent(hudTopElement.transform);
+                leftPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                leftPart.transform.localPosition = new Vector3(-hudTopPanelSize.x / 2 + 70.0f, 41.0f, 0.0f);
+                GameObject rightPart = new GameObject("new_year_bottom_right");
+                partImage = rightPart.AddComponent<Image>();
+                partImage.sprite = newYearMapAtlasedImages["hud_top_right_part_new_year"];
+                partImage.SetNativeSize();
+                rightPart.transform.SetParent(hudTopElement.transform);
+                rightPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                rightPart.transform.localPosition = new Vector3((hudTopPanelSize.x / 2) - 62.5f, 55.0f, 0.0f);
+                GameObject middlePart = new GameObject("new_year_bottom_middle");
+                partImage = middlePart.AddComponent<Image>();
+                partImage.sprite = newYearMapAtlasedImages["hud_top_middle_part_new_year"];
+                partImage.SetNativeSize();
+                middlePart.transform.SetParent(hudTopElement.transform);
+                middlePart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                middlePart.transform.localPosition = new Vector3(4.0f, -10.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
@@ -1099,47 +1099,47 @@ public class MapBoard : BaseBoard {
         if (Globals.gEasterEffects) {
             Dictionary<string, Sprite> easterMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("easter_map_images");
             if (easterMapAtlasedImages.ContainsKey("hud_bottom_left_part_easter") && easterMapAtlasedImages.ContainsKey("hud_bottom_right_part_easter") && easterMapAtlasedImages.ContainsKey("hud_bottom_middle_part_easter")) {
-                GameObject leftTopNewYear = new GameObject("new_year_bottom_left");
-                Image leftTopNewYearImage = leftTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = easterMapAtlasedImages["hud_bottom_left_part_easter"];
-                leftTopNewYearImage.SetNativeSize();
-                leftTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                leftTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                leftTopNewYear.transform.localPosition = new Vector3(-hudBottomPanelSize.x / 2 + 108.0f, 6.0f, 0.0f);
-                GameObject rightTopNewYear = new GameObject("new_year_bottom_right");
-                leftTopNewYearImage = rightTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = easterMapAtlasedImages["hud_bottom_right_part_easter"];
-                leftTopNewYearImage.SetNativeSize();
-                rightTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                rightTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                rightTopNewYear.transform.localPosition = new Vector3((hudBottomPanelSize.x / 2) - 165.0f, 9.0f, 0.0f);
-                GameObject middleTopNewYear = new GameObject("new_year_bottom_middle");
-                leftTopNewYearImage = middleTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = easterMapAtlasedImages["hud_bottom_middle_part_easter"];
-                leftTopNewYearImage.SetNativeSize();
-                middleTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                middleTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                middleTopNewYear.transform.localPosition = new Vector3(-44.0f, 108.0f, 0.0f);
+                GameObject leftPart = new GameObject("new_year_bottom_left");
+                Image partImage = leftPart.AddComponent<Image>();
+                partImage.sprite = easterMapAtlasedImages["hud_bottom_left_part_easter"];
+                partImage.SetNativeSize();
+                leftPart.transform.SetParent(hudBottomLeftRightParent.transform);
+                leftPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                leftPart.transform.localPosition = new Vector3(-hudBottomPanelSize.x / 2 + 108.0f, 6.0f, 0.0f);
+                GameObject rightPart = new GameObject("new_year_bottom_right");
+                partImage = rightPart.AddComponent<Image>();
+                partImage.sprite = easterMapAtlasedImages["hud_bottom_right_part_easter"];
+                partImage.SetNativeSize();
+                rightPart.transform.SetParent(hudBottomLeftRightParent.transform);
+                rightPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                rightPart.transform.localPosition = new Vector3((hudBottomPanelSize.x / 2) - 165.0f, 9.0f, 0.0f);
+                GameObject middlePart = new GameObject("new_year_bottom_middle");
+                partImage = middlePart.AddComponent<Image>();
+                partImage.sprite = easterMapAtlasedImages["hud_bottom_middle_part_easter"];
+                partImage.SetNativeSize();
+                middlePart.transform.SetParent(hudBottomLeftRightParent.transform);
+                middlePart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                middlePart.transform.localPosition = new Vector3(-44.0f, 108.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
         } else if (Globals.gHalloweenEffects) {
             Dictionary<string, Sprite> halloweenMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("halloween_map_images");
             if (halloweenMapAtlasedImages.ContainsKey("hud_bottom_left_part_halloween") && halloweenMapAtlasedImages.ContainsKey("hud_bottom_right_part_halloween")) {
-                GameObject leftTopNewYear = new GameObject("halloween_bottom_left");
-                Image leftTopNewYearImage = leftTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = halloweenMapAtlasedImages["hud_bottom_left_part_halloween"];
-                leftTopNewYearImage.SetNativeSize();
-                leftTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                leftTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                leftTopNewYear.transform.localPosition = new Vector3(-hudBottomPanelSize.x / 2 + 139.0f, -8.0f, 0.0f);
-                GameObject rightTopNewYear = new GameObject("halloween_bottom_right");
-                leftTopNewYearImage = rightTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = halloweenMapAtlasedImages["hud_bottom_right_part_halloween"];
-                leftTopNewYearImage.SetNativeSize();
-                rightTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                rightTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                rightTopNewYear.transform.localPosition = new Vector3((hudBottomPanelSize.x / 2) - 155.0f, -14.0f, 0.0f);
+                GameObject leftPart = new GameObject("halloween_bottom_left");
+                Image partImage = leftPart.AddComponent<Image>();
+                partImage.sprite = halloweenMapAtlasedImages["hud_bottom_left_part_halloween"];
+                partImage.SetNativeSize();
+                leftPart.transform.SetParent(hudBottomLeftRightParent.transform);
+                leftPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                leftPart.transform.localPosition = new Vector3(-hudBottomPanelSize.x / 2 + 139.0f, -8.0f, 0.0f);
+                GameObject rightPart = new GameObject("halloween_bottom_right");
+                partImage = rightPart.AddComponent<Image>();
+                partImage.sprite = halloweenMapAtlasedImages["hud_bottom_right_part_halloween"];
+                partImage.SetNativeSize();
+                rightPart.transform.SetParent(hudBottomLeftRightParent.transform);
+                rightPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                rightPart.transform.localPosition = new Vector3((hudBottomPanelSize.x / 2) - 155.0f, -14.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
@@ -1147,27 +1147,27 @@ public class MapBoard : BaseBoard {
         if (Globals.gNewYearEffects) {
             Dictionary<string, Sprite> newYearMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("new_year_map_images");
             if (newYearMapAtlasedImages.ContainsKey("hud_bottom_left_part_new_year") && newYearMapAtlasedImages.ContainsKey("hud_bottom_right_part_new_year") && newYearMapAtlasedImages.ContainsKey("hud_bottom_middle_part_new_year")) {
-                GameObject leftTopNewYear = new GameObject("new_year_bottom_left");
-                Image leftTopNewYearImage = leftTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = newYearMapAtlasedImages["hud_bottom_left_part_new_year"];
-                leftTopNewYearImage.SetNativeSize();
-                leftTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                leftTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                leftTopNewYear.transform.localPosition = new Vector3(-hudBottomPanelSize.x / 2 + 122.5f, 1.0f, 0.0f);
-                GameObject rightTopNewYear = new GameObject("new_year_bottom_right");
-                leftTopNewYearImage = rightTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = newYearMapAtlasedImages["hud_bottom_right_part_new_year"];
-                leftTopNewYearImage.SetNativeSize();
-                rightTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                rightTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                rightTopNewYear.transform.localPosition = new Vector3((hudBottomPanelSize.x / 2) - 135.0f, 12.0f, 0.0f);
-                GameObject middleTopNewYear = new GameObject("new_year_bottom_middle");
-                leftTopNewYearImage = middleTopNewYear.AddComponent<Image>();
-                leftTopNewYearImage.sprite = newYearMapAtlasedImages["hud_bottom_middle_part_new_year"];
-                leftTopNewYearImage.SetNativeSize();
-                middleTopNewYear.transform.SetParent(hudBottomLeftRightParent.transform);
-                middleTopNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                middleTopNewYear.transform.localPosition = new Vector3(0.0f, 85.0f, 0.0f);
+                GameObject leftPart = new GameObject("new_year_bottom_left");
+                Image partImage = leftPart.AddComponent<Image>();
+                partImage.sprite = newYearMapAtlasedImages["hud_bottom_left_part_new_year"];
+                partImage.SetNativeSize();
+                leftPart.transform.SetParent(hudBottomLeftRightParent.transform);
+                leftPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                leftPart.transform.localPosition = new Vector3(-hudBottomPanelSize.x / 2 + 122.5f, 1.0f, 0.0f);
+                GameObject rightPart = new GameObject("new_year_bottom_right");
+                partImage = rightPart.AddComponent<Image>();
+                partImage.sprite = newYearMapAtlasedImages["hud_bottom_right_part_new_year"];
+                partImage.SetNativeSize();
+                rightPart.transform.SetParent(hudBottomLeftRightParent.transform);
+                rightPart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                rightPart.transform.localPosition = new Vector3((hudBottomPanelSize.x / 2) - 135.0f, 12.0f, 0.0f);
+                GameObject middlePart = new GameObject("new_year_bottom_middle");
+                partImage = middlePart.AddComponent<Image>();
+                partImage.sprite = newYearMapAtlasedImages["hud_bottom_middle_part_new_year"];
+                partImage.SetNativeSize();
+                middlePart.transform.SetParent(hudBottomLeftRightParent.transform);
+                middlePart.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                middlePart.transform.localPosition = new Vector3(0.0f, 85.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
@@ -1314,26 +1314,26 @@ public class MapBoard : BaseBoard {
         if (Globals.gEasterEffects) {
             Dictionary<string, Sprite> easterMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("easter_map_images");
             if (easterMapAtlasedImages.ContainsKey("chest_easter")) {
-                GameObject chestNewYear = new GameObject("chest_new_year");
-                Image chestNewYearImage = chestNewYear.AddComponent<Image>();
-                chestNewYearImage.sprite = easterMapAtlasedImages["chest_easter"];
-                chestNewYearImage.SetNativeSize();
-                chestNewYear.transform.SetParent(m_chestButton.transform.Find("chest_root").Find("chest"));
-                chestNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                chestNewYear.transform.localPosition = new Vector3(14.0f, 80.0f, 0.0f);
+                GameObject chestEaster = new GameObject("chest_new_year");
+                Image chestEasterImage = chestEaster.AddComponent<Image>();
+                chestEasterImage.sprite = easterMapAtlasedImages["chest_easter"];
+                chestEasterImage.SetNativeSize();
+                chestEaster.transform.SetParent(m_chestButton.transform.Find("chest_root").Find("chest"));
+                chestEaster.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                chestEaster.transform.localPosition = new Vector3(14.0f, 80.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
         } else if (Globals.gHalloweenEffects) {
             Dictionary<string, Sprite> halloweenMapAtlasedImages = Globals.gGameApp.GetAtlasedImagesFromPrefab("halloween_map_images");
             if (halloweenMapAtlasedImages.ContainsKey("chest_halloween")) {
-                GameObject chestNewYear = new GameObject("chest_halloween");
-                Image chestNewYearImage = chestNewYear.AddComponent<Image>();
-                chestNewYearImage.sprite = halloweenMapAtlasedImages["chest_halloween"];
-                chestNewYearImage.SetNativeSize();
-                chestNewYear.transform.SetParent(m_chestButton.transform.Find("chest_root").Find("chest"));
-                chestNewYear.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                chestNewYear.transform.localPosition = new Vector3(4.0f, 110.0f, 0.0f);
+                GameObject chestHalloween = new GameObject("chest_halloween");
+                Image chestHalloweenImage = chestHalloween.AddComponent<Image>();
+                chestHalloweenImage.sprite = halloweenMapAtlasedImages["chest_halloween"];
+                chestHalloweenImage.SetNativeSize();
+                chestHalloween.transform.SetParent(m_chestButton.transform.Find("chest_root").Find("chest"));
+                chestHalloween.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                chestHalloween.transform.localPosition = new Vector3(4.0f, 110.0f, 0.0f);
             } else {
                 CommonFunctions.myassert(false);
             }
