@@ -20,7 +20,7 @@ public class CommonFunctions
             return inStr;
         }
 
-        int cutDiv = (int)inStr.Length / needSpaces;
+        int cutDiv = inStr.Length / needSpaces;
         if (minMaxSymbolsCount > 0 && minMaxSymbolsCount > cutDiv)
         {
             cutDiv = minMaxSymbolsCount;

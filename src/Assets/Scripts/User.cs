@@ -317,7 +317,7 @@ public class User
 			while ( m_timeFromChangeAdCoinsDecValue > changeValTime )
 			{
 				m_timeFromChangeAdCoinsDecValue -= changeValTime;
-				ChangeAdCoinsDecValue( (int)(-1) , false );
+				ChangeAdCoinsDecValue( -1 , false );
 				if ( m_adCoinsDecVal == 0.0f )
 				{
 					m_timeFromChangeAdCoinsDecValue = 0;
@@ -534,7 +534,7 @@ public class User
 
 		for ( int i=1;i<=levelsCount;i++)
 		{
-			string lrFlagName = string.Format( "lr_{0}_{1}", (object)(1), i );
+			string lrFlagName = string.Format( "lr_{0}_{1}", 1, i );
 			SetFlag( lrFlagName, "3" );
 		}
 		SetFlag( "skip_tutor_and_levels", "yes" );
@@ -933,7 +933,7 @@ public class User
 			int oldMaxBackId = CommonFunctions.GetMaxAvailableBackId();
 			int oldMaxLevelOnOldBackId = CommonFunctions.GetMaxAvailableLevelOnBack( oldMaxBackId );
 
-			string lrFlagName = string.Format( "lr_{0}_{1}", (object)mapId, (object)levelId );
+			string lrFlagName = string.Format( "lr_{0}_{1}", mapId, levelId );
 			SetFlag( lrFlagName, starsCount.ToString() );
 
 			if ( Globals.gLastLevelInfo.m_levelId == levelId && Globals.gLastLevelInfo.m_mapBackId == mapId )
@@ -1015,7 +1015,7 @@ public class User
 
 	public int GetLevelResult( int mapId, int levelId )
 	{		
-		string lrFlagName = string.Format( "lr_{0}_{1}", (object)mapId, (object)levelId );
+		string lrFlagName = string.Format( "lr_{0}_{1}", mapId, levelId );
 		int result = GetIntFlag( lrFlagName, -1 );
 		
 		if ( result > 3 )

@@ -15,7 +15,7 @@ public class HudTopCoins : MonoBehaviour
 	
 	private void Start()
 	{
-		m_textLabel = transform.Find("text_label").GetComponent<Text>() as Text;
+		m_textLabel = transform.Find("text_label").GetComponent<Text>();
 		
 		m_textLabel.text = m_drawedCoinsCoint.ToString();
 		UpdateTexts();

@@ -20,8 +20,8 @@ public class HudTopHearts : MonoBehaviour
 	private void Start()
 	{
 		m_mapBoard = Globals.gGameApp.m_board as MapBoard;
-		m_textLabelTime = transform.Find("text_label_time").GetComponent<Text>() as Text;
-		m_textLabelCount = transform.Find("text_label_count").GetComponent<Text>() as Text;
+		m_textLabelTime = transform.Find("text_label_time").GetComponent<Text>();
+		m_textLabelCount = transform.Find("text_label_count").GetComponent<Text>();
 		m_infinitySign = transform.Find("infinity_sign").gameObject;
 		
 
