@@ -31,7 +31,7 @@ public class AdventureInfo
         string saveStr = "";
         while (m_levelAdditionalTasksInfo.Count < CommonFunctions.GetLevelsInAdventureCount())
         {
-            LevelAdditionalTask tmp = new LevelAdditionalTask();
+            LevelAdditionalTask levelTask = new LevelAdditionalTask();
 
             int levelsInAdventureCount = CommonFunctions.GetLevelsInAdventureCount();
             int type = 2;
@@ -51,8 +51,8 @@ public class AdventureInfo
             {
                 type = 3;
             }
-            tmp.Init(type, m_levelAdditionalTasksInfo.Count);
-            string additionalTask = tmp.BuildSaveString();
+            levelTask.Init(type, m_levelAdditionalTasksInfo.Count);
+            string additionalTask = levelTask.BuildSaveString();
             m_levelAdditionalTasksInfo.Add(additionalTask);
             if (saveStr.Length > 0)
             {
@@ -67,21 +67,21 @@ public class AdventureInfo
         m_adventureLevels = new List<KeyValuePair<int, int>>();
         string saveStr = "";
         int levelCount = CommonFunctions.GetLevelsInAdventureCount();
-        int minLevelInWorld = 3;
-        int maxLevelInWorld = CommonFunctions.GetMaxAvailableBackId();
+        int minBackId = 3;
+        int maxBackId = CommonFunctions.GetMaxAvailableBackId();
         while (m_adventureLevels.Count < levelCount)
         {
-            if (minLevelInWorld >= maxLevelInWorld)
+            if (minBackId >= maxBackId)
             {
-                minLevelInWorld = maxLevelInWorld - 1;
+                minBackId = maxBackId - 1;
             }
-            if (minLevelInWorld <= 1)
+            if (minBackId <= 1)
             {
                 CommonFunctions.myassert(false, "ADVENTURE RANDOM ERROR 1");
-                minLevelInWorld = 1;
-                maxLevelInWorld = 2;
+                minBackId = 1;
+                maxBackId = 2;
             }
-            int bacId = UnityEngine.Random.Range(minLevelInWorld, maxLevelInWorld + 1);
+            int backId = UnityEngine.Random.Range(minBackId, maxBackId + 1);
             int levelId = UnityEngine.Random.Range(m_adventureLevels.Count - 2, m_adventureLevels.Count + 2);
             if (levelId <= 1)
             {
@@ -91,24 +91,24 @@ public class AdventureInfo
             {
                 levelId = 20;
             }
-            if (IsHaveLevel(bacId, levelId))
+            if (IsHaveLevel(backId, levelId))
             {
                 continue;
             }
             if (m_adventureLevels.Count > 0)
             {
-                if (m_adventureLevels[m_adventureLevels.Count - 1].Key == bacId)
+                if (m_adventureLevels[m_adventureLevels.Count - 1].Key == backId)
                 {
                     continue;
                 }
             }
 
-            m_adventureLevels.Add(new KeyValuePair<int, int>(bacId, levelId));
+            m_adventureLevels.Add(new KeyValuePair<int, int>(backId, levelId));
             if (saveStr.Length > 0)
             {
                 saveStr += "_";
             }
-            saveStr += bacId.ToString() + "_";
+            saveStr += backId.ToString() + "_";
             saveStr += levelId.ToString();
 
         }
@@ -117,12 +117,12 @@ public class AdventureInfo
     bool TryRestoreTasksFromSave()
     {
         string savedStr = Globals.gGameApp.User.GetFlag("adventure_tasks");
-        string[] arr = savedStr.Split('_');
-        if (arr.Length == CommonFunctions.GetLevelsInAdventureCount())
+        string[] savedTasks = savedStr.Split('_');
+        if (savedTasks.Length == CommonFunctions.GetLevelsInAdventureCount())
         {
-            for (int i = 0; i < arr.Length; i++)
+            for (int i = 0; i < savedTasks.Length; i++)
             {
-                m_levelAdditionalTasksInfo.Add(arr[i]);
+                m_levelAdditionalTasksInfo.Add(savedTasks[i]);
             }
             return true;
         }
@@ -131,18 +131,18 @@ public class AdventureInfo
     bool TryRestoreLevelsIdFromSave()
     {
         string savedStr = Globals.gGameApp.User.GetFlag("adventure_levels");
-        string[] arr = savedStr.Split('_');
-        if (arr.Length == CommonFunctions.GetLevelsInAdventureCount() * 2)
+        string[] savedIds = savedStr.Split('_');
+        if (savedIds.Length == CommonFunctions.GetLevelsInAdventureCount() * 2)
         {
             m_activeTimeLeft = Globals.gGameApp.User.GetIntFlag("adventure_time_left", 0);
-            for (int i = 0; i < arr.Length; i += 2)
+            for (int i = 0; i < savedIds.Length; i += 2)
             {
-                int bacId = 0;
+                int backId = 0;
                 int levelId = 0;
-                bool rez1 = Int32.TryParse(arr[i], out bacId);
-                bool rez2 = Int32.TryParse(arr[i + 1], out levelId);
-                m_adventureLevels.Add(new KeyValuePair<int, int>(bacId, levelId));
-                if (!rez1 || !rez2)
+                bool backIdParsed = Int32.TryParse(savedIds[i], out backId);
+                bool levelIdParsed = Int32.TryParse(savedIds[i + 1], out levelId);
+                m_adventureLevels.Add(new KeyValuePair<int, int>(backId, levelId));
+                if (!backIdParsed || !levelIdParsed)
                 {
                     CommonFunctions.myassert(false, "CAN'T RESTORE levels from save");
                     m_adventureLevels = new List<KeyValuePair<int, int>>();
@@ -153,7 +153,7 @@ public class AdventureInfo
         }
         return false;
     }
-    bool IsHaveLevel(int bacId, int levelId)
+    bool IsHaveLevel(int backId, int levelId)
     {
         if (m_adventureLevels == null)
         {
@@ -162,7 +162,7 @@ public class AdventureInfo
         }
         for (int i = 0; i < m_adventureLevels.Count; i++)
         {
-            if (m_adventureLevels[i].Key == bacId)
+            if (m_adventureLevels[i].Key == backId)
             {
                 if (m_adventureLevels[i].Value == levelId)
                 {

@@ -506,11 +506,11 @@ public class CommonFunctions
 
     public static void EnableNeedCrownImageOnLoseExitFairy(GameObject fairy, int crownValue)
     {
-        GameObject textMesh = fairy.transform.Find("BoneMain").Find("BoneBody").Find("crone_root").gameObject;
+        GameObject croneRoot = fairy.transform.Find("BoneMain").Find("BoneBody").Find("crone_root").gameObject;
 
-        GameObject crone1 = textMesh.transform.Find("crone_1").gameObject;
-        GameObject crone2 = textMesh.transform.Find("crone_2").gameObject;
-        GameObject crone3 = textMesh.transform.Find("crone_3").gameObject;
+        GameObject crone1 = croneRoot.transform.Find("crone_1").gameObject;
+        GameObject crone2 = croneRoot.transform.Find("crone_2").gameObject;
+        GameObject crone3 = croneRoot.transform.Find("crone_3").gameObject;
         crone1.SetActive(false);
         crone2.SetActive(false);
         crone3.SetActive(false);
@@ -1061,10 +1061,10 @@ public class CommonFunctions
             "booster_rocket"
         };
 
-        int hideValWhileAbCountLess55 = 2;
-        while (hideValWhileAbCountLess55 > 0)
+        int abilitiesToAddCount = 2;
+        while (abilitiesToAddCount > 0)
         {
-            hideValWhileAbCountLess55--;
+            abilitiesToAddCount--;
 
             int rndAbId = UnityEngine.Random.Range(0, possibleAddedAbNames.Count);
             int rndAbCount = UnityEngine.Random.Range(1, 3);
@@ -1079,12 +1079,12 @@ public class CommonFunctions
             }
             else
             {
-                hideValWhileAbCountLess55++;
+                abilitiesToAddCount++;
             }
             possibleAddedAbNames.RemoveAt(rndAbId);
             if (possibleAddedAbNames.Count == 0)
             {
-                hideValWhileAbCountLess55 = 0;
+                abilitiesToAddCount = 0;
             }
         }
         return returnStr;
@@ -1236,12 +1236,12 @@ public class CommonFunctions
         int childCount = rootObj.transform.childCount;
         for (int i = 0; i < childCount; i++)
         {
-            Transform tc = rootObj.transform.GetChild(i);
-            CommonFunctions.ApplayScaleToPSObjects(tc.gameObject, needScale);
+            Transform child = rootObj.transform.GetChild(i);
+            CommonFunctions.ApplayScaleToPSObjects(child.gameObject, needScale);
         }
     }
 
-    public static float GetObjetcLossyAlphaFromCanvasGroup(GameObject obj)
+    public static float GetObjectLossyAlphaFromCanvasGroup(GameObject obj)
     {
         float returnLossyAlpha = 1.0f;
         GameObject upperObj = obj;
@@ -1264,11 +1264,11 @@ public class CommonFunctions
         return returnLossyAlpha;
     }
 
-    public static void ApplayLevelButtonsShiftToBackParalax(GameObject backObj, int bacId, float parralaxShift, float buttonsMinShift, float buttonsMaxShift)
+    public static void ApplayLevelButtonsShiftToBackParalax(GameObject backObj, int backId, float parralaxShift, float buttonsMinShift, float buttonsMaxShift)
     {
-        Dictionary<string, Vector3> initialPosMap = Globals.gMapBackObjectsInitialPositions[bacId];
+        Dictionary<string, Vector3> initialPosMap = Globals.gMapBackObjectsInitialPositions[backId];
         float shiftCoef = 1.0f - ((parralaxShift - buttonsMinShift) / (buttonsMaxShift - buttonsMinShift));
-        if (bacId == 1001)
+        if (backId == 1001)
         {
             shiftCoef = 0.5f;
         }
@@ -1434,10 +1434,10 @@ public class CommonFunctions
     {
         foreach (Transform child in obj.transform)
         {
-            Canvas c = child.gameObject.GetComponent<Canvas>();
-            if (c)
+            Canvas canvas = child.gameObject.GetComponent<Canvas>();
+            if (canvas)
             {
-                c.sortingLayerName = layerName;
+                canvas.sortingLayerName = layerName;
             }
             ParticleSystemRenderer psR = child.gameObject.GetComponent<ParticleSystemRenderer>();
             if (psR)
@@ -1701,8 +1701,8 @@ public class CommonFunctions
             {
                 return false;
             }
-            int lastCompleteLaval = Globals.gGameApp.User.GetLevelResult(backIdToCheck, GetLevelsInLocationCount(backIdToCheck));
-            if (lastCompleteLaval > 0)
+            int lastLevelResult = Globals.gGameApp.User.GetLevelResult(backIdToCheck, GetLevelsInLocationCount(backIdToCheck));
+            if (lastLevelResult > 0)
             {
                 return true;
             }

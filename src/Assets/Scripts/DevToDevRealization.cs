@@ -66,13 +66,13 @@ public class DevToDevRealization
 		DevToDev.Analytics.InAppPurchase("", purchaseName, 1, cost, "coins");
 	}
 
-	public static void CustomEventWithParams(string eventName, string ParamName, string ParamValue)
+	public static void CustomEventWithParams(string eventName, string paramName, string paramValue)
 	{
 		if (!m_needSendEvents)
 			return;
 		Init();
 		DevToDev.CustomEventParams param = new DevToDev.CustomEventParams();
-		param.AddParam(ParamName, ParamValue);
+		param.AddParam(paramName, paramValue);
 		DevToDev.Analytics.CustomEvent(eventName, param);
 	}
 

@@ -588,7 +588,7 @@ public class Dialog : MonoBehaviour
 		
 		if (m_ignoreClicksOnAlphaHidedButtons)
 		{
-			float currentAlpha = CommonFunctions.GetObjetcLossyAlphaFromCanvasGroup(EventSystem.current.currentSelectedGameObject);
+			float currentAlpha = CommonFunctions.GetObjectLossyAlphaFromCanvasGroup(EventSystem.current.currentSelectedGameObject);
 			if (currentAlpha < 0.5f)
 			{
 				return;

@@ -9,11 +9,10 @@ public class PlaySoundAnimCmd : MonoBehaviour
 
     if (soundFile == "clap_1")
     {
-      List <string> l = new List <string>();
-      l.Add("clap_1");
-      l.Add("clap_2");
-      l.Add("clap_3");
-      soundList = l;
+      soundList = new List <string>();
+      soundList.Add("clap_1");
+      soundList.Add("clap_2");
+      soundList.Add("clap_3");
     }
 
     if (soundList != null && soundList.Count > 0)

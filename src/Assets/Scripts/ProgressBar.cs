@@ -19,8 +19,8 @@ public class ProgressBar : MonoBehaviour
       m_type = value;
       if (m_type == ProgressBarType.HORIZONTAL_REVERS)
       {
-        Rect r1 = m_progressImage.rectTransform.rect;
-        m_progressImageSize = r1.width;
+        Rect imageRect = m_progressImage.rectTransform.rect;
+        m_progressImageSize = imageRect.width;
         m_startPos = m_progressImage.rectTransform.localPosition;
       }
     }

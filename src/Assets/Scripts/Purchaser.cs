@@ -28,8 +28,8 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
       for (int i = 0; i < Globals.gRealPurchases.Count; ++i)
       {
-        ProductType cpt = UnityEngine.Purchasing.ProductType.Consumable;
-        builder.AddProduct(Globals.gRealPurchases[i].m_sku, cpt);
+        ProductType productType = UnityEngine.Purchasing.ProductType.Consumable;
+        builder.AddProduct(Globals.gRealPurchases[i].m_sku, productType);
       }
     
       UnityPurchasing.Initialize(this, builder);
@@ -193,10 +193,10 @@ public class Purchaser : MonoBehaviour, IStoreListener
       // отсылаем эвент о платеже
       var fPrice = (float)args.purchasedProduct.metadata.localizedPrice;
       var sCurrency = args.purchasedProduct.metadata.isoCurrencyCode;
-      string sku2 = sku;
+      string paymentName = sku;
       if (m_additionalCoinsOffer > 0)
-        sku2 += "_addcoins";
-      DevToDevRealization.RealPayment(fPrice, sku2, sCurrency, args.purchasedProduct.transactionID);
+        paymentName += "_addcoins";
+      DevToDevRealization.RealPayment(fPrice, paymentName, sCurrency, args.purchasedProduct.transactionID);
 
       if (CommonFunctions.IsPlayerInAdventureNow())
       {

@@ -270,8 +270,8 @@ public class StoreDialog : Dialog
 			if (purchase != null)
 			{
 				GameObject tile = m_tilesRootObj.transform.Find("store_dialog_tile_coins_"+(i+1).ToString()).gameObject; 
-				GameObject imageObj = tile.transform.Find("count_text").gameObject;
-				imageObj.GetComponent<Text>().text = CommonFunctions.SeparateDigits("" + purchase.m_count);
+				GameObject countTextObj = tile.transform.Find("count_text").gameObject;
+				countTextObj.GetComponent<Text>().text = CommonFunctions.SeparateDigits("" + purchase.m_count);
 			}
 			else
 			{
@@ -427,14 +427,14 @@ public class StoreDialog : Dialog
 					string idStr = sku.Substring(sku.Length - 1);
 					int id = 1;
 					CommonFunctions.myassert(int.TryParse(idStr, out id));
-					string name = Globals.gGameApp.GetGameText(TranslateConstants.OFFERPACK1 + id - 1);
+					string packName = Globals.gGameApp.GetGameText(TranslateConstants.OFFERPACK1 + id - 1);
 					if (!smooth)
 					{
-						offerHeaderTextObj.GetComponent<Text>().text = name;
+						offerHeaderTextObj.GetComponent<Text>().text = packName;
 					}
 					else
 					{
-						CommonFunctions.SmoothChangeTextComponentText(offerHeaderTextObj.GetComponent<Text>(), name, 1f);
+						CommonFunctions.SmoothChangeTextComponentText(offerHeaderTextObj.GetComponent<Text>(), packName, 1f);
 					}
 				}
 
@@ -466,10 +466,10 @@ public class StoreDialog : Dialog
 					m_markerTextObjects[i].GetComponent<Text>().text = "+" + addCoinsCount + " " + Globals.gGameApp.GetGameText(TranslateConstants.ADDITIONALSTARTERMARKER);
 					LeanTween.value(coinsCount, coinsCount + addCoinsCount, 1f)
 						.setDelay(1f)
-						.setOnUpdate((float value2) =>
+						.setOnUpdate((float value) =>
 						             {
 						if (tileCoinsCountText != null)
-							tileCoinsCountText.text = CommonFunctions.SeparateDigits(((int) value2).ToString());
+							tileCoinsCountText.text = CommonFunctions.SeparateDigits(((int) value).ToString());
 					})
 						.setOnComplete(() =>
 						               {
@@ -937,10 +937,10 @@ public class StoreDialog : Dialog
 					workTimeLeft = 0;
 				}
 				
-				string str = CommonFunctions.ConvertSecondsToTimeStr((int)workTimeLeft);
+				string timeLeftStr = CommonFunctions.ConvertSecondsToTimeStr((int)workTimeLeft);
 				if (m_offerTimeLeftText != null)
 				{
-					m_offerTimeLeftText.text = str;
+					m_offerTimeLeftText.text = timeLeftStr;
 				}else
 				{
 					CommonFunctions.myassert(false);
@@ -1095,7 +1095,7 @@ public class StoreDialog : Dialog
 	}
 
 	GameObject m_moreButton = null;
-	void MakeToMaximalAcyion()
+	void MakeToMaximalAction()
 	{
 		if (m_timeFromButtonBlink > 1.5f)
 		{
@@ -1197,7 +1197,7 @@ public class StoreDialog : Dialog
         }
 		else if(gameObj == m_moreButton)
 		{
-			MakeToMaximalAcyion();
+			MakeToMaximalAction();
 		}else
 		{
 			for(int i = 0; i < m_buyCoinsButtons.Count; ++i)

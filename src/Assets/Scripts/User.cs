@@ -194,8 +194,8 @@ public class User
 			SetFlag( "real_purchase_" + (i+1).ToString(), lastInAppPurchaseInfo );
 		}
 		
-		string lastInAppPurchaseInfo2 = purchaseSKU + "|" + m_inGameTime.ToString();
-		SetFlag( "real_purchase_0", lastInAppPurchaseInfo2 );
+		string newPurchaseInfo = purchaseSKU + "|" + m_inGameTime.ToString();
+		SetFlag( "real_purchase_0", newPurchaseInfo );
 
 		int realPurchasesCount = GetRealPurchasesCount();
 		SetFlag( "real_pc", (realPurchasesCount + 1).ToString() );
@@ -587,9 +587,7 @@ public class User
 		
 		string levelLoseFlagName = "lose_level_count_" + mapBackId.ToString() + "_" + levelId.ToString();
 
-		int result = GetIntFlag( levelLoseFlagName );
-		
-		return result;
+		return GetIntFlag( levelLoseFlagName );
 	}
 	
 	public bool IsHaveHeart()
@@ -859,8 +857,7 @@ public class User
 
 	public string GetDifficultyString()
 	{
-		string s = GetLevelDifficulty().ToString() + " w" + GetFlag( "level_win_sequence" ) + " l" + GetFlag( "level_los_sequence" );
-		return s;
+		return GetLevelDifficulty().ToString() + " w" + GetFlag( "level_win_sequence" ) + " l" + GetFlag( "level_los_sequence" );
 	}
 
 	public void LevelLoss( int mapId, int levelId ) // в message box мы выбирает continue ( вернулись в игру ) или подтвердили что нам поражение

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 public class HudTopCoins : MonoBehaviour
 {
 	private Text m_textLabel;
-	private int m_drawedCoinsCoint = 0;
+	private int m_drawedCoinsCount = 0;
 	
 	
 	public HudTopCoins()
@@ -17,15 +17,15 @@ public class HudTopCoins : MonoBehaviour
 	{
 		m_textLabel = transform.Find("text_label").GetComponent<Text>();
 		
-		m_textLabel.text = m_drawedCoinsCoint.ToString();
+		m_textLabel.text = m_drawedCoinsCount.ToString();
 		UpdateTexts();
 	}
 	
 	
 	private void UpdateTexts()
 	{
-		m_drawedCoinsCoint = (int)Globals.gGameApp.User.m_coinsToDraw;
-		m_textLabel.text = CommonFunctions.SeparateDigits(m_drawedCoinsCoint.ToString());
+		m_drawedCoinsCount = (int)Globals.gGameApp.User.m_coinsToDraw;
+		m_textLabel.text = CommonFunctions.SeparateDigits(m_drawedCoinsCount.ToString());
 	}
 	
 	
@@ -39,7 +39,7 @@ public class HudTopCoins : MonoBehaviour
 		User user = Globals.gGameApp.User;
 		if (user != null)
 		{
-			if (m_drawedCoinsCoint != user.m_coinsToDraw)
+			if (m_drawedCoinsCount != user.m_coinsToDraw)
 			{
 				UpdateTexts();
 			}

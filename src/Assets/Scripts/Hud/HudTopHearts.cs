@@ -61,9 +61,9 @@ public class HudTopHearts : MonoBehaviour
 			m_infinitySign.SetActive(false);
 			m_textLabelCount.gameObject.SetActive(true);
 
-			int heatsCount = user.m_hearts;
-			m_textLabelCount.text = heatsCount.ToString();
-			if (heatsCount >= Globals.gMaxHeartsCount)
+			int heartsCount = user.m_hearts;
+			m_textLabelCount.text = heartsCount.ToString();
+			if (heartsCount >= Globals.gMaxHeartsCount)
 			{
 				m_textLabelTime.text = Globals.gGameApp.GetGameText(1);
 			}
