@@ -44,12 +44,12 @@ public class HudTopHearts : MonoBehaviour
 			{
 				int days = timeLeftHours / 24;
 				int hours = timeLeftHours - (days * 24);
-				m_textLabelTime.text = days.ToString() + " " + Globals.gGameApp.GetGameText(720) + " " + hours.ToString("D2") + " " + Globals.gGameApp.GetGameText(723);
+				m_textLabelTime.text = days.ToString() + " " + Globals.gGameApp.GetGameText(720) + " " + hours.ToString("D2") + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT);
 			}
 			else if (timeLeftHours >= 1)
 			{
 				int minutes = ((user.m_unlimitedHeartsTimeLeft / 60) - (timeLeftHours * 60));
-				m_textLabelTime.text = timeLeftHours.ToString() + " " + Globals.gGameApp.GetGameText(723) + " " + minutes.ToString("D2") + " " + Globals.gGameApp.GetGameText(724);
+				m_textLabelTime.text = timeLeftHours.ToString() + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT) + " " + minutes.ToString("D2") + " " + Globals.gGameApp.GetGameText(724);
 			}
 			else
 			{
