@@ -1762,9 +1762,9 @@ public class CommonFunctions
             return nameAndSuit;
         }
 
-        string cardImageName = nameAndSuit.Substring(0, lastLettersPos);
+        string cardName = nameAndSuit.Substring(0, lastLettersPos);
 
-        return cardImageName;
+        return cardName;
     }
 
     public static string GetFileNameFromPath(string filePath)
