@@ -20,7 +20,7 @@ public class CommonFunctions
             return inStr;
         }
 
-        int cutDiv = (int)inStr.Length / needSpaces;
+        int cutDiv = inStr.Length / needSpaces;
         if (minMaxSymbolsCount > 0 && minMaxSymbolsCount > cutDiv)
         {
             cutDiv = minMaxSymbolsCount;
@@ -179,19 +179,19 @@ public class CommonFunctions
 
     public static int GetItemsCountInStoreOffer(string offerSKU, string itemName)
     {
-        if (offerSKU == "com.ixlera.solitaire2018coinsoffer1" || offerSKU == "com.ixlera.solitaire2018coinsoffer2" || offerSKU == "com.ixlera.solitaire2018coinsoffer3")
+        if (offerSKU == MyConstants.SALEOFFER2_SKU || offerSKU == MyConstants.SALEOFFER3_SKU || offerSKU == MyConstants.SALEOFFER4_SKU)
         {
             if (itemName == "coins")
             {
-                if (offerSKU == "com.ixlera.solitaire2018coinsoffer1")
+                if (offerSKU == MyConstants.SALEOFFER2_SKU)
                 {
                     return 200;
                 }
-                else if (offerSKU == "com.ixlera.solitaire2018coinsoffer2")
+                else if (offerSKU == MyConstants.SALEOFFER3_SKU)
                 {
                     return 250;
                 }
-                else if (offerSKU == "com.ixlera.solitaire2018coinsoffer3")
+                else if (offerSKU == MyConstants.SALEOFFER4_SKU)
                 {
                     return 200 + 100;
                 }
@@ -214,7 +214,7 @@ public class CommonFunctions
                 return 2;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018starter")
+        else if (offerSKU == MyConstants.SALEOFFER1_SKU)
         {
             if (itemName == "coins")
             {
@@ -233,7 +233,7 @@ public class CommonFunctions
                 return 2;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018storeoffer1")
+        else if (offerSKU == MyConstants.STOREOFFER1_SKU)
         {
             if (itemName == "coins")
             {
@@ -252,7 +252,7 @@ public class CommonFunctions
                 return 3;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018storeoffer2")
+        else if (offerSKU == MyConstants.STOREOFFER2_SKU)
         {
             if (itemName == "coins")
             {
@@ -271,7 +271,7 @@ public class CommonFunctions
                 return 4;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018storeoffer3")
+        else if (offerSKU == MyConstants.STOREOFFER3_SKU)
         {
             if (itemName == "coins")
             {
@@ -290,7 +290,7 @@ public class CommonFunctions
                 return 7;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018storeoffer4")
+        else if (offerSKU == MyConstants.STOREOFFER4_SKU)
         {
             if (itemName == "coins")
             {
@@ -309,7 +309,7 @@ public class CommonFunctions
                 return 10;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018storeoffer5")
+        else if (offerSKU == MyConstants.STOREOFFER5_SKU)
         {
             if (itemName == "coins")
             {
@@ -328,7 +328,7 @@ public class CommonFunctions
                 return 15;
             }
         }
-        else if (offerSKU == "com.ixlera.solitaire2018storeoffer6")
+        else if (offerSKU == MyConstants.STOREOFFER6_SKU)
         {
             if (itemName == "coins")
             {
@@ -506,11 +506,11 @@ public class CommonFunctions
 
     public static void EnableNeedCrownImageOnLoseExitFairy(GameObject fairy, int crownValue)
     {
-        GameObject textMesh = fairy.transform.Find("BoneMain").Find("BoneBody").Find("crone_root").gameObject;
+        GameObject croneRoot = fairy.transform.Find("BoneMain").Find("BoneBody").Find("crone_root").gameObject;
 
-        GameObject crone1 = textMesh.transform.Find("crone_1").gameObject;
-        GameObject crone2 = textMesh.transform.Find("crone_2").gameObject;
-        GameObject crone3 = textMesh.transform.Find("crone_3").gameObject;
+        GameObject crone1 = croneRoot.transform.Find("crone_1").gameObject;
+        GameObject crone2 = croneRoot.transform.Find("crone_2").gameObject;
+        GameObject crone3 = croneRoot.transform.Find("crone_3").gameObject;
         crone1.SetActive(false);
         crone2.SetActive(false);
         crone3.SetActive(false);
@@ -554,31 +554,31 @@ public class CommonFunctions
 
     public static string GetOfferSkuForAddCoinsFromLastPurchase(string lastPurchaseSku)
     {
-        if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer1" || lastPurchaseSku == "com.ixlera.solitaire2018coins200")
+        if (lastPurchaseSku == MyConstants.STOREOFFER1_SKU || lastPurchaseSku == MyConstants.COINS200_SKU)
         {
-            return "com.ixlera.solitaire2018storeoffer1";
+            return MyConstants.STOREOFFER1_SKU;
         }
-        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer2" || lastPurchaseSku == "com.ixlera.solitaire2018coins450")
+        else if (lastPurchaseSku == MyConstants.STOREOFFER2_SKU || lastPurchaseSku == MyConstants.COINS450_SKU)
         {
-            return "com.ixlera.solitaire2018storeoffer2";
+            return MyConstants.STOREOFFER2_SKU;
         }
-        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer3" || lastPurchaseSku == "com.ixlera.solitaire2018coins850")
+        else if (lastPurchaseSku == MyConstants.STOREOFFER3_SKU || lastPurchaseSku == MyConstants.COINS850_SKU)
         {
-            return "com.ixlera.solitaire2018storeoffer3";
+            return MyConstants.STOREOFFER3_SKU;
         }
-        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer4" || lastPurchaseSku == "com.ixlera.solitaire2018coins2500")
+        else if (lastPurchaseSku == MyConstants.STOREOFFER4_SKU || lastPurchaseSku == MyConstants.COINS2500_SKU)
         {
-            return "com.ixlera.solitaire2018storeoffer4";
+            return MyConstants.STOREOFFER4_SKU;
         }
-        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer5" || lastPurchaseSku == "com.ixlera.solitaire2018coins6000")
+        else if (lastPurchaseSku == MyConstants.STOREOFFER5_SKU || lastPurchaseSku == MyConstants.COINS6000_SKU)
         {
-            return "com.ixlera.solitaire2018storeoffer5";
+            return MyConstants.STOREOFFER5_SKU;
         }
-        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer6")
+        else if (lastPurchaseSku == MyConstants.STOREOFFER6_SKU)
         {
-            return "com.ixlera.solitaire2018storeoffer6";
+            return MyConstants.STOREOFFER6_SKU;
         }
-        return "com.ixlera.solitaire2018storeoffer1";
+        return MyConstants.STOREOFFER1_SKU;
     }
 
     public static void EnableOffer(string offerSku)
@@ -1061,10 +1061,10 @@ public class CommonFunctions
             "booster_rocket"
         };
 
-        int hideValWhileAbCountLess55 = 2;
-        while (hideValWhileAbCountLess55 > 0)
+        int abilitiesToAddCount = 2;
+        while (abilitiesToAddCount > 0)
         {
-            hideValWhileAbCountLess55--;
+            abilitiesToAddCount--;
 
             int rndAbId = UnityEngine.Random.Range(0, possibleAddedAbNames.Count);
             int rndAbCount = UnityEngine.Random.Range(1, 3);
@@ -1079,12 +1079,12 @@ public class CommonFunctions
             }
             else
             {
-                hideValWhileAbCountLess55++;
+                abilitiesToAddCount++;
             }
             possibleAddedAbNames.RemoveAt(rndAbId);
             if (possibleAddedAbNames.Count == 0)
             {
-                hideValWhileAbCountLess55 = 0;
+                abilitiesToAddCount = 0;
             }
         }
         return returnStr;
@@ -1236,12 +1236,12 @@ public class CommonFunctions
         int childCount = rootObj.transform.childCount;
         for (int i = 0; i < childCount; i++)
         {
-            Transform tc = rootObj.transform.GetChild(i);
-            CommonFunctions.ApplayScaleToPSObjects(tc.gameObject, needScale);
+            Transform child = rootObj.transform.GetChild(i);
+            CommonFunctions.ApplayScaleToPSObjects(child.gameObject, needScale);
         }
     }
 
-    public static float GetObjetcLossyAlphaFromCanvasGroup(GameObject obj)
+    public static float GetObjectLossyAlphaFromCanvasGroup(GameObject obj)
     {
         float returnLossyAlpha = 1.0f;
         GameObject upperObj = obj;
@@ -1264,11 +1264,11 @@ public class CommonFunctions
         return returnLossyAlpha;
     }
 
-    public static void ApplayLevelButtonsShiftToBackParalax(GameObject backObj, int bacId, float parralaxShift, float buttonsMinShift, float buttonsMaxShift)
+    public static void ApplayLevelButtonsShiftToBackParalax(GameObject backObj, int backId, float parralaxShift, float buttonsMinShift, float buttonsMaxShift)
     {
-        Dictionary<string, Vector3> initialPosMap = Globals.gMapBackObjectsInitialPositions[bacId];
+        Dictionary<string, Vector3> initialPosMap = Globals.gMapBackObjectsInitialPositions[backId];
         float shiftCoef = 1.0f - ((parralaxShift - buttonsMinShift) / (buttonsMaxShift - buttonsMinShift));
-        if (bacId == 1001)
+        if (backId == 1001)
         {
             shiftCoef = 0.5f;
         }
@@ -1434,10 +1434,10 @@ public class CommonFunctions
     {
         foreach (Transform child in obj.transform)
         {
-            Canvas c = child.gameObject.GetComponent<Canvas>();
-            if (c)
+            Canvas canvas = child.gameObject.GetComponent<Canvas>();
+            if (canvas)
             {
-                c.sortingLayerName = layerName;
+                canvas.sortingLayerName = layerName;
             }
             ParticleSystemRenderer psR = child.gameObject.GetComponent<ParticleSystemRenderer>();
             if (psR)
@@ -1701,8 +1701,8 @@ public class CommonFunctions
             {
                 return false;
             }
-            int lastCompleteLaval = Globals.gGameApp.User.GetLevelResult(backIdToCheck, GetLevelsInLocationCount(backIdToCheck));
-            if (lastCompleteLaval > 0)
+            int lastLevelResult = Globals.gGameApp.User.GetLevelResult(backIdToCheck, GetLevelsInLocationCount(backIdToCheck));
+            if (lastLevelResult > 0)
             {
                 return true;
             }
@@ -1762,9 +1762,9 @@ public class CommonFunctions
             return nameAndSuit;
         }
 
-        string cardImageName = nameAndSuit.Substring(0, lastLettersPos);
+        string cardName = nameAndSuit.Substring(0, lastLettersPos);
 
-        return cardImageName;
+        return cardName;
     }
 
     public static string GetFileNameFromPath(string filePath)

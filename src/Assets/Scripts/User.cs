@@ -194,8 +194,8 @@ public class User
 			SetFlag( "real_purchase_" + (i+1).ToString(), lastInAppPurchaseInfo );
 		}
 		
-		string lastInAppPurchaseInfo2 = purchaseSKU + "|" + m_inGameTime.ToString();
-		SetFlag( "real_purchase_0", lastInAppPurchaseInfo2 );
+		string newPurchaseInfo = purchaseSKU + "|" + m_inGameTime.ToString();
+		SetFlag( "real_purchase_0", newPurchaseInfo );
 
 		int realPurchasesCount = GetRealPurchasesCount();
 		SetFlag( "real_pc", (realPurchasesCount + 1).ToString() );
@@ -317,7 +317,7 @@ public class User
 			while ( m_timeFromChangeAdCoinsDecValue > changeValTime )
 			{
 				m_timeFromChangeAdCoinsDecValue -= changeValTime;
-				ChangeAdCoinsDecValue( (int)(-1) , false );
+				ChangeAdCoinsDecValue( -1 , false );
 				if ( m_adCoinsDecVal == 0.0f )
 				{
 					m_timeFromChangeAdCoinsDecValue = 0;
@@ -534,7 +534,7 @@ public class User
 
 		for ( int i=1;i<=levelsCount;i++)
 		{
-			string lrFlagName = string.Format( "lr_{0}_{1}", (object)(1), i );
+			string lrFlagName = string.Format( "lr_{0}_{1}", 1, i );
 			SetFlag( lrFlagName, "3" );
 		}
 		SetFlag( "skip_tutor_and_levels", "yes" );
@@ -587,9 +587,7 @@ public class User
 		
 		string levelLoseFlagName = "lose_level_count_" + mapBackId.ToString() + "_" + levelId.ToString();
 
-		int result = GetIntFlag( levelLoseFlagName );
-		
-		return result;
+		return GetIntFlag( levelLoseFlagName );
 	}
 	
 	public bool IsHaveHeart()
@@ -859,8 +857,7 @@ public class User
 
 	public string GetDifficultyString()
 	{
-		string s = GetLevelDifficulty().ToString() + " w" + GetFlag( "level_win_sequence" ) + " l" + GetFlag( "level_los_sequence" );
-		return s;
+		return GetLevelDifficulty().ToString() + " w" + GetFlag( "level_win_sequence" ) + " l" + GetFlag( "level_los_sequence" );
 	}
 
 	public void LevelLoss( int mapId, int levelId ) // в message box мы выбирает continue ( вернулись в игру ) или подтвердили что нам поражение
@@ -933,7 +930,7 @@ public class User
 			int oldMaxBackId = CommonFunctions.GetMaxAvailableBackId();
 			int oldMaxLevelOnOldBackId = CommonFunctions.GetMaxAvailableLevelOnBack( oldMaxBackId );
 
-			string lrFlagName = string.Format( "lr_{0}_{1}", (object)mapId, (object)levelId );
+			string lrFlagName = string.Format( "lr_{0}_{1}", mapId, levelId );
 			SetFlag( lrFlagName, starsCount.ToString() );
 
 			if ( Globals.gLastLevelInfo.m_levelId == levelId && Globals.gLastLevelInfo.m_mapBackId == mapId )
@@ -1015,7 +1012,7 @@ public class User
 
 	public int GetLevelResult( int mapId, int levelId )
 	{		
-		string lrFlagName = string.Format( "lr_{0}_{1}", (object)mapId, (object)levelId );
+		string lrFlagName = string.Format( "lr_{0}_{1}", mapId, levelId );
 		int result = GetIntFlag( lrFlagName, -1 );
 		
 		if ( result > 3 )

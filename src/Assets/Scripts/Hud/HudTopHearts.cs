@@ -20,8 +20,8 @@ public class HudTopHearts : MonoBehaviour
 	private void Start()
 	{
 		m_mapBoard = Globals.gGameApp.m_board as MapBoard;
-		m_textLabelTime = transform.Find("text_label_time").GetComponent<Text>() as Text;
-		m_textLabelCount = transform.Find("text_label_count").GetComponent<Text>() as Text;
+		m_textLabelTime = transform.Find("text_label_time").GetComponent<Text>();
+		m_textLabelCount = transform.Find("text_label_count").GetComponent<Text>();
 		m_infinitySign = transform.Find("infinity_sign").gameObject;
 		
 
@@ -44,12 +44,12 @@ public class HudTopHearts : MonoBehaviour
 			{
 				int days = timeLeftHours / 24;
 				int hours = timeLeftHours - (days * 24);
-				m_textLabelTime.text = days.ToString() + " " + Globals.gGameApp.GetGameText(720) + " " + hours.ToString("D2") + " " + Globals.gGameApp.GetGameText(723);
+				m_textLabelTime.text = days.ToString() + " " + Globals.gGameApp.GetGameText(720) + " " + hours.ToString("D2") + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT);
 			}
 			else if (timeLeftHours >= 1)
 			{
 				int minutes = ((user.m_unlimitedHeartsTimeLeft / 60) - (timeLeftHours * 60));
-				m_textLabelTime.text = timeLeftHours.ToString() + " " + Globals.gGameApp.GetGameText(723) + " " + minutes.ToString("D2") + " " + Globals.gGameApp.GetGameText(724);
+				m_textLabelTime.text = timeLeftHours.ToString() + " " + Globals.gGameApp.GetGameText(TranslateConstants.HOURS_TEXT) + " " + minutes.ToString("D2") + " " + Globals.gGameApp.GetGameText(724);
 			}
 			else
 			{
@@ -61,9 +61,9 @@ public class HudTopHearts : MonoBehaviour
 			m_infinitySign.SetActive(false);
 			m_textLabelCount.gameObject.SetActive(true);
 
-			int heatsCount = user.m_hearts;
-			m_textLabelCount.text = heatsCount.ToString();
-			if (heatsCount >= Globals.gMaxHeartsCount)
+			int heartsCount = user.m_hearts;
+			m_textLabelCount.text = heartsCount.ToString();
+			if (heartsCount >= Globals.gMaxHeartsCount)
 			{
 				m_textLabelTime.text = Globals.gGameApp.GetGameText(1);
 			}
