@@ -638,7 +638,7 @@ public partial class GameBoard : BaseBoard {
 		GameObject c = Resources.Load("prefabs/cards/card") as GameObject;
         float timeOffset = 0.1f;
         for (int i = 0; i < m_cardColumns[colimnIdx].Count; i++) {
-            GameObject cardObj = (GameObject)Instantiate(c);
+            GameObject cardObj = Instantiate(c);
             Card card = cardObj.GetComponent<Card>();
             card.Init(this);
             m_cards.Add(card);

@@ -509,7 +509,7 @@ public partial class GameBoard : BaseBoard
 		LeanTween.delayedCall(0.1f + startDelay + moveTime - explosionOffset, ()=>
 		{
 			GameObject explosionEffect = Resources.Load<GameObject>("Prefabs/GameBoard/booster_remove_card_explosion");
-			GameObject removeCardExplosionObj = (GameObject)Instantiate(explosionEffect);
+			GameObject removeCardExplosionObj = Instantiate(explosionEffect);
 			removeCardExplosionObj.transform.SetParent(m_cardsLayer.transform);
 			removeCardExplosionObj.transform.localScale = new Vector3(1, 1, 1);
 			removeCardExplosionObj.transform.localPosition = m_deck.transform.localPosition;
@@ -558,8 +558,8 @@ public partial class GameBoard : BaseBoard
         Destroy(m_mapBackObj);
  
         // create board object in the level
-        GameObject bgObj 	= (GameObject)Resources.Load<GameObject>("prefabs/map_back_" + m_mapBackObjId.ToString("D2"));
-        m_mapBackObj 		= (GameObject)Instantiate(bgObj);
+        GameObject bgObj 	= Resources.Load<GameObject>("prefabs/map_back_" + m_mapBackObjId.ToString("D2"));
+        m_mapBackObj 		= Instantiate(bgObj);
         m_mapBackObj.transform.SetParent(parentObj.transform);
         m_mapBackObj.transform.localPosition = new Vector3(0, 0, 0);
         m_mapBackObj.transform.localScale = new Vector3(1, 1, 1);
@@ -880,7 +880,7 @@ public partial class GameBoard : BaseBoard
 		if (boosterShownFxName.Length > 0)
 		{
 			GameObject pref = Resources.Load("prefabs/GameBoard/" + boosterShownFxName) as GameObject;
-			GameObject boosterShowCards = (GameObject)Instantiate(pref);
+			GameObject boosterShowCards = Instantiate(pref);
 			boosterShowCards.name = boosterShownFxName;
 			boosterShowCards.transform.SetParent(m_overCardsAndHudLayer.transform);
 			boosterShowCards.transform.position = boosterBtnObj.transform.position;
@@ -895,7 +895,7 @@ public partial class GameBoard : BaseBoard
 			if (boosterShownFxName == "boosterReplaceCards_fx")
 			{
 				GameObject replaceCardPref 	= Resources.Load("prefabs/GameBoard/boosterReplaceCards_fx_particle") as GameObject;
-				GameObject replaceCardParticle = (GameObject)Instantiate(replaceCardPref);
+				GameObject replaceCardParticle = Instantiate(replaceCardPref);
 				replaceCardParticle.transform.SetParent(m_overCardsAndHudLayer.transform);
 				replaceCardParticle.transform.position = m_deck.m_upperCardObj.transform.position;
 				Vector3 scale = m_deck.m_upperCardObj.transform.lossyScale;
@@ -911,7 +911,7 @@ public partial class GameBoard : BaseBoard
 		{
 			// add vortex:
 			GameObject boosterMixPref = Resources.Load("prefabs/GameBoard/boosterMixCards_fx_vortex") as GameObject;
-			GameObject boosterShowCardsVortex = (GameObject)Instantiate(boosterMixPref);
+			GameObject boosterShowCardsVortex = Instantiate(boosterMixPref);
 			boosterShowCardsVortex.transform.SetParent(m_overCardsAndHudLayer.transform);
 			Vector3 pos = m_boosterMixCardsButton.transform.position;
 			pos.x = 0;

@@ -65,7 +65,7 @@ public partial class GameBoard : BaseBoard
         {
             if (m_needWaitMakeTestTurnTime <= 0.0f)
             {
-                Globals.gLevelTesterInfo.m_timeFromLastTurn += (float)Time.deltaTime;
+                Globals.gLevelTesterInfo.m_timeFromLastTurn += Time.deltaTime;
                 if (Globals.gLevelTesterInfo.m_timeFromLastTurn > 2.0f / Globals.gGamePlaySpeedMult)
                 {
                     if (Globals.gLevelTesterInfo.m_superSpeed)
@@ -620,7 +620,7 @@ public partial class GameBoard : BaseBoard
     private void AttachBoosterToCard(string boosterName, Card card)
     {
         GameObject cardBoosterObjPrefab = Resources.Load("prefabs/GameBoard/" + boosterName) as GameObject;
-        GameObject boosterObj = GameObject.Instantiate(cardBoosterObjPrefab) as GameObject;
+        GameObject boosterObj = GameObject.Instantiate(cardBoosterObjPrefab);
         boosterObj.name = cardBoosterObjPrefab.name;
         CardsLocker locker = boosterObj.GetComponent<CardsLocker>();
         locker.Init(this);
