@@ -16,8 +16,8 @@ public partial class GameBoard : BaseBoard
 
         if ((m_cards.Count > 0) && (cards.Count == 0))
         {
-            var lockerSheresPractise1 = GetAllCardLockersByName("forge_card");
-            if (lockerSheresPractise1.Count <= 0)
+            var forgeCardLockers = GetAllCardLockersByName("forge_card");
+            if (forgeCardLockers.Count <= 0)
             {
                 Debug.Log("ERROR! WRONG UPPER CARDS COUNT");
                 OpenUpperCards(false, true);
@@ -129,17 +129,17 @@ public partial class GameBoard : BaseBoard
 
         if (bestCard)
         {
-            bool needWaitClickOnNeedKeySheres = false;
+            bool bestCardClickWinsLevel = false;
             if (m_cards.Count <= 1)
             {
-                needWaitClickOnNeedKeySheres = true;
+                bestCardClickWinsLevel = true;
             }
             else
             {
-                var lockerShes = GetAllCardLockersByName("key_card");
-                if ((lockerShes.Count == 1) && (lockerShes[0].AttachedCard == bestCard))
+                var keyCardLockers = GetAllCardLockersByName("key_card");
+                if ((keyCardLockers.Count == 1) && (keyCardLockers[0].AttachedCard == bestCard))
                 {
-                    needWaitClickOnNeedKeySheres = true;
+                    bestCardClickWinsLevel = true;
                 }
                 if (m_dragonLevel)
                 {
@@ -151,17 +151,17 @@ public partial class GameBoard : BaseBoard
 
                     if (m_starsPanel.GetCollectedStarsCount(m_scores + calcBestScore) >= m_starsPanel.m_starsObjects.Count)
                     {
-                        needWaitClickOnNeedKeySheres = true;
+                        bestCardClickWinsLevel = true;
                     }
                 }
             }
 
 
-            if (!needWaitClickOnNeedKeySheres)
+            if (!bestCardClickWinsLevel)
             {
-                List<GameObject> list = new List<GameObject>();
-                list.Add(bestCard.gameObject);
-                CheckClickOnCard(new Vector3(-1f, -1f, -1f), list);
+                List<GameObject> clickObjects = new List<GameObject>();
+                clickObjects.Add(bestCard.gameObject);
+                CheckClickOnCard(new Vector3(-1f, -1f, -1f), clickObjects);
                 ChangeForgeCardOpenClosedState();
             }
             else
@@ -190,9 +190,9 @@ public partial class GameBoard : BaseBoard
                 else
                 {
                     m_needWaitMakeTestTurnTime = 20.0f;
-                    List<GameObject> list = new List<GameObject>();
-                    list.Add(bestCard.gameObject);
-                    CheckClickOnCard(new Vector3(-1f, -1f, -1f), list);
+                    List<GameObject> clickObjects = new List<GameObject>();
+                    clickObjects.Add(bestCard.gameObject);
+                    CheckClickOnCard(new Vector3(-1f, -1f, -1f), clickObjects);
                     ChangeForgeCardOpenClosedState();
                 }
             }
@@ -282,8 +282,8 @@ public partial class GameBoard : BaseBoard
 
     private void SpawnJockerParticle(Card card)
     {
-        GameObject gameObject = Resources.Load("Prefabs/particles/joker_particle") as GameObject;
-        GameObject jockerParticleObj = GameObject.Instantiate(gameObject);
+        GameObject jockerParticlePrefab = Resources.Load("Prefabs/particles/joker_particle") as GameObject;
+        GameObject jockerParticleObj = GameObject.Instantiate(jockerParticlePrefab);
         jockerParticleObj.transform.SetParent(card.transform);
         jockerParticleObj.transform.localPosition = new Vector3(0, 0, 0);
         jockerParticleObj.transform.localScale = new Vector3(1, 1, 1);
@@ -326,8 +326,8 @@ public partial class GameBoard : BaseBoard
         {
             return;
         }
-        GameObject gameObject = Resources.Load("Prefabs/start_combo_text") as GameObject;
-        GameObject startComboObj = GameObject.Instantiate(gameObject);
+        GameObject startComboPrefab = Resources.Load("Prefabs/start_combo_text") as GameObject;
+        GameObject startComboObj = GameObject.Instantiate(startComboPrefab);
         startComboObj.transform.SetParent(m_overCardsAndHudLayer.transform);
         startComboObj.transform.position = new Vector3(0, 0, 0);
         startComboObj.transform.localScale = new Vector3(Globals.gNeedDlgLayerScale, Globals.gNeedDlgLayerScale, 1f);
@@ -936,13 +936,13 @@ public partial class GameBoard : BaseBoard
 
     private void RemoveBombOrRocketFromCard(Card lockedCard)
     {
-        CardsLocker lockerRemvoeLocker = lockedCard.AttachedBombOrRocket;
-        if (lockerRemvoeLocker == null)
+        CardsLocker bombOrRocket = lockedCard.AttachedBombOrRocket;
+        if (bombOrRocket == null)
         {
             CommonFunctions.myassert(false, string.Empty);
             return;
         }
-        lockerRemvoeLocker.StartLockerDeleteEffect();
+        bombOrRocket.StartLockerDeleteEffect();
         lockedCard.RemoveAttachedBombOrRocket();
     }
     /**
@@ -955,13 +955,13 @@ public partial class GameBoard : BaseBoard
     
     public void RemoveLockerFromCard(Card lockedCard)
     {
-        CardsLocker lockerRemvoeLocker = lockedCard.AttachedLocker;
-        if (lockerRemvoeLocker == null)
+        CardsLocker removedLocker = lockedCard.AttachedLocker;
+        if (removedLocker == null)
         {
             CommonFunctions.myassert(false, string.Empty);
             return;
         }
-        lockerRemvoeLocker.StartLockerDeleteEffect();
+        removedLocker.StartLockerDeleteEffect();
         lockedCard.RemoveAttachedLocker();
     }
 
