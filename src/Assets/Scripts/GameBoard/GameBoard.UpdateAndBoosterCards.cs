@@ -731,10 +731,10 @@ public partial class GameBoard : BaseBoard
         List<Card> overlappedCards = new List<Card>();
         overlappedCards.Add(card);
 
-        bool hasAddPutsOfCurrentlypOverlapedCards = true;
-        while(hasAddPutsOfCurrentlypOverlapedCards)
+        bool wasOverlappedCardAdded = true;
+        while(wasOverlappedCardAdded)
         {
-            hasAddPutsOfCurrentlypOverlapedCards = false;
+            wasOverlappedCardAdded = false;
             for (int j = 0; j < overlappedCards.Count; j++ )
             {
                 int overlappedCardSybling = overlappedCards[j].gameObject.transform.GetSiblingIndex();
@@ -796,7 +796,7 @@ public partial class GameBoard : BaseBoard
                                 if (m_cardLockers[i].IsIntersect(m_cards[k]) && !overlappedCards.Contains(m_cards[k]))
                                 {
                                     overlappedCards.Add(m_cards[k]);
-                                    hasAddPutsOfCurrentlypOverlapedCards = true;
+                                    wasOverlappedCardAdded = true;
                                 }
                             }
                         }
@@ -843,14 +843,14 @@ public partial class GameBoard : BaseBoard
                     if (m_cards[i].IsCardsIntersect(overlappedCards[j])  && !overlappedCards.Contains(m_cards[i]))
                     {
                         overlappedCards.Add(m_cards[i]);
-                        hasAddPutsOfCurrentlypOverlapedCards = true;
+                        wasOverlappedCardAdded = true;
                     }
                 }
             }
         }
 
-        bool removeByForceResutl = overlappedCards.Remove(card);
-        CommonFunctions.myassert(removeByForceResutl);
+        bool wasRemoved = overlappedCards.Remove(card);
+        CommonFunctions.myassert(wasRemoved);
         return overlappedCards;
     }
 
@@ -956,17 +956,17 @@ public partial class GameBoard : BaseBoard
 
             for (int i = 0; i < possibleCards.Count; i++)
             {
-                float maxDistanceToCurrrentCardFromMagnetLocker = 999999.9f;
+                float distanceToNearestMagnetLocker = 999999.9f;
                 for (int  m = 0; m < magnetLockerPositons.Count; m++ )
                 {
                     float distanceToMagnetPosition = (magnetLockerPositons[m] - possibleCards[i].transform.localPosition).magnitude;
-                    if (maxDistanceToCurrrentCardFromMagnetLocker > distanceToMagnetPosition)
+                    if (distanceToNearestMagnetLocker > distanceToMagnetPosition)
                     {
-                        maxDistanceToCurrrentCardFromMagnetLocker = distanceToMagnetPosition;
+                        distanceToNearestMagnetLocker = distanceToMagnetPosition;
                     }
                 }
 
-                if (minDistanceToMagnetLocker > maxDistanceToCurrrentCardFromMagnetLocker)
+                if (minDistanceToMagnetLocker > distanceToNearestMagnetLocker)
                 {
                     if (secondClosestCardToMagnetLockerLocalPoint == null && closestCardToMagnetLockerLocalPoint != null)
                     {
@@ -979,7 +979,7 @@ public partial class GameBoard : BaseBoard
                         minDistanceToMagnetLockerSecondClosest = minDistanceToMagnetLocker;
                     }
                     closestCardToMagnetLockerLocalPoint = possibleCards[i];
-                    minDistanceToMagnetLocker = maxDistanceToCurrrentCardFromMagnetLocker;
+                    minDistanceToMagnetLocker = distanceToNearestMagnetLocker;
                 }
                 
             }
@@ -1010,13 +1010,13 @@ public partial class GameBoard : BaseBoard
 
             for (int i = 0; i < possibleCards.Count; i++)
             {
-                float maxDistanceToCurrrentCardFromPossibleBoosters = 999999.9f;
+                float distanceToNearestBooster = 999999.9f;
                 for (int j = 0; j < boostersOnField.Count; j++)
                 {
                     float distanceToPossibleBoosterPosition = (boostersOnField[j].transform.localPosition - possibleCards[i].transform.localPosition).magnitude;
-                    if (maxDistanceToCurrrentCardFromPossibleBoosters > distanceToPossibleBoosterPosition)
+                    if (distanceToNearestBooster > distanceToPossibleBoosterPosition)
                     {
-                        maxDistanceToCurrrentCardFromPossibleBoosters = distanceToPossibleBoosterPosition;
+                        distanceToNearestBooster = distanceToPossibleBoosterPosition;
                     }
                 }
 
@@ -1031,10 +1031,10 @@ public partial class GameBoard : BaseBoard
                     maxDistanceToSecondClosestPoint = maxDistanceToClosestPoint;
                 }
 
-                if (maxDistanceToClosestPoint < maxDistanceToCurrrentCardFromPossibleBoosters)
+                if (maxDistanceToClosestPoint < distanceToNearestBooster)
                 {
                     closestCardToExternalBoosterPoint = possibleCards[i];
-                    maxDistanceToClosestPoint = maxDistanceToCurrrentCardFromPossibleBoosters;
+                    maxDistanceToClosestPoint = distanceToNearestBooster;
                 }
             }
 
