@@ -20,13 +20,13 @@ public partial class GameBoard : BaseBoard
 		hud.transform.localPosition = new Vector3(0f, -Globals.gGameHeight / 2 + size.y * Globals.gNeedHudScale / 2f, 0f);
 		hud.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1f);
 
-		GameObject hudel = new GameObject("hud_bottom_element");
-		var canvasR4 = hudel.AddComponent<UnityEngine.UI.Image>();
-		canvasR4.sprite = m_mapAtlasedImages["hud_bottom_element"];
-		canvasR4.SetNativeSize();
-		hudel.transform.SetParent(hud.transform);
-		hudel.transform.localPosition = new Vector3(0f, size.y / 2f - 20f, 0f);
-		hudel.transform.localScale = new Vector3(1f, 1f, 1f);
+		GameObject bottomHudElement = new GameObject("hud_bottom_element");
+		var bottomHudElementImage = bottomHudElement.AddComponent<UnityEngine.UI.Image>();
+		bottomHudElementImage.sprite = m_mapAtlasedImages["hud_bottom_element"];
+		bottomHudElementImage.SetNativeSize();
+		bottomHudElement.transform.SetParent(hud.transform);
+		bottomHudElement.transform.localPosition = new Vector3(0f, size.y / 2f - 20f, 0f);
+		bottomHudElement.transform.localScale = new Vector3(1f, 1f, 1f);
 
 		m_optionsButton = Instantiate(buttonPref);
 		m_optionsButton.transform.SetParent(m_hudLayer.transform);
@@ -48,8 +48,8 @@ public partial class GameBoard : BaseBoard
 			m_cheatsButton.transform.SetParent(m_overCardsAndHudLayer.transform);
 			m_cheatsButton.GetComponent<Image>().sprite = null;
 			m_cheatsButton.GetComponent<RectTransform>().sizeDelta = new Vector3(200 * Globals.gNeedHudScale, 80 * Globals.gNeedHudScale, 1f);
-			Vector2 sizee = m_cheatsButton.GetComponent<RectTransform>().sizeDelta;
-			m_cheatsButton.transform.localPosition = new Vector3(pos.x - 200, pos.y + sizee.y + 30, 0);
+			Vector2 buttonSize = m_cheatsButton.GetComponent<RectTransform>().sizeDelta;
+			m_cheatsButton.transform.localPosition = new Vector3(pos.x - 200, pos.y + buttonSize.y + 30, 0);
 			m_cheatsButton.transform.Find("text_label").GetComponent<Text>().color = new Color(1, 0, 0);
 			m_cheatsButton.transform.Find("text_label").GetComponent<RectTransform>().sizeDelta = new Vector3(200, 80, 1);
 			m_cheatsButton.GetComponent<Button>().onClick.AddListener(ButtonPress);
@@ -63,8 +63,8 @@ public partial class GameBoard : BaseBoard
 			m_cheatsPassLevelButton.transform.SetParent(m_overCardsAndHudLayer.transform);
 			m_cheatsPassLevelButton.GetComponent<Image>().sprite = null;
 			m_cheatsPassLevelButton.GetComponent<RectTransform>().sizeDelta = new Vector3(200 * Globals.gNeedHudScale, 80 * Globals.gNeedHudScale, 1f);
-			Vector2 sizee = m_cheatsPassLevelButton.GetComponent<RectTransform>().sizeDelta;
-			m_cheatsPassLevelButton.transform.localPosition = new Vector3(pos.x, pos.y + sizee.y + 30, 0);
+			Vector2 buttonSize = m_cheatsPassLevelButton.GetComponent<RectTransform>().sizeDelta;
+			m_cheatsPassLevelButton.transform.localPosition = new Vector3(pos.x, pos.y + buttonSize.y + 30, 0);
 			m_cheatsPassLevelButton.transform.Find("text_label").GetComponent<Text>().color = new Color(1, 0, 0);
 			m_cheatsPassLevelButton.transform.Find("text_label").GetComponent<RectTransform>().sizeDelta = new Vector3(200, 80, 1);
 			m_cheatsPassLevelButton.GetComponent<Button>().onClick.AddListener(ButtonPress);
@@ -77,8 +77,8 @@ public partial class GameBoard : BaseBoard
 			m_cheatsLoseLevelButton.transform.SetParent(m_overCardsAndHudLayer.transform);
 			m_cheatsLoseLevelButton.GetComponent<Image>().sprite = null;
 			m_cheatsLoseLevelButton.GetComponent<RectTransform>().sizeDelta = new Vector3(200 * Globals.gNeedHudScale, 80 * Globals.gNeedHudScale, 1f);
-			Vector2 sizee = m_cheatsLoseLevelButton.GetComponent<RectTransform>().sizeDelta;
-			m_cheatsLoseLevelButton.transform.localPosition = new Vector3(pos.x, pos.y + sizee.y + 30, 0);
+			Vector2 buttonSize = m_cheatsLoseLevelButton.GetComponent<RectTransform>().sizeDelta;
+			m_cheatsLoseLevelButton.transform.localPosition = new Vector3(pos.x, pos.y + buttonSize.y + 30, 0);
 			m_cheatsLoseLevelButton.transform.Find("text_label").GetComponent<Text>().color = new Color(1, 0, 0);
 			m_cheatsLoseLevelButton.transform.Find("text_label").GetComponent<RectTransform>().sizeDelta = new Vector3(200, 80, 1);
 			m_cheatsLoseLevelButton.GetComponent<Button>().onClick.AddListener(ButtonPress);
@@ -91,8 +91,8 @@ public partial class GameBoard : BaseBoard
 			m_testLevelButton.transform.SetParent(m_overCardsAndHudLayer.transform);
 			m_testLevelButton.GetComponent<Image>().sprite = null;
 			m_testLevelButton.GetComponent<RectTransform>().sizeDelta = new Vector3(200 * Globals.gNeedHudScale, 80 * Globals.gNeedHudScale, 1f);
-			Vector2 sizee = m_testLevelButton.GetComponent<RectTransform>().sizeDelta;
-			m_testLevelButton.transform.localPosition = new Vector3(pos.x, pos.y + sizee.y + 30, 0);
+			Vector2 buttonSize = m_testLevelButton.GetComponent<RectTransform>().sizeDelta;
+			m_testLevelButton.transform.localPosition = new Vector3(pos.x, pos.y + buttonSize.y + 30, 0);
 			m_testLevelButton.transform.Find("text_label").GetComponent<Text>().color = new Color(1, 0, 0);
 			m_testLevelButton.transform.Find("text_label").GetComponent<RectTransform>().sizeDelta = new Vector3(200, 80, 1);
 			m_testLevelButton.GetComponent<Button>().onClick.AddListener(ButtonPress);
@@ -102,7 +102,7 @@ public partial class GameBoard : BaseBoard
 			m_testLevelSuperSpeedButton.transform.SetParent(m_overCardsAndHudLayer.transform);
 			m_testLevelSuperSpeedButton.GetComponent<Image>().sprite = null;
 			m_testLevelSuperSpeedButton.GetComponent<RectTransform>().sizeDelta = new Vector3(200 * Globals.gNeedHudScale, 80 * Globals.gNeedHudScale, 1f);
-			m_testLevelSuperSpeedButton.transform.localPosition = new Vector3(pos.x, pos.y + 2 * sizee.y + 60, 0);
+			m_testLevelSuperSpeedButton.transform.localPosition = new Vector3(pos.x, pos.y + 2 * buttonSize.y + 60, 0);
 			m_testLevelSuperSpeedButton.transform.Find("text_label").GetComponent<Text>().color = new Color(1, 0, 0);
 			m_testLevelSuperSpeedButton.transform.Find("text_label").GetComponent<RectTransform>().sizeDelta = new Vector3(200, 80, 1);
 			m_testLevelSuperSpeedButton.GetComponent<Button>().onClick.AddListener(ButtonPress);
@@ -214,9 +214,9 @@ public partial class GameBoard : BaseBoard
 		}
 
 		m_deckBack = new GameObject("deck_back");
-		var canv = m_deckBack.AddComponent<UnityEngine.UI.Image>();
-		canv.sprite = m_gameboardAtlasedImages["deck_frame"];
-		canv.GetComponent<Image>().SetNativeSize();
+		var deckBackImage = m_deckBack.AddComponent<UnityEngine.UI.Image>();
+		deckBackImage.sprite = m_gameboardAtlasedImages["deck_frame"];
+		deckBackImage.GetComponent<Image>().SetNativeSize();
 		m_deckBack.transform.SetParent(m_hudLayer.transform);
 		Vector3 curDeckPos = CalcGameDeckPosition();
 		curDeckPos.z = 0;
@@ -229,8 +229,8 @@ public partial class GameBoard : BaseBoard
 			(int)Math.Ceiling((Globals.gGameWidth / Globals.gNeedHudScale)));
 		m_hudTopBack.name = "hud_top";
 		m_hudTopBack.transform.SetParent(m_hudLayer.transform);
-		Vector2 szz = m_hudTopBack.GetComponent<RectTransform>().sizeDelta;
-		m_hudTopBack.transform.localPosition = new Vector3(0f, Globals.gGameHeight / 2 - szz.y * Globals.gNeedHudScale / 2f, 0f);
+		Vector2 topBackSize = m_hudTopBack.GetComponent<RectTransform>().sizeDelta;
+		m_hudTopBack.transform.localPosition = new Vector3(0f, Globals.gGameHeight / 2 - topBackSize.y * Globals.gNeedHudScale / 2f, 0f);
 		m_hudTopBack.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1f);
 
 		GameObject starPanel = null;
@@ -251,13 +251,13 @@ public partial class GameBoard : BaseBoard
 		{
 			return;
 		}
-		GameObject hudel3 = new GameObject("hud_top_element");
-		var canvasR3 = hudel3.AddComponent<UnityEngine.UI.Image>();
-		canvasR3.sprite = m_gameboardAtlasedImages["hud_top_element"];
-		canvasR3.SetNativeSize();
-		hudel3.transform.SetParent(m_hudTopBack.transform);
-		hudel3.transform.localPosition = new Vector3(0f, (int)(-szz.y / 2f + 10f), 0f);
-		hudel3.transform.localScale = new Vector3(1f, 1f, 1f);
+		GameObject topHudElement = new GameObject("hud_top_element");
+		var topHudElementImage = topHudElement.AddComponent<UnityEngine.UI.Image>();
+		topHudElementImage.sprite = m_gameboardAtlasedImages["hud_top_element"];
+		topHudElementImage.SetNativeSize();
+		topHudElement.transform.SetParent(m_hudTopBack.transform);
+		topHudElement.transform.localPosition = new Vector3(0f, (int)(-topBackSize.y / 2f + 10f), 0f);
+		topHudElement.transform.localScale = new Vector3(1f, 1f, 1f);
 		#endregion
 	}
 
@@ -270,9 +270,9 @@ public partial class GameBoard : BaseBoard
 	private Text AddCounterToAbilityBtn(GameObject btnObj)
 	{
 		GameObject countBack = new GameObject("count_back");
-		var canvasR = countBack.AddComponent<UnityEngine.UI.Image>();
-		canvasR.sprite = m_gameboardAtlasedImages["hud_bottom_counter"];
-		canvasR.SetNativeSize();
+		var countBackImage = countBack.AddComponent<UnityEngine.UI.Image>();
+		countBackImage.sprite = m_gameboardAtlasedImages["hud_bottom_counter"];
+		countBackImage.SetNativeSize();
 		countBack.transform.SetParent(btnObj.transform);
 		countBack.transform.localPosition = new Vector3(54, -48, 0);
 		countBack.transform.localScale = new Vector3(1f, 1f, 1f);
@@ -289,13 +289,13 @@ public partial class GameBoard : BaseBoard
 		cText.alignment = TextAnchor.MiddleCenter;
 		countText.transform.localScale = new Vector3(1f, 1f, 1f);
 
-		GameObject lock1 = new GameObject("lock");
-		var canvasR2 = lock1.AddComponent<UnityEngine.UI.Image>();
-		canvasR2.sprite = m_dialogsAtlasedImages["booster_lock"];
-		canvasR2.SetNativeSize();
-		lock1.transform.SetParent(btnObj.transform);
-		lock1.transform.localPosition = new Vector3(50, -48, 0);
-		lock1.transform.localScale = new Vector3(1f, 1f, 1f);
+		GameObject lockObj = new GameObject("lock");
+		var lockImage = lockObj.AddComponent<UnityEngine.UI.Image>();
+		lockImage.sprite = m_dialogsAtlasedImages["booster_lock"];
+		lockImage.SetNativeSize();
+		lockObj.transform.SetParent(btnObj.transform);
+		lockObj.transform.localPosition = new Vector3(50, -48, 0);
+		lockObj.transform.localScale = new Vector3(1f, 1f, 1f);
 		return cText;
 	}
 
@@ -413,14 +413,14 @@ public partial class GameBoard : BaseBoard
 
 	public int GetCardLockerIndexInList(CardsLocker locker, string lockersName = "")
 	{
-		List<CardsLocker> w_cardLockers = m_cardLockers;
+		List<CardsLocker> lockers = m_cardLockers;
 		if (lockersName.Length > 0)
 		{
-			w_cardLockers = GetAllCardLockersByName(lockersName);
+			lockers = GetAllCardLockersByName(lockersName);
 		}
-		for (int i = 0; i < w_cardLockers.Count; i++)
+		for (int i = 0; i < lockers.Count; i++)
 		{
-			if (w_cardLockers[i] == locker)
+			if (lockers[i] == locker)
 				return i;
 		}
 		CommonFunctions.myassert(false);
