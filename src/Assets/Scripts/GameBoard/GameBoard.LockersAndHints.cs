@@ -83,18 +83,18 @@ public partial class GameBoard : BaseBoard {
 	private List<List<Card>> BuildCardsWithAttachedLockerRows(string attachedLockername, bool skipCardWithoutLockerName) {
 		List<List<Card>> cardsWithAttachedLockers = new List<List<Card>>();
         for (int i = 0; i < m_cards.Count; i++) {
-            CardsLocker cl = m_cards[i].AttachedLocker;
-            if (cl == null) {
+            CardsLocker locker = m_cards[i].AttachedLocker;
+            if (locker == null) {
                 continue;
             }
-			if (cl.m_lockerDeleteEffectStarted) {
+			if (locker.m_lockerDeleteEffectStarted) {
 				continue;
 			}
-			if (cl.m_lockerDeleteEffectShedulled) {
+			if (locker.m_lockerDeleteEffectShedulled) {
 				continue;
 			}
 
-            if (cl.m_name == attachedLockername) {
+            if (locker.m_name == attachedLockername) {
                 bool alreadyFound = false;
                 for (int r = 0; r < cardsWithAttachedLockers.Count; r++) {
                     if (cardsWithAttachedLockers[r].Contains(m_cards[i])) {
@@ -144,17 +144,17 @@ public partial class GameBoard : BaseBoard {
                 while (cardsWithAttachedLockers.Count < cardLockers.Count) {
 
                     int idx = Random.Range(0, cardLockers.Count);
-                    CardsLocker cl = cardLockers[idx];
-                    if (cl.m_notSkipableFromXml) {
+                    CardsLocker locker = cardLockers[idx];
+                    if (locker.m_notSkipableFromXml) {
                         if (cardLockers.TrueForAll(l => l.m_notSkipableFromXml)) {
                             break;
                         }
                         continue;
                     }
 
-                    cardLockers.Remove(cl);
-                    m_cardLockers.Remove(cl);
-                    Destroy(cl.gameObject);
+                    cardLockers.Remove(locker);
+                    m_cardLockers.Remove(locker);
+                    Destroy(locker.gameObject);
                 }
             }
         }
@@ -165,17 +165,17 @@ public partial class GameBoard : BaseBoard {
             List<CardsLocker> peacocksHammers = GetAllCardLockersByName("peacock_hammer");
             while (peacocksHammers.Count > peacocks.Count) {
                 int idx = Random.Range(0, peacocksHammers.Count);
-                CardsLocker cl = peacocksHammers[idx];
-                if (cl.m_notSkipableFromXml) {
+                CardsLocker locker = peacocksHammers[idx];
+                if (locker.m_notSkipableFromXml) {
                     if (peacocksHammers.TrueForAll(l => l.m_notSkipableFromXml)) {
                         break;
                     }
                     continue;
                 }
 
-                peacocksHammers.Remove(cl);
-                m_cardLockers.Remove(cl);
-                Destroy(cl.gameObject);
+                peacocksHammers.Remove(locker);
+                m_cardLockers.Remove(locker);
+                Destroy(locker.gameObject);
             }
         }
 
@@ -189,17 +189,17 @@ public partial class GameBoard : BaseBoard {
             List<CardsLocker> coralFishes = GetAllCardLockersByName("coral_fish");
             while (coralFishes.Count > corallsHealthSumm) {
                 int idx = Random.Range(0, coralFishes.Count);
-                CardsLocker cl = coralFishes[idx];
-                if (cl.m_notSkipableFromXml) {
+                CardsLocker locker = coralFishes[idx];
+                if (locker.m_notSkipableFromXml) {
                     if (coralFishes.TrueForAll(l => l.m_notSkipableFromXml)) {
                         break;
                     }
                     continue;
                 }
 
-                coralFishes.Remove(cl);
-                m_cardLockers.Remove(cl);
-                Destroy(cl.gameObject);
+                coralFishes.Remove(locker);
+                m_cardLockers.Remove(locker);
+                Destroy(locker.gameObject);
             }
         }
 
@@ -213,17 +213,17 @@ public partial class GameBoard : BaseBoard {
             List<CardsLocker> lizzardsFoods = GetAllCardLockersByName("lizzard_food");
             while (lizzardsFoods.Count > lizzardsHealthSumm) {
                 int idx = Random.Range(0, lizzardsFoods.Count);
-                CardsLocker cl = lizzardsFoods[idx];
-                if (cl.m_notSkipableFromXml) {
+                CardsLocker locker = lizzardsFoods[idx];
+                if (locker.m_notSkipableFromXml) {
                     if (lizzardsFoods.TrueForAll(l => l.m_notSkipableFromXml)) {
                         break;
                     }
                     continue;
                 }
 
-                lizzardsFoods.Remove(cl);
-                m_cardLockers.Remove(cl);
-                Destroy(cl.gameObject);
+                lizzardsFoods.Remove(locker);
+                m_cardLockers.Remove(locker);
+                Destroy(locker.gameObject);
             }
         }
 
@@ -592,14 +592,14 @@ public partial class GameBoard : BaseBoard {
     }
 
     private void EnableMotionBlur(float blurValue) {
-        UnityStandardAssets.ImageEffects.MotionBlur m = GameObject.Find("CardsCamera").GetComponent<Camera>().GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
-        m.enabled = true;
-        m.blurAmount = blurValue;
+        UnityStandardAssets.ImageEffects.MotionBlur motionBlur = GameObject.Find("CardsCamera").GetComponent<Camera>().GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
+        motionBlur.enabled = true;
+        motionBlur.blurAmount = blurValue;
     }
 
     private void DisableMotionBlur() {
-        UnityStandardAssets.ImageEffects.MotionBlur m = GameObject.Find("CardsCamera").GetComponent<Camera>().GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
-        m.enabled = false;
+        UnityStandardAssets.ImageEffects.MotionBlur motionBlur = GameObject.Find("CardsCamera").GetComponent<Camera>().GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
+        motionBlur.enabled = false;
     }
 
 	private void RemoveCardFromCardsList(Card card) {
@@ -631,14 +631,14 @@ public partial class GameBoard : BaseBoard {
         }
     }
 
-    private void CardsColumnWasFullyRemoved(int colimnIdx) {
+    private void CardsColumnWasFullyRemoved(int columnIdx) {
 		m_needWaitMakeTestTurnTime = 10.0f;
 
 
-		GameObject c = Resources.Load("prefabs/cards/card") as GameObject;
+		GameObject cardPrefab = Resources.Load("prefabs/cards/card") as GameObject;
         float timeOffset = 0.1f;
-        for (int i = 0; i < m_cardColumns[colimnIdx].Count; i++) {
-            GameObject cardObj = Instantiate(c);
+        for (int i = 0; i < m_cardColumns[columnIdx].Count; i++) {
+            GameObject cardObj = Instantiate(cardPrefab);
             Card card = cardObj.GetComponent<Card>();
             card.Init(this);
             m_cards.Add(card);
@@ -646,12 +646,12 @@ public partial class GameBoard : BaseBoard {
             card.SetCardImageColor(Globals.gNotAvailableCardColor);
             cardObj.transform.SetParent(m_cardsLayer.transform);
             card.gameObject.transform.SetSiblingIndex(m_deck.transform.GetSiblingIndex());
-            cardObj.transform.localPosition = m_cardColumns[colimnIdx][i].m_posFromXml;
+            cardObj.transform.localPosition = m_cardColumns[columnIdx][i].m_posFromXml;
             cardObj.transform.localScale = new Vector3(1, 1, 1);
-            cardObj.transform.localEulerAngles = m_cardColumns[colimnIdx][i].m_anglesFromXml;
-            card.m_posFromXml = m_cardColumns[colimnIdx][i].m_posFromXml;
-            card.m_anglesFromXml = m_cardColumns[colimnIdx][i].m_anglesFromXml;
-            m_cardColumns[colimnIdx][i] = card;
+            cardObj.transform.localEulerAngles = m_cardColumns[columnIdx][i].m_anglesFromXml;
+            card.m_posFromXml = m_cardColumns[columnIdx][i].m_posFromXml;
+            card.m_anglesFromXml = m_cardColumns[columnIdx][i].m_anglesFromXml;
+            m_cardColumns[columnIdx][i] = card;
             card.HideCardImages();
             card.StartPlayFlyToFieldAnim(timeOffset);
             card.m_forceNotUpperCardTimeLeft = timeOffset + 0.5f;
