@@ -880,16 +880,16 @@ public partial class GameBoard : BaseBoard
 		if (boosterShownFxName.Length > 0)
 		{
 			GameObject pref = Resources.Load("prefabs/GameBoard/" + boosterShownFxName) as GameObject;
-			GameObject boosterShowCards = Instantiate(pref);
-			boosterShowCards.name = boosterShownFxName;
-			boosterShowCards.transform.SetParent(m_overCardsAndHudLayer.transform);
-			boosterShowCards.transform.position = boosterBtnObj.transform.position;
-			boosterShowCards.transform.localScale = boosterBtnObj.transform.lossyScale;
-			CommonFunctions.ApplayScaleToPSObjects(boosterShowCards, boosterBtnObj.transform.lossyScale.x);
+			GameObject boosterFxObj = Instantiate(pref);
+			boosterFxObj.name = boosterShownFxName;
+			boosterFxObj.transform.SetParent(m_overCardsAndHudLayer.transform);
+			boosterFxObj.transform.position = boosterBtnObj.transform.position;
+			boosterFxObj.transform.localScale = boosterBtnObj.transform.lossyScale;
+			CommonFunctions.ApplayScaleToPSObjects(boosterFxObj, boosterBtnObj.transform.lossyScale.x);
 			if (m_boosterRemoveCardsButton != boosterBtnObj)
 			{
 				LeanTween.delayedCall(3.5f, ()=>{
-					Destroy(boosterShowCards);
+					Destroy(boosterFxObj);
 				});
 			}
 			if (boosterShownFxName == "boosterReplaceCards_fx")
@@ -911,14 +911,14 @@ public partial class GameBoard : BaseBoard
 		{
 			// add vortex:
 			GameObject boosterMixPref = Resources.Load("prefabs/GameBoard/boosterMixCards_fx_vortex") as GameObject;
-			GameObject boosterShowCardsVortex = Instantiate(boosterMixPref);
-			boosterShowCardsVortex.transform.SetParent(m_overCardsAndHudLayer.transform);
+			GameObject boosterMixVortex = Instantiate(boosterMixPref);
+			boosterMixVortex.transform.SetParent(m_overCardsAndHudLayer.transform);
 			Vector3 pos = m_boosterMixCardsButton.transform.position;
 			pos.x = 0;
-			boosterShowCardsVortex.transform.position = pos;
-			boosterShowCardsVortex.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, Globals.gNeedHudScale);
+			boosterMixVortex.transform.position = pos;
+			boosterMixVortex.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, Globals.gNeedHudScale);
 			LeanTween.delayedCall(6.5f, ()=>{
-				Destroy(boosterShowCardsVortex);
+				Destroy(boosterMixVortex);
 			});
 		}
 	}
