@@ -1003,9 +1003,9 @@ public partial class GameBoard : BaseBoard
         }
         else
         {
-            Card closestCardToExternalBoosterPoint = null;
+            Card farthestCardFromBoosters = null;
             float maxDistanceToClosestPoint = 0.0f;
-            Card secondClosestCardToExternalBoosterPoint = null;
+            Card secondFarthestCardFromBoosters = null;
             float maxDistanceToSecondClosestPoint = 0.0f;
 
             for (int i = 0; i < possibleCards.Count; i++)
@@ -1020,39 +1020,39 @@ public partial class GameBoard : BaseBoard
                     }
                 }
 
-                if (secondClosestCardToExternalBoosterPoint == null && closestCardToExternalBoosterPoint != null)
+                if (secondFarthestCardFromBoosters == null && farthestCardFromBoosters != null)
                 {
-                    secondClosestCardToExternalBoosterPoint = closestCardToExternalBoosterPoint;
+                    secondFarthestCardFromBoosters = farthestCardFromBoosters;
                     maxDistanceToSecondClosestPoint = maxDistanceToClosestPoint;
                 }
-                else if (secondClosestCardToExternalBoosterPoint != null && closestCardToExternalBoosterPoint != null && maxDistanceToSecondClosestPoint > maxDistanceToClosestPoint)
+                else if (secondFarthestCardFromBoosters != null && farthestCardFromBoosters != null && maxDistanceToSecondClosestPoint > maxDistanceToClosestPoint)
                 {
-                    secondClosestCardToExternalBoosterPoint = closestCardToExternalBoosterPoint;
+                    secondFarthestCardFromBoosters = farthestCardFromBoosters;
                     maxDistanceToSecondClosestPoint = maxDistanceToClosestPoint;
                 }
 
                 if (maxDistanceToClosestPoint < distanceToNearestBooster)
                 {
-                    closestCardToExternalBoosterPoint = possibleCards[i];
+                    farthestCardFromBoosters = possibleCards[i];
                     maxDistanceToClosestPoint = distanceToNearestBooster;
                 }
             }
 
-            if (secondClosestCardToExternalBoosterPoint != null && closestCardToExternalBoosterPoint != null)
+            if (secondFarthestCardFromBoosters != null && farthestCardFromBoosters != null)
             {
                 int getFirstOrSecondRandomCase = UnityEngine.Random.Range(0, 100);
                 if (getFirstOrSecondRandomCase > 50)
                 {
-                    return secondClosestCardToExternalBoosterPoint;
+                    return secondFarthestCardFromBoosters;
                 }
                 else
                 {
-                    return closestCardToExternalBoosterPoint;
+                    return farthestCardFromBoosters;
                 }                
             }
-            else if (closestCardToExternalBoosterPoint != null)
+            else if (farthestCardFromBoosters != null)
             {
-                return closestCardToExternalBoosterPoint;
+                return farthestCardFromBoosters;
             }
         }
         CommonFunctions.myassert(false);
