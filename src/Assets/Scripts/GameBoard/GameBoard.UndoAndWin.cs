@@ -105,12 +105,12 @@ public partial class GameBoard : BaseBoard
 
         foreach (Card upperCard in needCards)
         {
-            float score_all = CalcCardScoreByMoves(upperCard, cards);
+            float score_moves = CalcCardScoreByMoves(upperCard, cards);
             float score_deep = CalcCardScoreByDeep(upperCard);
             float score_lokers = CalcCardScoreByLocker(upperCard);
             float score_overlap_unattach_locker = CalcCardScoresByOverlapUnattachedLocker(upperCard);
 
-            float score = score_all * koef_moveToOpenCard + score_deep * koef_deep + score_lokers * koef_locker;
+            float score = score_moves * koef_moveToOpenCard + score_deep * koef_deep + score_lokers * koef_locker;
             score += score_overlap_unattach_locker * koef_overlap_unattach_locker;
 
             scores_all.Add(upperCard, score);
