@@ -38,9 +38,9 @@ public partial class GameBoard : BaseBoard
 		m_optionsButton.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1f);
 
 		CommonFunctions.SetButtonText(m_optionsButton, " ");
-		Button b = m_optionsButton.GetComponent<Button>();
-		b.onClick.AddListener(ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors(b);
+		Button button = m_optionsButton.GetComponent<Button>();
+		button.onClick.AddListener(ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors(button);
 		if (Globals.gNeedCheatButtons)
 		{
 			Vector3 pos = m_optionsButton.transform.position;
@@ -122,9 +122,9 @@ public partial class GameBoard : BaseBoard
 
 
 		CommonFunctions.SetButtonText(m_boosterShowCardsButton, " ");
-		b = m_boosterShowCardsButton.GetComponent<Button>();
-		b.onClick.AddListener(ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors(b);
+		button = m_boosterShowCardsButton.GetComponent<Button>();
+		button.onClick.AddListener(ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors(button);
 		m_boosterShowCardsText = AddCounterToAbilityBtn(m_boosterShowCardsButton);
 		if (!CommonFunctions.IsBoosterAvailableOnLevelStartDialog("show_cards", m_mapBackObjId, m_levelId))
 		{
@@ -148,9 +148,9 @@ public partial class GameBoard : BaseBoard
 
 
 		CommonFunctions.SetButtonText(m_boosterReplaceCardsButton, " ");
-		b = m_boosterReplaceCardsButton.GetComponent<Button>();
-		b.onClick.AddListener(ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors(b);
+		button = m_boosterReplaceCardsButton.GetComponent<Button>();
+		button.onClick.AddListener(ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors(button);
 		m_boosterReplaceCardsText = AddCounterToAbilityBtn(m_boosterReplaceCardsButton);
 		if (!CommonFunctions.IsBoosterAvailableOnLevelStartDialog("replace_cards", m_mapBackObjId, m_levelId))
 		{
@@ -175,9 +175,9 @@ public partial class GameBoard : BaseBoard
 
 
 		CommonFunctions.SetButtonText(m_boosterRemoveCardsButton, " ");
-		b = m_boosterRemoveCardsButton.GetComponent<Button>();
-		b.onClick.AddListener(ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors(b);
+		button = m_boosterRemoveCardsButton.GetComponent<Button>();
+		button.onClick.AddListener(ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors(button);
 		m_boosterRemoveCardsText = AddCounterToAbilityBtn(m_boosterRemoveCardsButton);
 		if (!CommonFunctions.IsBoosterAvailableOnLevelStartDialog("remove_cards", m_mapBackObjId, m_levelId))
 		{
@@ -199,9 +199,9 @@ public partial class GameBoard : BaseBoard
 		m_boosterMixCardsButton.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, 1f);
 
 		CommonFunctions.SetButtonText(m_boosterMixCardsButton, " ");
-		b = m_boosterMixCardsButton.GetComponent<Button>();
-		b.onClick.AddListener(ButtonPress);
-		CommonFunctions.DisableButtonOverDownColors(b);
+		button = m_boosterMixCardsButton.GetComponent<Button>();
+		button.onClick.AddListener(ButtonPress);
+		CommonFunctions.DisableButtonOverDownColors(button);
 		m_boosterMixCardsText = AddCounterToAbilityBtn(m_boosterMixCardsButton);
 		if (!CommonFunctions.IsBoosterAvailableOnLevelStartDialog("mix_cards", m_mapBackObjId, m_levelId))
 		{
@@ -312,46 +312,46 @@ public partial class GameBoard : BaseBoard
 
 	private bool IsMouseClickNearOptionsButton()
 	{
-		Vector3 coord = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-		coord.z = 0;
+		Vector3 clickPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		clickPos.z = 0;
 
 		if (m_cheatsButton != null)
 		{
-			Vector3 coord2 = m_cheatsButton.transform.position;
-			coord2.z = 0;
-			float dist = (coord2 - coord).magnitude;
+			Vector3 buttonPos = m_cheatsButton.transform.position;
+			buttonPos.z = 0;
+			float dist = (buttonPos - clickPos).magnitude;
 			if (dist < 200)
 				return true;
 		}
 		if (m_cheatsPassLevelButton != null)
 		{
-			Vector3 coord2 = m_cheatsPassLevelButton.transform.position;
-			coord2.z = 0;
-			float dist = (coord2 - coord).magnitude;
+			Vector3 buttonPos = m_cheatsPassLevelButton.transform.position;
+			buttonPos.z = 0;
+			float dist = (buttonPos - clickPos).magnitude;
 			if (dist < 200)
 				return true;
 		}
 		if (m_cheatsLoseLevelButton != null)
 		{
-			Vector3 coord2 = m_cheatsLoseLevelButton.transform.position;
-			coord2.z = 0;
-			float dist = (coord2 - coord).magnitude;
+			Vector3 buttonPos = m_cheatsLoseLevelButton.transform.position;
+			buttonPos.z = 0;
+			float dist = (buttonPos - clickPos).magnitude;
 			if (dist < 200)
 				return true;
 		}
 		if (m_testLevelButton != null)
 		{
-			Vector3 coord2 = m_testLevelButton.transform.position;
-			coord2.z = 0;
-			float dist = (coord2 - coord).magnitude;
+			Vector3 buttonPos = m_testLevelButton.transform.position;
+			buttonPos.z = 0;
+			float dist = (buttonPos - clickPos).magnitude;
 			if (dist < 200)
 				return true;
 		}
 		if (m_testLevelSuperSpeedButton != null)
 		{
-			Vector3 coord2 = m_testLevelSuperSpeedButton.transform.position;
-			coord2.z = 0;
-			float dist = (coord2 - coord).magnitude;
+			Vector3 buttonPos = m_testLevelSuperSpeedButton.transform.position;
+			buttonPos.z = 0;
+			float dist = (buttonPos - clickPos).magnitude;
 			if (dist < 200)
 				return true;
 		}
