@@ -317,8 +317,8 @@ public partial class GameBoard : BaseBoard {
         for (int i = 0; i < m_boosterLockersToEnableAfterUnfold.Count; i++) {
             m_boosterLockersToEnableAfterUnfold[i].gameObject.SetActive(true);
             if (m_boosterLockersToEnableAfterUnfold[i].m_name == "booster_bomb_fx") {
-                string destroyedByBombTurorStr = Globals.gGameApp.User.GetFlag("was_bomb_tutor");
-                if (destroyedByBombTurorStr != "yes") {
+                string wasBombTutorStr = Globals.gGameApp.User.GetFlag("was_bomb_tutor");
+                if (wasBombTutorStr != "yes") {
                     Globals.gGameApp.User.SetFlag("was_bomb_tutor", "yes");
                     m_wasTutorInThisLevel = true;
                     LeanTween.delayedCall(1.0f, () => {
@@ -328,8 +328,8 @@ public partial class GameBoard : BaseBoard {
                 }
             }
             else if (m_boosterLockersToEnableAfterUnfold[i].m_name == "booster_rocket_fx") {
-                string destroyedByRocketTutorStr = Globals.gGameApp.User.GetFlag("was_rocket_tutor");
-                if (destroyedByRocketTutorStr != "yes") {
+                string wasRocketTutorStr = Globals.gGameApp.User.GetFlag("was_rocket_tutor");
+                if (wasRocketTutorStr != "yes") {
                     Globals.gGameApp.User.SetFlag("was_rocket_tutor", "yes");
                     m_wasTutorInThisLevel = true;
                     LeanTween.delayedCall(1.0f, () => {
@@ -573,8 +573,8 @@ public partial class GameBoard : BaseBoard {
             }
         }
 
-        string needFirstComboTutorStr = Globals.gGameApp.User.GetFlag("was_combo_tutor");
-        if (needFirstComboTutorStr != "yes") {
+        string wasComboTutorStr = Globals.gGameApp.User.GetFlag("was_combo_tutor");
+        if (wasComboTutorStr != "yes") {
             m_needFirstComboTutor = true;
         }
 
