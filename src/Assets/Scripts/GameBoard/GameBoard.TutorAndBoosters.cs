@@ -330,17 +330,17 @@ public partial class GameBoard : BaseBoard
 				continue;
 			}
 				
-			List<Card> cardIntersObj = GetCardsListOverlappedCurrentCard(m_cards[i], true, true);
-			if (cardIntersObj.Count == 1)
+			List<Card> overlappingCards = GetCardsListOverlappedCurrentCard(m_cards[i], true, true);
+			if (overlappingCards.Count == 1)
 			{
-				if (!IsAtLeastOnCardOverlappedByLocker(cardIntersObj))
+				if (!IsAtLeastOnCardOverlappedByLocker(overlappingCards))
 				{
 					firstAr.Add(m_cards[i]);
 				}
 			}
-			else if (cardIntersObj.Count == 2)
+			else if (overlappingCards.Count == 2)
 			{
-				if (!IsAtLeastOnCardOverlappedByLocker(cardIntersObj))
+				if (!IsAtLeastOnCardOverlappedByLocker(overlappingCards))
 				{
 					secondAr.Add(m_cards[i]);
 				}				
