@@ -330,17 +330,17 @@ public partial class GameBoard : BaseBoard
 				continue;
 			}
 				
-			List<Card> cardIntersObj = GetCardsListOverlappedCurrentCard(m_cards[i], true, true);
-			if (cardIntersObj.Count == 1)
+			List<Card> overlappingCards = GetCardsListOverlappedCurrentCard(m_cards[i], true, true);
+			if (overlappingCards.Count == 1)
 			{
-				if (!IsAtLeastOnCardOverlappedByLocker(cardIntersObj))
+				if (!IsAtLeastOnCardOverlappedByLocker(overlappingCards))
 				{
 					firstAr.Add(m_cards[i]);
 				}
 			}
-			else if (cardIntersObj.Count == 2)
+			else if (overlappingCards.Count == 2)
 			{
-				if (!IsAtLeastOnCardOverlappedByLocker(cardIntersObj))
+				if (!IsAtLeastOnCardOverlappedByLocker(overlappingCards))
 				{
 					secondAr.Add(m_cards[i]);
 				}				
@@ -509,7 +509,7 @@ public partial class GameBoard : BaseBoard
 		LeanTween.delayedCall(0.1f + startDelay + moveTime - explosionOffset, ()=>
 		{
 			GameObject explosionEffect = Resources.Load<GameObject>("Prefabs/GameBoard/booster_remove_card_explosion");
-			GameObject removeCardExplosionObj = (GameObject)Instantiate(explosionEffect);
+			GameObject removeCardExplosionObj = Instantiate(explosionEffect);
 			removeCardExplosionObj.transform.SetParent(m_cardsLayer.transform);
 			removeCardExplosionObj.transform.localScale = new Vector3(1, 1, 1);
 			removeCardExplosionObj.transform.localPosition = m_deck.transform.localPosition;
@@ -558,8 +558,8 @@ public partial class GameBoard : BaseBoard
         Destroy(m_mapBackObj);
  
         // create board object in the level
-        GameObject bgObj 	= (GameObject)Resources.Load<GameObject>("prefabs/map_back_" + m_mapBackObjId.ToString("D2"));
-        m_mapBackObj 		= (GameObject)Instantiate(bgObj);
+        GameObject bgObj 	= Resources.Load<GameObject>("prefabs/map_back_" + m_mapBackObjId.ToString("D2"));
+        m_mapBackObj 		= Instantiate(bgObj);
         m_mapBackObj.transform.SetParent(parentObj.transform);
         m_mapBackObj.transform.localPosition = new Vector3(0, 0, 0);
         m_mapBackObj.transform.localScale = new Vector3(1, 1, 1);
@@ -880,22 +880,22 @@ public partial class GameBoard : BaseBoard
 		if (boosterShownFxName.Length > 0)
 		{
 			GameObject pref = Resources.Load("prefabs/GameBoard/" + boosterShownFxName) as GameObject;
-			GameObject boosterShowCards = (GameObject)Instantiate(pref);
-			boosterShowCards.name = boosterShownFxName;
-			boosterShowCards.transform.SetParent(m_overCardsAndHudLayer.transform);
-			boosterShowCards.transform.position = boosterBtnObj.transform.position;
-			boosterShowCards.transform.localScale = boosterBtnObj.transform.lossyScale;
-			CommonFunctions.ApplayScaleToPSObjects(boosterShowCards, boosterBtnObj.transform.lossyScale.x);
+			GameObject boosterFxObj = Instantiate(pref);
+			boosterFxObj.name = boosterShownFxName;
+			boosterFxObj.transform.SetParent(m_overCardsAndHudLayer.transform);
+			boosterFxObj.transform.position = boosterBtnObj.transform.position;
+			boosterFxObj.transform.localScale = boosterBtnObj.transform.lossyScale;
+			CommonFunctions.ApplayScaleToPSObjects(boosterFxObj, boosterBtnObj.transform.lossyScale.x);
 			if (m_boosterRemoveCardsButton != boosterBtnObj)
 			{
 				LeanTween.delayedCall(3.5f, ()=>{
-					Destroy(boosterShowCards);
+					Destroy(boosterFxObj);
 				});
 			}
 			if (boosterShownFxName == "boosterReplaceCards_fx")
 			{
 				GameObject replaceCardPref 	= Resources.Load("prefabs/GameBoard/boosterReplaceCards_fx_particle") as GameObject;
-				GameObject replaceCardParticle = (GameObject)Instantiate(replaceCardPref);
+				GameObject replaceCardParticle = Instantiate(replaceCardPref);
 				replaceCardParticle.transform.SetParent(m_overCardsAndHudLayer.transform);
 				replaceCardParticle.transform.position = m_deck.m_upperCardObj.transform.position;
 				Vector3 scale = m_deck.m_upperCardObj.transform.lossyScale;
@@ -911,14 +911,14 @@ public partial class GameBoard : BaseBoard
 		{
 			// add vortex:
 			GameObject boosterMixPref = Resources.Load("prefabs/GameBoard/boosterMixCards_fx_vortex") as GameObject;
-			GameObject boosterShowCardsVortex = (GameObject)Instantiate(boosterMixPref);
-			boosterShowCardsVortex.transform.SetParent(m_overCardsAndHudLayer.transform);
+			GameObject boosterMixVortex = Instantiate(boosterMixPref);
+			boosterMixVortex.transform.SetParent(m_overCardsAndHudLayer.transform);
 			Vector3 pos = m_boosterMixCardsButton.transform.position;
 			pos.x = 0;
-			boosterShowCardsVortex.transform.position = pos;
-			boosterShowCardsVortex.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, Globals.gNeedHudScale);
+			boosterMixVortex.transform.position = pos;
+			boosterMixVortex.transform.localScale = new Vector3(Globals.gNeedHudScale, Globals.gNeedHudScale, Globals.gNeedHudScale);
 			LeanTween.delayedCall(6.5f, ()=>{
-				Destroy(boosterShowCardsVortex);
+				Destroy(boosterMixVortex);
 			});
 		}
 	}
