@@ -179,19 +179,19 @@ public class CommonFunctions
 
     public static int GetItemsCountInStoreOffer(string offerSKU, string itemName)
     {
-        if (offerSKU == MyConstants.SALEOFFER2_SKU || offerSKU == MyConstants.SALEOFFER3_SKU || offerSKU == MyConstants.SALEOFFER4_SKU)
+        if (offerSKU == "com.ixlera.solitaire2018coinsoffer1" || offerSKU == "com.ixlera.solitaire2018coinsoffer2" || offerSKU == "com.ixlera.solitaire2018coinsoffer3")
         {
             if (itemName == "coins")
             {
-                if (offerSKU == MyConstants.SALEOFFER2_SKU)
+                if (offerSKU == "com.ixlera.solitaire2018coinsoffer1")
                 {
                     return 200;
                 }
-                else if (offerSKU == MyConstants.SALEOFFER3_SKU)
+                else if (offerSKU == "com.ixlera.solitaire2018coinsoffer2")
                 {
                     return 250;
                 }
-                else if (offerSKU == MyConstants.SALEOFFER4_SKU)
+                else if (offerSKU == "com.ixlera.solitaire2018coinsoffer3")
                 {
                     return 200 + 100;
                 }
@@ -214,7 +214,7 @@ public class CommonFunctions
                 return 2;
             }
         }
-        else if (offerSKU == MyConstants.SALEOFFER1_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018starter")
         {
             if (itemName == "coins")
             {
@@ -233,7 +233,7 @@ public class CommonFunctions
                 return 2;
             }
         }
-        else if (offerSKU == MyConstants.STOREOFFER1_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018storeoffer1")
         {
             if (itemName == "coins")
             {
@@ -252,7 +252,7 @@ public class CommonFunctions
                 return 3;
             }
         }
-        else if (offerSKU == MyConstants.STOREOFFER2_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018storeoffer2")
         {
             if (itemName == "coins")
             {
@@ -271,7 +271,7 @@ public class CommonFunctions
                 return 4;
             }
         }
-        else if (offerSKU == MyConstants.STOREOFFER3_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018storeoffer3")
         {
             if (itemName == "coins")
             {
@@ -290,7 +290,7 @@ public class CommonFunctions
                 return 7;
             }
         }
-        else if (offerSKU == MyConstants.STOREOFFER4_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018storeoffer4")
         {
             if (itemName == "coins")
             {
@@ -309,7 +309,7 @@ public class CommonFunctions
                 return 10;
             }
         }
-        else if (offerSKU == MyConstants.STOREOFFER5_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018storeoffer5")
         {
             if (itemName == "coins")
             {
@@ -328,7 +328,7 @@ public class CommonFunctions
                 return 15;
             }
         }
-        else if (offerSKU == MyConstants.STOREOFFER6_SKU)
+        else if (offerSKU == "com.ixlera.solitaire2018storeoffer6")
         {
             if (itemName == "coins")
             {
@@ -554,31 +554,31 @@ public class CommonFunctions
 
     public static string GetOfferSkuForAddCoinsFromLastPurchase(string lastPurchaseSku)
     {
-        if (lastPurchaseSku == MyConstants.STOREOFFER1_SKU || lastPurchaseSku == MyConstants.COINS200_SKU)
+        if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer1" || lastPurchaseSku == "com.ixlera.solitaire2018coins200")
         {
-            return MyConstants.STOREOFFER1_SKU;
+            return "com.ixlera.solitaire2018storeoffer1";
         }
-        else if (lastPurchaseSku == MyConstants.STOREOFFER2_SKU || lastPurchaseSku == MyConstants.COINS450_SKU)
+        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer2" || lastPurchaseSku == "com.ixlera.solitaire2018coins450")
         {
-            return MyConstants.STOREOFFER2_SKU;
+            return "com.ixlera.solitaire2018storeoffer2";
         }
-        else if (lastPurchaseSku == MyConstants.STOREOFFER3_SKU || lastPurchaseSku == MyConstants.COINS850_SKU)
+        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer3" || lastPurchaseSku == "com.ixlera.solitaire2018coins850")
         {
-            return MyConstants.STOREOFFER3_SKU;
+            return "com.ixlera.solitaire2018storeoffer3";
         }
-        else if (lastPurchaseSku == MyConstants.STOREOFFER4_SKU || lastPurchaseSku == MyConstants.COINS2500_SKU)
+        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer4" || lastPurchaseSku == "com.ixlera.solitaire2018coins2500")
         {
-            return MyConstants.STOREOFFER4_SKU;
+            return "com.ixlera.solitaire2018storeoffer4";
         }
-        else if (lastPurchaseSku == MyConstants.STOREOFFER5_SKU || lastPurchaseSku == MyConstants.COINS6000_SKU)
+        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer5" || lastPurchaseSku == "com.ixlera.solitaire2018coins6000")
         {
-            return MyConstants.STOREOFFER5_SKU;
+            return "com.ixlera.solitaire2018storeoffer5";
         }
-        else if (lastPurchaseSku == MyConstants.STOREOFFER6_SKU)
+        else if (lastPurchaseSku == "com.ixlera.solitaire2018storeoffer6")
         {
-            return MyConstants.STOREOFFER6_SKU;
+            return "com.ixlera.solitaire2018storeoffer6";
         }
-        return MyConstants.STOREOFFER1_SKU;
+        return "com.ixlera.solitaire2018storeoffer1";
     }
 
     public static void EnableOffer(string offerSku)
