@@ -559,7 +559,7 @@ public class GameDeck : MonoBehaviour
 			AddCards(Globals.gBuyCardsOnEndCount, Random.Range(0,Globals.gBuyCardsOnEndCount), true, false);
 		});
 
-		m_gameBoard.SetIgnoreInputTime(1.3f + 0.8f);
+		m_gameBoard.SetIgonreMouseInputTime(1.3f + 0.8f);
 	}
 
 	public void Update()

@@ -172,13 +172,6 @@ public partial class GameBoard : BaseBoard
 			CreateMapBackDarkColorObj();
 		}
 	}
-	public void SetIgnoreInputTime(float ignoreTime)
-	{
-		if (ignoreTime > m_ignoreInputTimeLeft)
-		{
-			m_ignoreInputTimeLeft = ignoreTime;
-		}
-	}
 	public void SkipTask()
 	{
 		if (m_additionalTask != null)

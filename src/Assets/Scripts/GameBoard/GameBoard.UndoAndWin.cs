@@ -891,7 +891,7 @@ public partial class GameBoard : BaseBoard
             {
                 Globals.gGameApp.CreateLastLevelChestDialog(m_mapBackObjId);
             });
-            SetIgnoreInputTime(delay);
+            SetIgonreMouseInputTime(delay);
         }
         else
         {
