@@ -3,7 +3,7 @@ public class OfferInfo
   public string m_sku = string.Empty;
   public float m_workTime = 7200.0f;
   public float m_workTimeLeft = 0;
-  public int m_headerText = 520;
+  public int m_headerText = TranslateConstants.ACTIVESTARTEROFFER_HEADER;
   public bool m_needShowOfferDialog;
   public bool m_wasEnabledNeedShowOnTimeLeft;
 
@@ -12,15 +12,15 @@ public class OfferInfo
     m_workTimeLeft = m_workTime;
     if (m_sku == "com.ixlera.solitaire2018coinsoffer1")
     {
-      m_headerText = 521;
+      m_headerText = TranslateConstants.ACTIVECOINSOFFER1_HEADER;
     }
     else if (m_sku == "com.ixlera.solitaire2018coinsoffer2")
     {
-      m_headerText = 532;
+      m_headerText = TranslateConstants.ACTIVECOINSOFFER2_HEADER;
     }
     else if (m_sku == "com.ixlera.solitaire2018coinsoffer3")
     {
-      m_headerText = 533;
+      m_headerText = TranslateConstants.ACTIVECOINSOFFER3_HEADER;
     }
     else if (IsAdditionalCoinsOffer())
     {
